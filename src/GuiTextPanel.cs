@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Hide does nothing.
+/// </summary>
+public class GuiTextPanel : MonoBehaviour {
+	public void Hide()
+	{
+		
+	}
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Clears the static flag on this object and every child, inactive ones included.
+/// </summary>
+public class MarkNonStaticOnAwake : MonoBehaviour
+{
+	private void Awake()
+	{
+		Transform[] componentsInChild = GetComponentsInChildren<Transform>(true);
+		Transform[] array = componentsInChild;
+		foreach (Transform transform in array)
+		{
+			transform.gameObject.isStatic = false;
+		}
+	}
+}

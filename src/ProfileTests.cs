@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// The class declares no members.
+/// </summary>
+public class ProfileTests{
+
+    
+
+}

@@ -1,0 +1,29 @@
+using UnityEngine;
+
+public class SwitchScreenResolutionOnEnable : MonoBehaviour
+{
+    public int m_width = 1920;
+    public int m_height = 1080;
+
+    int m_previousWidth = 1920;
+    int m_previousHeight = 1080;
+
+    /// <summary>
+    /// Disabling switches to the configured resolution, and enabling goes back to the size saved
+    /// here. It always sets fullscreen.
+    /// </summary>
+    void OnDisable()
+    {
+        m_previousWidth = Screen.width;
+        m_previousHeight = Screen.height;
+
+        Screen.SetResolution(m_width, m_height, true);
+    }
+
+    void OnEnable()
+    {
+        // Before the first disable this restores the default of 1920x1080, not the real starting
+        // size.
+        Screen.SetResolution(m_previousWidth, m_previousHeight, true);
+    }
+}

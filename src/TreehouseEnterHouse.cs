@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Behaviour comes from SectionAnimationBase.
+/// </summary>
+public class TreehouseEnterHouse : SectionAnimationBase
+{
+}
