@@ -32,7 +32,9 @@ public class AnimState : MonoBehaviour
         FlyingShooting,
         FlyingEvading,
         FlyingLanding,
-        Dead
+        Dead,
+        MeleeNone,
+        Flying_EndSequence
     }
 
     [System.Serializable]
@@ -123,7 +125,9 @@ public class AnimState : MonoBehaviour
         "FlyingShooting",
         "FlyingEvading",
         "FlyingLanding",
-        "Dead"
+        "Dead",
+        "MeleeNone",
+        "Flying_EndSequence"
     };
 
     private static int[] m_stateNameHashes = null;

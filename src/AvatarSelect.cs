@@ -380,12 +380,12 @@ public class AvatarSelect : SectionBase
     private GameObject[] m_heroInstances = new GameObject[3];
     protected override void MovingToBackground()
     {
-        ShowHideActiveList(active: false);
+        ShowHideActiveList(bShow: false);
     }
 
     protected override void MovingToForeground(SectionBase previousSection)
     {
-        ShowHideActiveList(active: true);
+        ShowHideActiveList(bShow: true);
         base.MovingToForeground(previousSection);
     }
 }

@@ -562,7 +562,7 @@ public class BadGuy : StateMachineBehaviourEx, BadGuyInterface
 		// The enemy turns to face the hero only while idle or shooting, and never while frozen.
 		bool shouldFaceHero = m_shouldFacePlayerWhenIdle || IsShooting();
 		
-		if(currentState != BadGuyState.BadGuyInactive && !IsShooting())
+		if(!object.Equals(currentState, BadGuyState.BadGuyInactive) && !IsShooting())
 		{
 			// We're doing something other that standing around a reacting to the hero,
 			// we don't want to force him to turn in these cases.
@@ -591,10 +591,10 @@ public class BadGuy : StateMachineBehaviourEx, BadGuyInterface
 			GetTransform().rotation = Quaternion.Euler(euler);
 		}
 		
-		// Alternate idles run only in the Normal main-layer state and outside melee, at random
+		// Alternate idles run only in the Idle main-layer state and outside melee, at random
 		// intervals between the min and max times.
-		if(m_animState.GetLayerState(AnimState.Layer.Main) == AnimState.State.Normal &&
-		   currentState != BadGuyState.BadGuyInMeleeCombat &&
+		if(m_animState.GetLayerState(AnimState.Layer.Main) == AnimState.State.Idle &&
+		   !object.Equals(currentState, BadGuyState.BadGuyInMeleeCombat) &&
 		   m_animator != null)
 		{
 			m_idleTimer += TimingManager.gameDeltaTime;

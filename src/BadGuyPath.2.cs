@@ -10,7 +10,7 @@ public class BadGuyPath: MonoBehaviour
 
 	[EnumMask(typeof(BadGuy.BadGuyClass))]
 	[SerializeField]
-	public BadGuy.BadGuyClass	m_excludeBadGuys = BadGuy.BadGuyClass.NONE;
+	public BadGuy.BadGuyClass	m_excludeBadGuys = BadGuy.BadGuyClass.Undefined;
 	public List<BadGuy>			m_badGuys;
 	protected BadGuy			m_currentBadGuy;
 

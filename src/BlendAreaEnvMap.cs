@@ -91,7 +91,7 @@ public class BlendAreaEnvMap : MonoBehaviour {
       Vector3 probePos=map.position;
       Vector3 probeToObj=objPos-probePos;
       
-      if(map.eShape==Shape.Sphere)
+      if(map.eShape==AreaEnvShape.Sphere)
       {
         float rSq=map.vScale.y * map.vScale.y;
         // Squared distance over squared radius is at most 1 only inside the sphere. The y scale

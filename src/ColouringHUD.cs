@@ -35,7 +35,7 @@ public class ColouringHUD : MonoBehaviour
             // cost visible.
             ui.texture = m.mainTexture;
 
-            if (p.progressState != ProgressState.Locked) 
+            if (p.progressState != ProgressItem.ProgressState.Locked) 
 			{
 				m_Locks[index].gameObject.SetActive(false);
 				m_GemBoxes[index].gameObject.SetActive(false);

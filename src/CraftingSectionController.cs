@@ -1516,10 +1516,10 @@ public class CraftingSectionController : MonoBehaviour, ISaveData {
 	}
 
 	/// <summary>
-	/// Rotates only in the free camera mode. The drag distance in x is scaled by pieceRotateSpeed.
+	/// Rotates only in the rotate camera mode. The drag distance in x is scaled by pieceRotateSpeed.
 	/// </summary>
 	private void OnDragTwo(DragGesture gesture) {
-		if (m_cameraMode==CraftingCamera.CraftingCameraMode.free) {
+		if (m_cameraMode==CraftingCamera.CraftingCameraMode.RotateTiltAndZoom) {
 			pieceAttachTransform.RotateAround(Vector3.up, gesture.DeltaMove.x*pieceRotateSpeed);
 		}
 	}

@@ -271,7 +271,7 @@ public class EnvironmentShockwaveManager : MonoBehaviour
 
 		if(CameraShake.Get() != null)
 		{
-			CameraShake.Get().TriggerShake(0.5f);
+			CameraShake.Get().TriggerShake(0.5f, Vector3.zero, false);
 		}
 	}
 

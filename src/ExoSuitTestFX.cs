@@ -63,8 +63,8 @@ public class ExoSuitTestFX : MonoBehaviour {
 	{
 		effectMaterial = effectObj.GetComponent<SkinnedMeshRenderer>().materials[0];
 		
-		Texture t = effectMaterial.GetTexture("EffectMap");
-		Starship.Log("EffectMap is "+t);
+		Texture effectMap = effectMaterial.GetTexture("EffectMap");
+		Starship.Log("EffectMap is "+effectMap);
 		Texture2D tex = effectMaterial.GetTexture("EffectMap") as Texture2D;
 		
 		int width = tex.width;

@@ -89,7 +89,7 @@ public class Garbage : ProjectileBase
 	{
 
 		Starship.Log("DestroyGarbage");
-		DoDetonateParticles();
+		DoDetonateParticles(null);
 		Destroy(gameObject);
 	}
 }

@@ -325,19 +325,19 @@ public class GauntletOverlay : MonoBehaviour
 		{
 			// Copies the glove's three tint colours onto the HUD models, so the paused view
 			// matches the glove the player wears.
-			Color dst1 = m_Gauntlet.renderer.material.GetColor("DstColor1");
-			Color dst2 = m_Gauntlet.renderer.material.GetColor("DstColor2");
-			Color dst3 = m_Gauntlet.renderer.material.GetColor("DstColor3");
+			Color dst1 = m_Gauntlet.GetComponent<Renderer>().material.GetColor("DstColor1");
+			Color dst2 = m_Gauntlet.GetComponent<Renderer>().material.GetColor("DstColor2");
+			Color dst3 = m_Gauntlet.GetComponent<Renderer>().material.GetColor("DstColor3");
 
 			
-			m_HUDgauntlet.renderer.material.SetColor("DstColor1", dst1);
-			m_HUDgauntlet.renderer.material.SetColor("DstColor2", dst2);
-			m_HUDgauntlet.renderer.material.SetColor("DstColor3", dst3);
+			m_HUDgauntlet.GetComponent<Renderer>().material.SetColor("DstColor1", dst1);
+			m_HUDgauntlet.GetComponent<Renderer>().material.SetColor("DstColor2", dst2);
+			m_HUDgauntlet.GetComponent<Renderer>().material.SetColor("DstColor3", dst3);
 			if (m_HUDgauntletHeavy && m_HeavyGauntlet)
 			{
-				m_HUDgauntletHeavy.renderer.material.SetColor("DstColor1", dst1);
-				m_HUDgauntletHeavy.renderer.material.SetColor("DstColor2", dst2);
-				m_HUDgauntletHeavy.renderer.material.SetColor("DstColor3", dst3);
+				m_HUDgauntletHeavy.GetComponent<Renderer>().material.SetColor("DstColor1", dst1);
+				m_HUDgauntletHeavy.GetComponent<Renderer>().material.SetColor("DstColor2", dst2);
+				m_HUDgauntletHeavy.GetComponent<Renderer>().material.SetColor("DstColor3", dst3);
 
 			
 				// The heavy HUD model is shown only while the heavy glove is active.

@@ -32,7 +32,7 @@ public class GubbleProjectile : TrackingProjectile
 		if( !m_hasCollided )
 		{
 			if( CameraShake.Get() != null )
-				CameraShake.Get().TriggerShake( 0.4f, worldPoint );
+				CameraShake.Get().TriggerShake( 0.4f, worldPoint, true );
 			base.OnProjectileImpacted( hitCollider, worldPoint, normal );
 		}
 	}

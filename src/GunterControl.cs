@@ -14,7 +14,7 @@ public class GunterControl : BadGuy {
     protected override void OnDisable() {
         // Stops only the sound; the effect instance is left to its scheduled return.
         if (this.m_emitter != null) {
-            Singleton<SoundEffectManager>.Instance.StopClip((SoundEffectManager.IEmitter)this.m_emitter, 0.0f);
+            Singleton<SoundEffectManager>.Instance.StopClip((SoundEffectManager.Emitter)this.m_emitter, 0.0f);
             this.m_emitter = (SoundEffectManager.Emitter)null;
         }
         base.OnDisable();
@@ -25,7 +25,7 @@ public class GunterControl : BadGuy {
         // the fields, so whichever runs later skips them.
         if (this.m_animState.GetLayerState(AnimState.Layer.Main) == AnimState.State.Shot) {
             if (this.m_emitter != null) {
-                Singleton<SoundEffectManager>.Instance.StopClip((SoundEffectManager.IEmitter)this.m_emitter, 0.0f);
+                Singleton<SoundEffectManager>.Instance.StopClip((SoundEffectManager.Emitter)this.m_emitter, 0.0f);
                 this.m_emitter = (SoundEffectManager.Emitter)null;
             }
             if ((Object)this.m_chargeWeaponEffectsInstance != (Object)null) {
@@ -68,7 +68,7 @@ public class GunterControl : BadGuy {
             }
             if (this.m_emitter == null)
                 return;
-            Singleton<SoundEffectManager>.Instance.StopClip((SoundEffectManager.IEmitter)this.m_emitter, 0.0f);
+            Singleton<SoundEffectManager>.Instance.StopClip((SoundEffectManager.Emitter)this.m_emitter, 0.0f);
             this.m_emitter = (SoundEffectManager.Emitter)null;
         }
     }

@@ -1778,7 +1778,7 @@ public class HeroControlScript : StateMachineBehaviourEx, HeroControlInterface
         // Hacks to play standing/walking in treehouse
         {
             // Only for treehouse
-            if (GetAnimState().GetLayerState(AnimState.Layer.Main) == AnimState.State.Neutral 
+            if (GetAnimState().GetLayerState(AnimState.Layer.Main) == AnimState.State.Idle 
                 && m_animState.idlePose == AnimState.IdlePose.Treehouse )
             {
                 m_idleTimer += TimingManager.gameDeltaTime;
@@ -2496,10 +2496,10 @@ public class HeroControlScript : StateMachineBehaviourEx, HeroControlInterface
                 m_animHero.SetFloat(animId_EvadeDirX, m_evadeDirection.x);
                 m_animHero.SetFloat(animId_EvadeDirY, m_evadeDirection.y);
                 // Relies on the declaration order of AnimState.State, with the flying states lying
-                // between Flying and FlyingHover. Outside that range the offset and camera roll
+                // between Flying and FlyingEvading. Outside that range the offset and camera roll
                 // still play, but no evade animation does.
                 if (curState >= AnimState.State.Flying &&
-                    curState <= AnimState.State.FlyingHover)
+                    curState <= AnimState.State.FlyingEvading)
                 {
                     m_animHero.SetTrigger(animId_DoEvade);
                 }
@@ -3022,6 +3022,11 @@ public class HeroControlScript : StateMachineBehaviourEx, HeroControlInterface
     
     #region HeroControlInterface impl
     
+    public void HandleGesture(Gesture gesture)
+    {
+        SendStateMessage(gesture);
+    }
+
     void HeroControlInterface.HandleGesture(Gesture gesture)
     {
         HandleGesture(gesture);

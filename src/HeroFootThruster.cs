@@ -37,7 +37,7 @@ public class HeroFootThruster : MonoBehaviour
             ps.Play(true);
             // Renderers are switched on again here and in Update, so any that are turned off come
             // back on.
-            ps.renderer.enabled = true;
+            ps.GetComponent<Renderer>().enabled = true;
         }
     }
 
@@ -68,9 +68,9 @@ public class HeroFootThruster : MonoBehaviour
 
         foreach (var ps in m_particleSystems)
         {
-            if (!ps.renderer.enabled)
+            if (!ps.GetComponent<Renderer>().enabled)
             {
-                ps.renderer.enabled = true;
+                ps.GetComponent<Renderer>().enabled = true;
             }
         }
     }

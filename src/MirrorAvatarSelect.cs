@@ -52,7 +52,7 @@ public class MirrorAvatarSelect : MonoBehaviour
     {
         // The tap must hit the named mirror collider while the game is not paused and no cutaway
         // is showing.
-        if (!TimingManager.IsPaused && hit && !TreehouseShowTargetObject.IsShowingCutaway && hit.collider.name == "Merged_for_REFLECT_MirrorGlass_MergedCollision_1")
+        if (!TimingManager.IsPaused && hit && !TreehouseShowTargetObject.IsShowingCutaway && hit.GetComponent<Collider>().name == "Merged_for_REFLECT_MirrorGlass_MergedCollision_1")
         {
             int hasUsedMirror = SaveData.GetInt("hasUsedMirror", 0);
             // The first use is saved at once, then a confirm box is shown that opens avatar select

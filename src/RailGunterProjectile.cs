@@ -31,7 +31,7 @@ public class RailGunterProjectile : GunterProjectile
 		if( !m_hasCollided )
 		{
 			if( CameraShake.Get() != null )
-				CameraShake.Get().TriggerShake( 0.4f, worldPoint );
+				CameraShake.Get().TriggerShake( 0.4f, worldPoint, true );
 			base.OnProjectileImpacted( hitCollider, worldPoint, normal );
 		}
 	}

@@ -1,9 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// Marks a property as saved data; by default it is always loaded and valid in any scene.
+/// Marks a property or field as saved data; by default it is always loaded and valid in any scene.
 /// </summary>
-[System.AttributeUsage(System.AttributeTargets.Property)]
+[System.AttributeUsage(System.AttributeTargets.Property | System.AttributeTargets.Field)]
 public class SaveDataField : System.Attribute
 {
 	public SaveDataType eSaveDataType;

@@ -276,7 +276,7 @@ public class ThoughtBubbleTouchControls : Singleton<ThoughtBubbleTouchControls>
 				// the viewport.
 				if ( currentMode == Mode.Docked && uiPos.x <= 0.2f && uiPos.y >= 0.8f )
 				{
-					m_soundEmitter = Singleton<SoundEffectManager>.instance.PlayClip("playcloud", intensity:1.0f, loop:true);
+					m_soundEmitter = Singleton<SoundEffectManager>.instance.PlayClip("playcloud", volume:1.0f, loop:true);
 					SetMode( Mode.Dragging );
 					// dockLerp 0 makes the bubble glide from its last tracked position instead of
 					// jumping.

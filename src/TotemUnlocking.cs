@@ -33,7 +33,7 @@ public class TotemUnlocking : MonoBehaviour {
 				// Assumes the progress item exists for this name; a null result would throw on the
 				// next line.
 				ProgressItem rewardProgress =  GameData.Get().GetProgressItem<ProgressItem>( unlockableObject.m_progressItemName );
-				if ( rewardProgress.progressState == ProgressItem.State.LOCKED ) {
+				if ( rewardProgress.progressState == ProgressItem.ProgressState.Locked ) {
 					continue;
 				}
 			}
@@ -84,7 +84,7 @@ public class TotemUnlocking : MonoBehaviour {
 			if (unlockableObject != null)
 			{									
 				ProgressItem rewardProgress =  GameData.Get().GetProgressItem<ProgressItem>( unlockableObject.m_progressItemName );
-				if ( rewardProgress.progressState == ProgressItem.State.LOCKED ) {
+				if ( rewardProgress.progressState == ProgressItem.ProgressState.Locked ) {
                     // Show locked sparkles once other totems are unlocked
 					if (someUnlocked && totem.m_LockedSparkles)
 					{

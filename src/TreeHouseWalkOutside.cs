@@ -234,7 +234,7 @@ public class TreeHouseWalkOutside : SectionBase
 
 			if (hudActive)
 			{
-				if(ProgressUI.GetNextItemToCraft()!=null && ProgressUI.GetNextItemToCraft().m_BodyLocation == SfAttributes.EquipmentLocations.Head )
+				if(ProgressUI.GetNextItemToCraft()!=null && ProgressUI.GetNextItemToCraft().m_BodyLocation == ProgressItemSuitComponent.BodyLocation.Head )
 				{
 					if(ProgressUI.Instance)
 					{
@@ -281,7 +281,7 @@ public class TreeHouseWalkOutside : SectionBase
 			bool craftableOrnamentNotice = false;
 			foreach( ProgressItemCraftableOrnament ornament in GameData.Get().GetAllProgressItems<ProgressItemCraftableOrnament>() )
 			{
-				if (ornament.progressState != ProgressItem.ProgressState.Unknown)
+				if (ornament.progressState != ProgressItem.ProgressState.Locked)
 				{
 					hasCraftableOrnaments = true;
 					if (ornament.m_promptShown == false)
@@ -291,7 +291,7 @@ public class TreeHouseWalkOutside : SectionBase
 					}
 				}
 				
-				if (ornament.progressState == ProgressItem.ProgressState.Unknown)
+				if (ornament.progressState == ProgressItem.ProgressState.Locked)
 					break;
 			}
 			m_colouringBookObject.SetActive(hasCraftableOrnaments);
@@ -794,7 +794,7 @@ public class TreeHouseWalkOutside : SectionBase
 		foreach(ProgressItemCraftMaterial m in materials)
 		{
 			Starship.Log("Item "+m.name+" has state "+m.progressState);
-			if(m.progressState == ProgressItem.ProgressState.Unknown)
+			if(m.progressState == ProgressItem.ProgressState.Locked)
 			{
 				// buff player playpoints.
 				ProgressItemPlaypoints pp = GameData.Get().GetProgressItem<ProgressItemPlaypoints>("PlayPoints");

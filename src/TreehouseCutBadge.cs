@@ -197,7 +197,7 @@ public class TreehouseCutBadge : SectionBase
         return firstCrafting;
     }
   }
-  private static GameData.SuitUpgrade m_LastSuitItem = GameData.SuitUpgrade.None;
+  private static GameData.SuitUpgrade m_LastSuitItem = GameData.SuitUpgrade.Upgrade_None;
 
   public static GameData.SuitUpgrade LastSuitItem 
   {

@@ -89,11 +89,11 @@ public class TreeHouseWalkInside : SectionBase
 		{
 			var list = GameData.Get().GetAllProgressItems<ProgressItemCraftableOrnament>();
 			bool isDisplay = false;
-			// The colouring book shows only if at least one ornament is not Hidden; an empty list
+			// The colouring book shows only if at least one ornament is not Locked; an empty list
 			// hides it.
 			foreach (var item in list)
 			{
-				if (item.progressState != ProgressItem.ProgressState.Hidden)
+				if (item.progressState != ProgressItem.ProgressState.Locked)
 				{
 					isDisplay = true;
 					break;

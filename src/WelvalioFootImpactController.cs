@@ -43,7 +43,7 @@ public class WelvalioFootImpactController : MonoBehaviour {
 			
 			for (int i = 0; i < m_allParticleSystems.Length; i++)
 			{
-				m_allParticleSystems[i].renderer.enabled = true;
+				m_allParticleSystems[i].GetComponent<Renderer>().enabled = true;
 			}
 
 			// Pinned back to the rest pose so the effect plays where it should, even after physics
@@ -55,7 +55,7 @@ public class WelvalioFootImpactController : MonoBehaviour {
 			
 			if (CameraShake.Get() != null)
 			{
-				CameraShake.Get().TriggerShake( 0.25f, point.point );
+				CameraShake.Get().TriggerShake( 0.25f, point.point, true );
 			}
 			
 			m_timer = 0.25f;				

@@ -31,7 +31,7 @@ public class WelvalioProjectile : TrackingProjectile
 		if( !m_hasCollided )
 		{
 			if( CameraShake.Get() != null )
-				CameraShake.Get().TriggerShake( 0.4f, worldPoint );
+				CameraShake.Get().TriggerShake( 0.4f, worldPoint, true );
 			// call base class to do the actual impact logic
 			base.OnProjectileImpacted( hitCollider, worldPoint, normal );
 		}

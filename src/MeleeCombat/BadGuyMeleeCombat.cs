@@ -91,9 +91,9 @@ namespace MeleeCombat
 	protected override void ProcessAttackImpactAsTarget (MeleeCombatBase attacker, MeleeCombatBase.AttackImpactResult attackResult, CombatAttack attackId, AttackSide side, bool wasHeavy)
     {
 		base.ProcessAttackImpactAsTarget (attacker, attackResult, attackId, side, wasHeavy);
-		// Only a lethal Outdone hit on an enemy not already dead starts a death. m_isDead is set
+		// Only a lethal Success hit on an enemy not already dead starts a death. m_isDead is set
 		// below, so later impacts skip this block.
-		if((attackResult == AttackImpactResult.Outdone) && ( damage <=  0 ) && !m_isDead)
+		if((attackResult == AttackImpactResult.Success) && ( damage <=  0 ) && !m_isDead)
 		{
 			// Any kill other than Finisher1 ragdolls at once. A Finisher1 kill defers the ragdoll
 			// until the finisher animation ends.

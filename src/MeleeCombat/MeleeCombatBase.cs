@@ -584,7 +584,7 @@ public class MeleeCombatBase : MonoBehaviour {
 				
 				if (CameraShake.Get() != null) {
 					bool heavy = m_combatData.GetAttackClass(m_lastAttackId) == AttackClass.Heavy;
-					CameraShake.Get().TriggerShake(heavy ? 0.75f : 0.25f, transform.position);
+					CameraShake.Get().TriggerShake(heavy ? 0.75f : 0.25f, transform.position, true);
 				}
 				
 				if (m_lastAttackTarget) {

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+// Snapshot of an AreaCubeMap taken by BlendAreaEnvMap.CollectCubemapProbes.
+[System.Serializable]
+public struct AreaCubeMapInfo
+{
+	public AreaEnvShape eShape;
+	public Vector3 position;
+	public Vector3 vScale;
+	public Transform transform;
+}

@@ -1,0 +1,8 @@
+public enum CameraFade
+{
+	FadedIn,
+	FadedOut,
+	FadingIn,
+	FadingOut,
+	PartiallyFaded,
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+// Tells the gauntlet whether it can grab (and pull its user to) or carry and throw this object.
+public class CollisionTypes : MonoBehaviour
+{
+	public enum BasicType
+	{
+		Grabbale,
+		Throwable,
+	}
+
+	public BasicType type;
+}

@@ -1,0 +1,4 @@
+public interface HeroControlInterface
+{
+	void HandleGesture(Gesture gesture);
+}

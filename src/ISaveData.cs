@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface ISaveData
+{
+	void SaveSaveData();
+	void LoadSaveData(GameObject go);
+}

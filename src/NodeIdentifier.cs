@@ -1,0 +1,20 @@
+using UnityEngine;
+
+// Names a scene node so code can find it by id.
+public class NodeIdentifier : MonoBehaviour
+{
+	public string m_id;
+
+	// Returns null when no active node has that id.
+	public static NodeIdentifier Find(string id)
+	{
+		foreach (NodeIdentifier node in FindObjectsOfType<NodeIdentifier>())
+		{
+			if (node.m_id == id)
+			{
+				return node;
+			}
+		}
+		return null;
+	}
+}

@@ -1,0 +1,7 @@
+public enum Quality_DeviceGPU
+{
+	Unknown,
+	PowerVR,
+	Mali400,
+	Mali628,
+}

@@ -1,0 +1,5 @@
+public enum SaveDataType
+{
+	AnyScene,
+	SceneSpecific,
+}

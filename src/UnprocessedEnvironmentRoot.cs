@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker for the environment root before PVS preprocessing.
+/// </summary>
+public class UnprocessedEnvironmentRoot : MonoBehaviour
+{
+}

@@ -1,0 +1,30 @@
+// Stand-in for the Unity engine: handheld device calls and the Android Java bridge (held: no device, no Android).
+namespace UnityEngine
+{
+    public enum FullScreenMovieControlMode { Full, Minimal, CancelOnInput, Hidden }
+    public enum AndroidActivityIndicatorStyle { DontShow = -1, Large = 0, InversedLarge = 1, Small = 2, InversedSmall = 3 }
+
+    public static class Handheld
+    {
+        public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode)
+        {
+            Debug.Log("Handheld.PlayFullScreenMovie(" + path + "): no movie player, skipped");
+            return false;
+        }
+        public static void SetActivityIndicatorStyle(AndroidActivityIndicatorStyle style) { }
+        public static void StartActivityIndicator() { }
+        public static void StopActivityIndicator() { }
+    }
+
+    public class AndroidJavaObject
+    {
+        public AndroidJavaObject(string className, params object[] args) { }
+        public T Call<T>(string methodName, params object[] args) { return default; }
+        public T GetStatic<T>(string fieldName) { return default; }
+    }
+
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className) : base(className) { }
+    }
+}

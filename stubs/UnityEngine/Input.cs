@@ -1,0 +1,82 @@
+// Stand-in for the Unity engine: Input, fed by the host (touches, mouse, keys).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public struct Touch
+	{
+		public int fingerId { get; set; }
+		public Vector2 position { get; set; }
+		public Vector2 rawPosition { get; set; }
+		public Vector2 deltaPosition { get; set; }
+		public float deltaTime { get; set; }
+		public int tapCount { get; set; }
+		public TouchPhase phase { get; set; }
+	}
+	public enum KeyCode
+	{
+		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+		Delete = 127, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, Insert = 277, Home = 278, End = 279,
+		F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+		RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306, RightAlt = 307, LeftAlt = 308,
+		Mouse0 = 323, Mouse1, Mouse2, Menu = 319
+	}
+
+	public static class Input
+	{
+		static Touch[] s_touches = new Touch[0];
+		static Vector3 s_mouse, s_pendingMouse;
+		static bool s_button, s_prevButton, s_pendingButton;
+		static readonly HashSet<KeyCode> s_keys = new HashSet<KeyCode>(), s_prevKeys = new HashSet<KeyCode>(), s_pendingKeys = new HashSet<KeyCode>();
+		static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
+
+		public static bool multiTouchEnabled { get; set; } = true;
+		public static bool simulateMouseWithTouches { get; set; } = true;
+		public static bool touchSupported => true;
+		public static Vector3 acceleration => new Vector3(0f, 0f, -1f);
+		public static Touch[] touches => (Touch[])s_touches.Clone();
+		public static int touchCount => s_touches.Length;
+		public static Touch GetTouch(int index) => s_touches[index];
+		public static Vector3 mousePosition => s_mouse;
+		public static bool anyKey => s_button || s_keys.Count > 0;
+		public static bool GetMouseButton(int button) => button == 0 && s_button;
+		public static bool GetMouseButtonDown(int button) => button == 0 && s_button && !s_prevButton;
+		public static bool GetMouseButtonUp(int button) => button == 0 && !s_button && s_prevButton;
+		public static bool GetKey(KeyCode key) => s_keys.Contains(key);
+		public static bool GetKeyDown(KeyCode key) => s_keys.Contains(key) && !s_prevKeys.Contains(key);
+		public static bool GetKeyUp(KeyCode key) => !s_keys.Contains(key) && s_prevKeys.Contains(key);
+		public static bool GetKey(string name) => false;
+		public static bool GetKeyDown(string name) => false;
+		public static bool GetButton(string name) => false;
+		public static bool GetButtonDown(string name) => false;
+		public static bool GetButtonUp(string name) => false;
+		public static float GetAxis(string axisName) => s_axes.TryGetValue(axisName, out var v) ? v : 0f;
+		public static float GetAxisRaw(string axisName) => GetAxis(axisName);
+
+		internal static void SetTouches(Touch[] touches) => s_touches = touches ?? new Touch[0];
+		internal static void SetMouse(Vector3 position, bool button) { s_pendingMouse = position; s_pendingButton = button; }
+		internal static void SetKey(KeyCode key, bool down) { if (down) s_pendingKeys.Add(key); else s_pendingKeys.Remove(key); }
+		internal static void SetAxis(string name, float value) => s_axes[name] = value;
+		internal static void BeginFrame()
+		{
+			s_prevButton = s_button; s_button = s_pendingButton; s_mouse = s_pendingMouse;
+			if (simulateMouseWithTouches && s_touches.Length > 0)
+			{
+				var t = s_touches[0];
+				s_mouse = new Vector3(t.position.x, t.position.y, 0f);
+				s_button = t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled;
+			}
+			s_prevKeys.Clear(); s_prevKeys.UnionWith(s_keys); s_keys.Clear(); s_keys.UnionWith(s_pendingKeys);
+		}
+		internal static void Reset()
+		{
+			s_touches = new Touch[0];
+			s_mouse = s_pendingMouse = Vector3.zero;
+			s_button = s_prevButton = s_pendingButton = false;
+			s_keys.Clear(); s_prevKeys.Clear(); s_pendingKeys.Clear(); s_axes.Clear();
+		}
+	}
+}

@@ -1,0 +1,41 @@
+// Stand-in for the Unity engine: WWW, a real HTTP GET (or POST with data) through System.Net.Http.
+using System;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+	public class WWW : IDisposable
+	{
+		static readonly HttpClient s_client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+		readonly Task m_task;
+		byte[] m_bytes = new byte[0];
+		string m_error;
+
+		public WWW(string url) : this(url, null) { }
+		public WWW(string url, byte[] postData)
+		{
+			this.url = url;
+			m_task = Run(postData);
+		}
+		async Task Run(byte[] postData)
+		{
+			try
+			{
+				using var resp = postData == null ? await s_client.GetAsync(url) : await s_client.PostAsync(url, new ByteArrayContent(postData));
+				m_bytes = await resp.Content.ReadAsByteArrayAsync();
+				if (!resp.IsSuccessStatusCode) m_error = (int)resp.StatusCode + " " + resp.ReasonPhrase;
+			}
+			catch (Exception e) { m_error = e.Message; }
+		}
+
+		public string url { get; }
+		public bool isDone => m_task.IsCompleted;
+		public float progress => isDone ? 1f : 0f;
+		public string error => isDone ? m_error : null;
+		public byte[] bytes => isDone ? m_bytes : new byte[0];
+		public string text => Encoding.UTF8.GetString(bytes);
+		public void Dispose() { }
+	}
+}

@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using UnityEngine;
+
+public class ServicesTests
+{
+	public ServicesTests()
+	{
+		EngineHost.Reset();
+		EngineHost.PersistentDataPath = Directory.CreateTempSubdirectory("services").FullName;
+	}
+
+	[Fact]
+	public void SignInRefusedIsSavedAsDeclinedAndAchievementIsNotReported()
+	{
+		StringWriter log = new StringWriter();
+		TextWriter console = Console.Out;
+		Console.SetOut(log);
+		try
+		{
+			Achievements.m_InitRun = false;
+			Achievements.Initialise();
+			Achievements.ReportAchievement(Achievements.Achieved.Artist, 100.0);
+		}
+		finally { Console.SetOut(console); }
+
+		Assert.False(Achievements.IsAuthenticated);
+		Assert.True(SaveData.GetBool("DeclinedGooglePlayServices", false));
+		Assert.Contains("Achievement Artist not reported", log.ToString());
+	}
+
+	[Fact]
+	public void EventReachesStatsServerWithChecksum()
+	{
+		StatsServer server = new StatsServer();
+		server.Start(8137);
+		try
+		{
+			analyticsSend.SendEvent(analytics_events.session_first);
+			for (int i = 0; i < 300 && server.Events.Count == 0; i++)
+			{
+				EngineHost.RunFrame();
+				System.Threading.Thread.Sleep(10);
+			}
+		}
+		finally { server.Stop(); }
+
+		StatsServer.Event e = Assert.Single(server.Events);
+		Assert.Equal("testapp_Google:session_first", e.Query);
+		string url = "http://127.0.0.1:8137/incing?q=testapp_Google:session_first";
+		Assert.Equal(Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(url))), e.Checksum);
+	}
+
+	[Fact]
+	public void ProgressGraphLoadsInCraftingOrderAndUnlocksFromMaterials()
+	{
+		GameData data = GameData.Get();
+
+		string[] order = data.GetAllProgressItems<ProgressItemSuitComponent>().Select(i => i.name).ToArray();
+		string[] upgrades = Enum.GetNames(typeof(GameData.SuitUpgrade)).Where(n => n != "Upgrade_None" && !n.EndsWith("_Both")).ToArray();
+		Assert.Equal(upgrades, order);
+		Assert.Equal(ProgressItem.ProgressState.Unlocked, data.GetProgressItem<ProgressItemCraftMaterial>("HelmetBase").progressState);
+		Assert.Equal(ProgressItem.ProgressState.Locked, data.GetProgressItem<ProgressItem>("PlayRayBase").progressState);
+
+		data.GetProgressItem<ProgressItem>("HelmetBase").progressState = ProgressItem.ProgressState.Completed;
+		Assert.Equal(ProgressItem.ProgressState.Unlocked, data.GetProgressItem<ProgressItem>("Upgrade_Helmet").progressState);
+		data.AddPlaypoints(100);
+		Assert.Equal(ProgressItem.ProgressState.Unlocked, data.GetProgressItem<ProgressItem>("PlayRayBase").progressState);
+	}
+
+	[Fact]
+	public void BothBootsCompleteThePairAndOpenTheRailTotem()
+	{
+		GameData data = GameData.Get();
+		data.GetProgressItem<ProgressItem>("Upgrade_FlightBoots_Lvl1_RightOnly").progressState = ProgressItem.ProgressState.Completed;
+		Assert.False(GameData.HasSuitUpgrade(GameData.SuitUpgrade.Upgrade_FlightBoots_Lvl1_Both));
+
+		data.GetProgressItem<ProgressItem>("Upgrade_FlightBoots_Lvl1_LeftOnly").progressState = ProgressItem.ProgressState.Completed;
+		Assert.True(GameData.HasSuitUpgrade(GameData.SuitUpgrade.Upgrade_FlightBoots_Lvl1_Both));
+		Assert.Equal(ProgressItem.ProgressState.Unlocked, data.GetProgressItem<ProgressItem>("Unlock_MainRail1").progressState);
+	}
+}
