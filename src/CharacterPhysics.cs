@@ -14,7 +14,6 @@ public class CharacterPhysics : MonoBehaviour
 	public Collider[] m_weaponCollisionColliders;
 
 	private Rigidbody[] m_ragDollRigidbodies;
-	private Collider[] m_ragDollColliders;
 	private Collider[] m_allColliders;
 	private Animator m_animator;
 	private bool m_simplePhysicsEnabled;
@@ -50,17 +49,14 @@ public class CharacterPhysics : MonoBehaviour
 		}
 
 		List<Rigidbody> bodies = new List<Rigidbody>();
-		List<Collider> colliders = new List<Collider>();
 		foreach (Rigidbody body in GetComponentsInChildren<Rigidbody>(true))
 		{
 			if (System.Array.IndexOf(m_simplePhysicsRigidbodies, body) < 0)
 			{
 				bodies.Add(body);
-				colliders.AddRange(body.GetComponents<Collider>());
 			}
 		}
 		m_ragDollRigidbodies = bodies.ToArray();
-		m_ragDollColliders = colliders.ToArray();
 		m_animator = GetComponentInChildren<Animator>();
 	}
 
@@ -77,10 +73,6 @@ public class CharacterPhysics : MonoBehaviour
 			m_animator.enabled = false;
 		}
 
-		foreach (Collider collider in m_ragDollColliders)
-		{
-			collider.enabled = true;
-		}
 		foreach (Rigidbody body in m_ragDollRigidbodies)
 		{
 			body.isKinematic = false;
@@ -94,10 +86,6 @@ public class CharacterPhysics : MonoBehaviour
 		foreach (Rigidbody body in m_ragDollRigidbodies)
 		{
 			body.isKinematic = true;
-		}
-		foreach (Collider collider in m_ragDollColliders)
-		{
-			collider.enabled = false;
 		}
 
 		if (m_animator != null)

@@ -6,8 +6,8 @@ namespace MeleeCombat
 	/// <summary>
 	/// The hero's side of a fist fight. The player's swipes become attacks on the current opponent
 	/// through MeleeCombatData: the screen half the swipe starts on picks the fist, its direction
-	/// the punch and its length light or heavy. A tap throws a light punch, and a blow that would
-	/// leave the opponent no health to spare becomes the finisher.
+	/// the punch and its length light or heavy. A tap throws a light punch, and a swiped blow that
+	/// would take the opponent's last health becomes the finisher.
 	/// </summary>
 	public class HeroMeleeCombat : MeleeCombatBase
 	{
@@ -97,7 +97,7 @@ namespace MeleeCombat
 				{
 					return;
 				}
-				if (m_combatData.CanFinish() && target.damage <= target.GetDamage(this, CombatAttack.Finisher1))
+				if (m_combatData.CanFinish() && target.damage <= target.GetDamage(this, attack))
 				{
 					attack = CombatAttack.Finisher1;
 				}

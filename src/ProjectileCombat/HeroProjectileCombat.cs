@@ -54,6 +54,10 @@ namespace ProjectileCombat
 			hero.allowDash = true;
 			hero.rollIntoCover = true;
 			hero.SetPrefersToFaceDirection(true, m_desiredOrientation * Vector3.forward);
+			if (m_currentNode != null)
+			{
+				MoveToNode(m_currentNode);
+			}
 		}
 
 		public override void EndCombat()
@@ -69,13 +73,11 @@ namespace ProjectileCombat
 			return m_currentNode;
 		}
 
+		// The hero goes to it when combat begins.
 		public void SetStartNavigationNode(NavigationNode node)
 		{
 			ClearNavigationQueue();
-			if (node != null)
-			{
-				MoveToNode(node);
-			}
+			m_currentNode = node;
 		}
 
 		public void ClearNavigationQueue()

@@ -12,38 +12,26 @@ namespace UnityEngine
 		public Transform transform => m_go?.transform;
 		public override string name { get => m_go != null ? m_go.name : base.name; set { if (m_go != null) m_go.name = value; else base.name = value; } }
 		public string tag { get => m_go.tag; set => m_go.tag = value; }
-		public bool CompareTag(string tag) => m_go.CompareTag(tag);
+		public bool CompareTag(string tag) => m_go.tag == tag;
 		public Renderer renderer => m_go.GetComponent<Renderer>();
 		public Collider collider => m_go.GetComponent<Collider>();
 
 		public T GetComponent<T>() => m_go.GetComponent<T>();
 		public Component GetComponent(Type type) => m_go.GetComponent(type);
-		public Component GetComponent(string type) => m_go.GetComponent(type);
 		public T[] GetComponents<T>() => m_go.GetComponents<T>();
-		public Component[] GetComponents(Type type) => m_go.GetComponents(type);
-		public void GetComponents<T>(List<T> results) => m_go.GetComponents(results);
 		public T GetComponentInChildren<T>() => m_go.GetComponentInChildren<T>();
 		public T GetComponentInChildren<T>(bool includeInactive) => m_go.GetComponentInChildren<T>(includeInactive);
-		public Component GetComponentInChildren(Type type) => m_go.GetComponentInChildren(type);
 		public T[] GetComponentsInChildren<T>() => m_go.GetComponentsInChildren<T>();
 		public T[] GetComponentsInChildren<T>(bool includeInactive) => m_go.GetComponentsInChildren<T>(includeInactive);
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_go.GetComponentsInChildren(includeInactive, results);
-		public void GetComponentsInChildren<T>(List<T> results) => m_go.GetComponentsInChildren(false, results);
 		public Component[] GetComponentsInChildren(Type type) => m_go.GetComponentsInChildren(type);
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive) => m_go.GetComponentsInChildren(type, includeInactive);
 		public T GetComponentInParent<T>() => m_go.GetComponentInParent<T>();
-		public Component GetComponentInParent(Type type) => m_go.GetComponentInParent(type);
-		public T[] GetComponentsInParent<T>() => m_go.GetComponentsInParent<T>();
 		public T[] GetComponentsInParent<T>(bool includeInactive) => m_go.GetComponentsInParent<T>(includeInactive);
 
 		public void SendMessage(string methodName) => m_go.SendMessage(methodName);
 		public void SendMessage(string methodName, object value) => m_go.SendMessage(methodName, value);
 		public void SendMessage(string methodName, SendMessageOptions options) => m_go.SendMessage(methodName, options);
 		public void SendMessage(string methodName, object value, SendMessageOptions options) => m_go.SendMessage(methodName, value, options);
-		public void BroadcastMessage(string methodName) => m_go.BroadcastMessage(methodName);
-		public void BroadcastMessage(string methodName, object value) => m_go.BroadcastMessage(methodName, value);
-		public void BroadcastMessage(string methodName, SendMessageOptions options) => m_go.BroadcastMessage(methodName, options);
-		public void BroadcastMessage(string methodName, object value, SendMessageOptions options) => m_go.BroadcastMessage(methodName, value, options);
 		public void SendMessageUpwards(string methodName) => m_go.SendMessageUpwards(methodName);
 		public void SendMessageUpwards(string methodName, object value) => m_go.SendMessageUpwards(methodName, value);
 		public void SendMessageUpwards(string methodName, SendMessageOptions options) => m_go.SendMessageUpwards(methodName, options);
@@ -60,7 +48,6 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		internal bool m_awoken, m_enableCalled, m_started;
-		public bool useGUILayout { get; set; } = true;
 
 		public static void print(object message) => Debug.Log(message);
 
@@ -68,8 +55,6 @@ namespace UnityEngine
 		public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.AddInvoke(this, methodName, time, repeatRate);
 		public void CancelInvoke() => Engine.CancelInvoke(this, null);
 		public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
-		public bool IsInvoking() => Engine.IsInvoking(this, null);
-		public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
 
 		public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine, null);
 		public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
@@ -80,11 +65,7 @@ namespace UnityEngine
 			var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null);
 			return Engine.StartCoroutine(this, routine, methodName);
 		}
-		public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
-		public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(this, c => c.m_routine == routine);
-		public void StopCoroutine(Coroutine routine) => Engine.StopCoroutines(this, c => c == routine);
 		public void StopCoroutine(string methodName) => Engine.StopCoroutines(this, c => c.m_method == methodName);
-		public void StopAllCoroutines() => Engine.StopCoroutines(this, c => true);
 	}
 
 	public class YieldInstruction { }
@@ -112,7 +93,6 @@ namespace UnityEngine
 		internal bool m_additive;
 		public bool isDone { get; internal set; }
 		public float progress { get; internal set; }
-		public int priority { get; set; }
 		public bool allowSceneActivation { get; set; } = true;
 	}
 }

@@ -172,7 +172,6 @@ namespace UnityEngine
 		// ---- invoke
 		internal static void AddInvoke(MonoBehaviour mb, string name, float time, float rate) => s_invokes.Add(new InvokeEntry { mb = mb, name = name, due = Time.time + time, rate = rate });
 		internal static void CancelInvoke(MonoBehaviour mb, string name) => s_invokes.RemoveAll(i => i.mb == mb && (name == null || i.name == name));
-		internal static bool IsInvoking(MonoBehaviour mb, string name) => s_invokes.Any(i => i.mb == mb && (name == null || i.name == name));
 		static void RunInvokes()
 		{
 			foreach (var i in s_invokes.ToArray())
@@ -381,10 +380,25 @@ namespace UnityEngine
 			if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsAbstract || (t.Namespace ?? "").StartsWith("System")) return false;
 			return IsEngine(t) && t.IsValueType || t.IsSerializable;
 		}
+		// As the engine's serializer does for a new component: null serialized arrays, lists, strings and [Serializable] objects become empty ones.
+		internal static void InitSerialized(object o, int depth = 0)
+		{
+			foreach (var f in Fields(o.GetType()))
+			{
+				if (IsEngine(f.DeclaringType) || !Serialized(f) || f.GetValue(o) != null) continue;
+				var t = f.FieldType;
+				object v = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0)
+					: t.IsGenericType ? Activator.CreateInstance(t)
+					: t.IsClass && !typeof(Object).IsAssignableFrom(t) && depth < 7 && t.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(t) : null;
+				if (v == null) continue;
+				if (!t.IsArray && !t.IsGenericType && t != typeof(string)) InitSerialized(v, depth + 1);
+				f.SetValue(o, v);
+			}
+		}
 		static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth = 0)
 		{
 			foreach (var f in Fields(src.GetType()))
-				if (IsEngine(f.DeclaringType) ? !f.IsLiteral : Serialized(f))
+				if (IsEngine(f.DeclaringType) ? !f.IsLiteral && !f.IsNotSerialized : Serialized(f))
 					f.SetValue(dst, CopyValue(f.GetValue(src), map, depth));
 		}
 		static object CopyValue(object v, Dictionary<Object, Object> map, int depth)

@@ -18,7 +18,6 @@ namespace UnityEngine
 		public static void SetTouches(params Touch[] touches) => Input.SetTouches(touches);
 		public static void SetMouse(Vector3 position, bool button0) => Input.SetMouse(position, button0);
 		public static void SetKey(KeyCode key, bool down) => Input.SetKey(key, down);
-		public static void SetAxis(string axisName, float value) => Input.SetAxis(axisName, value);
 		public static void ApplicationPause(bool paused) => Engine.Broadcast("OnApplicationPause", paused, true);
 		public static void ApplicationQuit() { Engine.s_quit = true; Engine.SendQuit(); }
 	}

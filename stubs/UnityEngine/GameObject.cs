@@ -39,7 +39,6 @@ namespace UnityEngine
 			m_activeSelf = value;
 			Engine.RefreshTree(this);
 		}
-		public bool CompareTag(string tag) => this.tag == tag;
 		public Renderer renderer => GetComponent<Renderer>();
 		public Collider collider => GetComponent<Collider>();
 
@@ -57,6 +56,7 @@ namespace UnityEngine
 				m_components[0] = m_transform = t;
 				return t;
 			}
+			Engine.InitSerialized(c);
 			m_components.Add(c);
 			if (c is MonoBehaviour mb) Engine.Refresh(mb);
 			return c;
@@ -65,10 +65,8 @@ namespace UnityEngine
 		IEnumerable<Component> Live => m_components.Where(c => !c.m_destroyed);
 		public T GetComponent<T>() => Live.OfType<T>().FirstOrDefault();
 		public Component GetComponent(Type type) => Live.FirstOrDefault(type.IsInstanceOfType);
-		public Component GetComponent(string type) => Live.FirstOrDefault(c => c.GetType().Name == type || c.GetType().FullName == type);
 		public T[] GetComponents<T>() => Live.OfType<T>().ToArray();
 		public Component[] GetComponents(Type type) => Engine.Typed(Live.Where(type.IsInstanceOfType), type);
-		public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(Live.OfType<T>()); }
 
 		internal IEnumerable<GameObject> Tree(bool includeInactive)
 		{
@@ -83,25 +81,17 @@ namespace UnityEngine
 		}
 		public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 		public T GetComponentInChildren<T>(bool includeInactive) => Tree(includeInactive).SelectMany(g => g.GetComponents<T>()).FirstOrDefault();
-		public Component GetComponentInChildren(Type type) => GetComponentsInChildren(type).FirstOrDefault();
 		public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 		public T[] GetComponentsInChildren<T>(bool includeInactive) => Tree(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
 		public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive) => Engine.Typed(Tree(includeInactive).SelectMany(g => g.GetComponents(type)), type);
 		public T GetComponentInParent<T>() => Ancestry().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).FirstOrDefault();
-		public Component GetComponentInParent(Type type) => Ancestry().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents(type)).FirstOrDefault();
-		public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
 		public T[] GetComponentsInParent<T>(bool includeInactive) => Ancestry().Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).ToArray();
 
 		public void SendMessage(string methodName) => Engine.Send(new[] { this }, methodName, null, false, SendMessageOptions.RequireReceiver);
 		public void SendMessage(string methodName, object value) => Engine.Send(new[] { this }, methodName, value, true, SendMessageOptions.RequireReceiver);
 		public void SendMessage(string methodName, SendMessageOptions options) => Engine.Send(new[] { this }, methodName, null, false, options);
 		public void SendMessage(string methodName, object value, SendMessageOptions options) => Engine.Send(new[] { this }, methodName, value, true, options);
-		public void BroadcastMessage(string methodName) => Engine.Send(Tree(false).ToArray(), methodName, null, false, SendMessageOptions.RequireReceiver);
-		public void BroadcastMessage(string methodName, object value) => Engine.Send(Tree(false).ToArray(), methodName, value, true, SendMessageOptions.RequireReceiver);
-		public void BroadcastMessage(string methodName, SendMessageOptions options) => Engine.Send(Tree(false).ToArray(), methodName, null, false, options);
-		public void BroadcastMessage(string methodName, object value, SendMessageOptions options) => Engine.Send(Tree(false).ToArray(), methodName, value, true, options);
 		public void SendMessageUpwards(string methodName) => Engine.Send(Ancestry().ToArray(), methodName, null, false, SendMessageOptions.RequireReceiver);
 		public void SendMessageUpwards(string methodName, object value) => Engine.Send(Ancestry().ToArray(), methodName, value, true, SendMessageOptions.RequireReceiver);
 		public void SendMessageUpwards(string methodName, SendMessageOptions options) => Engine.Send(Ancestry().ToArray(), methodName, null, false, options);
@@ -121,8 +111,5 @@ namespace UnityEngine
 			}
 			return Engine.SceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 		}
-		public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-		public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-		public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.SceneObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
 	}
 }

@@ -8,7 +8,6 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 rawPosition { get; set; }
 		public Vector2 deltaPosition { get; set; }
 		public float deltaTime { get; set; }
 		public int tapCount { get; set; }
@@ -31,39 +30,25 @@ namespace UnityEngine
 		static Vector3 s_mouse, s_pendingMouse;
 		static bool s_button, s_prevButton, s_pendingButton;
 		static readonly HashSet<KeyCode> s_keys = new HashSet<KeyCode>(), s_prevKeys = new HashSet<KeyCode>(), s_pendingKeys = new HashSet<KeyCode>();
-		static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
 
-		public static bool multiTouchEnabled { get; set; } = true;
-		public static bool simulateMouseWithTouches { get; set; } = true;
-		public static bool touchSupported => true;
-		public static Vector3 acceleration => new Vector3(0f, 0f, -1f);
 		public static Touch[] touches => (Touch[])s_touches.Clone();
 		public static int touchCount => s_touches.Length;
 		public static Touch GetTouch(int index) => s_touches[index];
 		public static Vector3 mousePosition => s_mouse;
-		public static bool anyKey => s_button || s_keys.Count > 0;
 		public static bool GetMouseButton(int button) => button == 0 && s_button;
 		public static bool GetMouseButtonDown(int button) => button == 0 && s_button && !s_prevButton;
 		public static bool GetMouseButtonUp(int button) => button == 0 && !s_button && s_prevButton;
 		public static bool GetKey(KeyCode key) => s_keys.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => s_keys.Contains(key) && !s_prevKeys.Contains(key);
-		public static bool GetKeyUp(KeyCode key) => !s_keys.Contains(key) && s_prevKeys.Contains(key);
-		public static bool GetKey(string name) => false;
-		public static bool GetKeyDown(string name) => false;
-		public static bool GetButton(string name) => false;
-		public static bool GetButtonDown(string name) => false;
-		public static bool GetButtonUp(string name) => false;
-		public static float GetAxis(string axisName) => s_axes.TryGetValue(axisName, out var v) ? v : 0f;
-		public static float GetAxisRaw(string axisName) => GetAxis(axisName);
+		public static float GetAxis(string axisName) => 0f;
 
 		internal static void SetTouches(Touch[] touches) => s_touches = touches ?? new Touch[0];
 		internal static void SetMouse(Vector3 position, bool button) { s_pendingMouse = position; s_pendingButton = button; }
 		internal static void SetKey(KeyCode key, bool down) { if (down) s_pendingKeys.Add(key); else s_pendingKeys.Remove(key); }
-		internal static void SetAxis(string name, float value) => s_axes[name] = value;
 		internal static void BeginFrame()
 		{
 			s_prevButton = s_button; s_button = s_pendingButton; s_mouse = s_pendingMouse;
-			if (simulateMouseWithTouches && s_touches.Length > 0)
+			if (s_touches.Length > 0)
 			{
 				var t = s_touches[0];
 				s_mouse = new Vector3(t.position.x, t.position.y, 0f);
@@ -76,7 +61,7 @@ namespace UnityEngine
 			s_touches = new Touch[0];
 			s_mouse = s_pendingMouse = Vector3.zero;
 			s_button = s_prevButton = s_pendingButton = false;
-			s_keys.Clear(); s_prevKeys.Clear(); s_pendingKeys.Clear(); s_axes.Clear();
+			s_keys.Clear(); s_prevKeys.Clear(); s_pendingKeys.Clear();
 		}
 	}
 }

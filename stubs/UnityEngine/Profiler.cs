@@ -5,14 +5,11 @@ namespace UnityEngine
 {
 	public static class Profiler
 	{
-		public static bool enabled { get; set; }
 		public static uint usedHeapSize => (uint)GC.GetTotalMemory(false);
 		public static int GetRuntimeMemorySize(Object o) => 0;
 		public static uint GetTotalAllocatedMemory() => (uint)GC.GetTotalMemory(false);
 		public static uint GetTotalReservedMemory() => (uint)GC.GetGCMemoryInfo().HeapSizeBytes;
 		public static uint GetMonoUsedSize() => (uint)GC.GetTotalMemory(false);
 		public static uint GetMonoHeapSize() => (uint)GC.GetGCMemoryInfo().HeapSizeBytes;
-		public static void BeginSample(string name) { }
-		public static void EndSample() { }
 	}
 }

@@ -5,11 +5,10 @@ namespace UnityEngine
 	{
 		static uint x, y, z, w;
 		static Random() { InitState(0); }
-		public static void InitState(int seed)
+		internal static void InitState(int seed)
 		{
 			x = (uint)seed; y = x * 1812433253u + 1u; z = y * 1812433253u + 1u; w = z * 1812433253u + 1u;
 		}
-		public static int seed { set => InitState(value); }
 		static uint Next()
 		{
 			uint t = x ^ (x << 11);
@@ -45,6 +44,5 @@ namespace UnityEngine
 				return new Quaternion(s1 * Mathf.Sin(a), s1 * Mathf.Cos(a), s2 * Mathf.Sin(b), s2 * Mathf.Cos(b));
 			}
 		}
-		public static Quaternion rotation => rotationUniform;
 	}
 }

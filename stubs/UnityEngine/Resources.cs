@@ -27,7 +27,6 @@ namespace UnityEngine
 		internal static void ClearCache() => s_cache.Clear();
 
 		public static Object Load(string path) => Load(path, typeof(Object));
-		public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			var type = systemTypeInstance;
@@ -52,7 +51,6 @@ namespace UnityEngine
 		}
 
 		public static AsyncOperation UnloadUnusedAssets() { GC.Collect(); return new AsyncOperation { isDone = true, progress = 1f }; }
-		public static void UnloadAsset(Object assetToUnload) { }
 		public static Object[] FindObjectsOfTypeAll(Type type) => Engine.Typed(Engine.AllObjects().Where(type.IsInstanceOfType), type);
 		public static T[] FindObjectsOfTypeAll<T>() where T : Object => Engine.AllObjects().OfType<T>().ToArray();
 

@@ -7,12 +7,8 @@ namespace UnityEngine
 		internal static float s_levelLoadTime;
 		public static float timeScale { get; set; } = 1f;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float maximumDeltaTime { get; set; } = 0.3333333f;
-		public static int captureFramerate { get; set; }
 		public static float time => s_time;
-		public static float fixedTime => s_time;
 		public static float deltaTime => EngineHost.FrameStep * timeScale;
-		public static float smoothDeltaTime => deltaTime;
 		public static float unscaledTime => s_unscaled;
 		public static float unscaledDeltaTime => EngineHost.FrameStep;
 		public static float realtimeSinceStartup => s_unscaled;

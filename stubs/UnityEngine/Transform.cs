@@ -26,7 +26,6 @@ namespace UnityEngine
 		public Quaternion localRotation { get => m_rot; set => m_rot = value; }
 		public Vector3 localScale { get => m_scale; set => m_scale = value; }
 		public Vector3 localEulerAngles { get => m_rot.eulerAngles; set => m_rot = Quaternion.Euler(value); }
-		public bool hasChanged { get; set; }
 
 		public Vector3 position
 		{
@@ -43,7 +42,7 @@ namespace UnityEngine
 
 		public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
 		public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
-		public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
+		public Vector3 up => rotation * Vector3.up;
 
 		public Matrix4x4 localToWorldMatrix => m_parent == null ? Matrix4x4.TRS(m_pos, m_rot, m_scale) : m_parent.localToWorldMatrix * Matrix4x4.TRS(m_pos, m_rot, m_scale);
 		public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
@@ -53,26 +52,17 @@ namespace UnityEngine
 			var v = m_pos + m_rot * Vector3.Scale(m_scale, p);
 			return m_parent == null ? v : m_parent.TransformPoint(v);
 		}
-		public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			if (m_parent != null) p = m_parent.InverseTransformPoint(p);
 			return Div(Quaternion.Inverse(m_rot) * (p - m_pos), m_scale);
 		}
-		public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
 		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-		public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
 		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-		public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
 		public Vector3 TransformVector(Vector3 v)
 		{
 			v = m_rot * Vector3.Scale(m_scale, v);
 			return m_parent == null ? v : m_parent.TransformVector(v);
-		}
-		public Vector3 InverseTransformVector(Vector3 v)
-		{
-			if (m_parent != null) v = m_parent.InverseTransformVector(v);
-			return Div(Quaternion.Inverse(m_rot) * v, m_scale);
 		}
 		static Vector3 Div(Vector3 a, Vector3 s) => new Vector3(s.x == 0 ? 0 : a.x / s.x, s.y == 0 ? 0 : a.y / s.y, s.z == 0 ? 0 : a.z / s.z);
 
@@ -111,23 +101,7 @@ namespace UnityEngine
 		public Transform FindChild(string name) => Find(name);
 		public void DetachChildren() { foreach (var c in m_children.ToArray()) c.SetParent(null, true); }
 		public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.m_parent) if (t == p) return true; return false; }
-		List<Transform> Siblings => m_parent != null ? m_parent.m_children : null;
-		public int GetSiblingIndex() => Siblings?.IndexOf(this) ?? Engine.Roots().IndexOf(m_go);
-		public void SetSiblingIndex(int index)
-		{
-			var s = Siblings;
-			if (s == null) return;
-			s.Remove(this);
-			s.Insert(Mathf.Clamp(index, 0, s.Count), this);
-		}
-		public void SetAsFirstSibling() => SetSiblingIndex(0);
-		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
-		public void Translate(Vector3 translation) => Translate(translation, Space.Self);
-		public void Translate(Vector3 translation, Space relativeTo) => position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-		public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z), Space.Self);
-		public void Translate(float x, float y, float z, Space relativeTo) => Translate(new Vector3(x, y, z), relativeTo);
-		public void Translate(Vector3 translation, Transform relativeTo) => position += relativeTo != null ? relativeTo.TransformDirection(translation) : translation;
 		public void Rotate(Vector3 eulerAngles) => Rotate(eulerAngles, Space.Self);
 		public void Rotate(Vector3 eulerAngles, Space relativeTo) => Apply(Quaternion.Euler(eulerAngles), relativeTo);
 		public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z), Space.Self);

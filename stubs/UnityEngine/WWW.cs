@@ -6,24 +6,23 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-	public class WWW : IDisposable
+	public class WWW
 	{
 		static readonly HttpClient s_client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 		readonly Task m_task;
 		byte[] m_bytes = new byte[0];
 		string m_error;
 
-		public WWW(string url) : this(url, null) { }
-		public WWW(string url, byte[] postData)
+		public WWW(string url)
 		{
 			this.url = url;
-			m_task = Run(postData);
+			m_task = Run();
 		}
-		async Task Run(byte[] postData)
+		async Task Run()
 		{
 			try
 			{
-				using var resp = postData == null ? await s_client.GetAsync(url) : await s_client.PostAsync(url, new ByteArrayContent(postData));
+				using var resp = await s_client.GetAsync(url);
 				m_bytes = await resp.Content.ReadAsByteArrayAsync();
 				if (!resp.IsSuccessStatusCode) m_error = (int)resp.StatusCode + " " + resp.ReasonPhrase;
 			}
@@ -32,10 +31,8 @@ namespace UnityEngine
 
 		public string url { get; }
 		public bool isDone => m_task.IsCompleted;
-		public float progress => isDone ? 1f : 0f;
 		public string error => isDone ? m_error : null;
 		public byte[] bytes => isDone ? m_bytes : new byte[0];
 		public string text => Encoding.UTF8.GetString(bytes);
-		public void Dispose() { }
 	}
 }

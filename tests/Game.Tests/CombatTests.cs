@@ -37,6 +37,7 @@ public class CombatTests
 	public void ShieldAfterAHitStopsNearbyProjectilesUntilItRunsOut()
 	{
 		HeroShield shield = new GameObject("Hero").AddComponent<HeroShield>();
+		shield.m_shieldObject = new GameObject("Bubble");
 		Transform near = new GameObject("Missile").transform;
 		near.position = new Vector3(0f, 1f, 0f);
 		EngineHost.RunFrame();
