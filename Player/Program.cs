@@ -33,16 +33,26 @@ public static class Program
 		EngineHost.PersistentDataPath = data;
 		Scenes.Register();
 		Application.LoadLevel(0);
+		string scene = null, section = null;
 		for (int frame = 0; frame < frames && !EngineHost.QuitRequested; frame++)
 		{
 			List<Touch> touches;
 			EngineHost.SetTouches(input.TryGetValue(frame, out touches) ? touches.ToArray() : new Touch[0]);
 			EngineHost.RunFrame();
+			if (Application.loadedLevelName != scene)
+				Console.WriteLine("[frame " + frame + "] scene " + (scene = Application.loadedLevelName));
+			if (Section() != section)
+				Console.WriteLine("[frame " + frame + "] section " + (section = Section()));
 		}
-		LevelBase level = Object.FindObjectOfType<LevelBase>();
 		Console.WriteLine("Scene: " + Application.loadedLevelName);
-		Console.WriteLine("Section: " + (level != null && level.currentSection != null ? level.currentSection.GetType().Name + " (" + level.currentSection.name + ")" : "none"));
+		Console.WriteLine("Section: " + (Section() ?? "none"));
 		return 0;
+	}
+
+	static string Section()
+	{
+		LevelBase level = Object.FindObjectOfType<LevelBase>();
+		return level != null && level.currentSection != null ? level.currentSection.name : null;
 	}
 
 	/// <summary>FRAME:X,Y:X,Y[:FRAMES] — a finger down at the first point on FRAME, moved evenly to the second and lifted.</summary>

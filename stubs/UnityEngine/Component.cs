@@ -13,8 +13,6 @@ namespace UnityEngine
 		public override string name { get => m_go != null ? m_go.name : base.name; set { if (m_go != null) m_go.name = value; else base.name = value; } }
 		public string tag { get => m_go.tag; set => m_go.tag = value; }
 		public bool CompareTag(string tag) => m_go.tag == tag;
-		public Renderer renderer => m_go.GetComponent<Renderer>();
-		public Collider collider => m_go.GetComponent<Collider>();
 
 		public T GetComponent<T>() => m_go.GetComponent<T>();
 		public Component GetComponent(Type type) => m_go.GetComponent(type);

@@ -39,8 +39,6 @@ namespace UnityEngine
 			m_activeSelf = value;
 			Engine.RefreshTree(this);
 		}
-		public Renderer renderer => GetComponent<Renderer>();
-		public Collider collider => GetComponent<Collider>();
 
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 		public Component AddComponent(Type type)

@@ -82,4 +82,20 @@ public class ServicesTests
 		Assert.True(GameData.HasSuitUpgrade(GameData.SuitUpgrade.Upgrade_FlightBoots_Lvl1_Both));
 		Assert.Equal(ProgressItem.ProgressState.Unlocked, data.GetProgressItem<ProgressItem>("Unlock_MainRail1").progressState);
 	}
+
+	[Fact]
+	public void RefusedObbFetchShowsTheErrorDialog()
+	{
+		GameObject cam = new GameObject("Main Camera", typeof(Camera), typeof(GooglePlayStore));
+		cam.tag = "MainCamera";
+		GooglePlayStore store = cam.GetComponent<GooglePlayStore>();
+		store.m_downloadDialog = new GameObject("Download", typeof(DialogHandler));
+		store.m_errorDialog = new GameObject("Error");
+		store.m_errorDialog.SetActive(false);
+
+		store.m_downloadDialog.GetComponent<DialogHandler>().FetchOBB();
+
+		Assert.False(store.m_downloadDialog.activeSelf);
+		Assert.True(store.m_errorDialog.activeSelf);
+	}
 }
