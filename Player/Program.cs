@@ -10,13 +10,14 @@ using Object = UnityEngine.Object;
 
 public static class Program
 {
-	const string Usage = "usage: Player [--frames N] [--data DIR] [--tap FRAME:X,Y] [--drag FRAME:X,Y:X,Y[:FRAMES]]";
+	const string Usage = "usage: Player [--frames N] [--data DIR] [--tap FRAME:X,Y] [--drag FRAME:X,Y:X,Y[:FRAMES]] [--click FRAME:BUTTONID]";
 
 	public static int Main(string[] args)
 	{
 		int frames = 300;
 		string data = Path.Combine(Environment.CurrentDirectory, "PlayerData");
 		var input = new Dictionary<int, List<Touch>>();
+		var clicks = new Dictionary<int, string>();
 		for (int i = 0; i < args.Length; i++)
 		{
 			string a = args[i];
@@ -26,6 +27,7 @@ public static class Program
 			else if (a == "--data") data = v;
 			else if (a == "--tap") AddDrag(input, v + ":" + v.Substring(v.IndexOf(':') + 1) + ":1");
 			else if (a == "--drag") AddDrag(input, v);
+			else if (a == "--click") clicks[int.Parse(v.Split(':')[0])] = v.Split(':')[1];
 			else { Console.Error.WriteLine(Usage); return 2; }
 		}
 
@@ -39,14 +41,31 @@ public static class Program
 			List<Touch> touches;
 			EngineHost.SetTouches(input.TryGetValue(frame, out touches) ? touches.ToArray() : new Touch[0]);
 			EngineHost.RunFrame();
+			string id;
+			if (clicks.TryGetValue(frame, out id))
+				Click(id);
 			if (Application.loadedLevelName != scene)
 				Console.WriteLine("[frame " + frame + "] scene " + (scene = Application.loadedLevelName));
 			if (Section() != section)
-				Console.WriteLine("[frame " + frame + "] section " + (section = Section()));
+				Console.WriteLine("[frame " + frame + "] section " + ((section = Section()) ?? "none"));
 		}
+		EngineHost.ApplicationQuit();
 		Console.WriteLine("Scene: " + Application.loadedLevelName);
 		Console.WriteLine("Section: " + (Section() ?? "none"));
 		return 0;
+	}
+
+	/// <summary>What the UI event system does for a click on an active button: its forwarder's ButtonClick.</summary>
+	static void Click(string id)
+	{
+		foreach (UIButtonForwarder button in Object.FindObjectsOfType<UIButtonForwarder>())
+			if (button.ButtonID == id && button.gameObject.activeInHierarchy)
+			{
+				Console.WriteLine("click " + id);
+				button.ButtonClick();
+				return;
+			}
+		Console.WriteLine("click " + id + ": no active button");
 	}
 
 	static string Section()

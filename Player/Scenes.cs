@@ -1,6 +1,5 @@
 // The game's scenes in build order, each with the root objects it holds at its start: only those
 // whose components the game does not create itself, with fields set only where the code reads them.
-using System;
 using UnityEngine;
 
 public static class Scenes
@@ -10,11 +9,40 @@ public static class Scenes
 		EngineHost.RegisterScene("Boot", Boot);
 		EngineHost.RegisterScene("Intro", () => New<IntroSplashAndVideo>("IntroSplashAndVideo"));
 		EngineHost.RegisterScene("Treehouse", Treehouse);
-		EngineHost.RegisterScene("InterstitialLoader", () => New<InterstitialSceneLoader>("InterstitialLoader"));
-		EngineHost.RegisterScene("Arena_Crash_Site", () => GameWide());
-		EngineHost.RegisterScene("MainRail1", () => GameWide());
-		EngineHost.RegisterScene("MainRail1LowMem", () => GameWide());
-		EngineHost.RegisterScene("BossRail1", () => GameWide());
+		EngineHost.RegisterScene("InterstitialLoader", Interstitial);
+		EngineHost.RegisterScene("Arena_Crash_Site", Arena);
+		EngineHost.RegisterScene("MainRail1", Rail);
+		EngineHost.RegisterScene("MainRail1LowMem", Rail);
+		EngineHost.RegisterScene("BossRail1", Boss);
+	}
+
+	static void Interstitial()
+	{
+		New<LevelLoad>("LevelLoad");
+		New<InterstitialSceneLoader>("InterstitialLoader");
+	}
+
+	static void Arena()
+	{
+		TheGame game = GameWide();
+		Cutscene<ArenaIntroSection>(Level<LevelBase>(game), "ArenaIntroSection", 10f);
+	}
+
+	static void Rail()
+	{
+		TheGame game = GameWide();
+		RailSceneBase rail = Section<RailSceneBase>(Level<LevelBase>(game), "RailSceneBase");
+		SplineFollower follower = rail.m_splineFollower = New<SplineFollower>("SplineFollower", game.transform);
+		follower.m_targetTransform = Child("Target", follower.transform);
+		follower.m_lookaheadTransform = Child("Lookahead", follower.transform);
+		follower.m_spline = Path("MainRail", game.transform, Vector3.zero, new Vector3(0, 10, 100), new Vector3(100, 20, 200));
+	}
+
+	static void Boss()
+	{
+		TheGame game = GameWide();
+		New<BadGuyPool>("BadGuyPool", game.transform);
+		Cutscene<BossRail1IntroCutscene>(Level<BossRailLevel>(game), "BossRail1IntroCutscene", 10f);
 	}
 
 	static void Boot()
@@ -57,6 +85,7 @@ public static class Scenes
 		hero.Hero.AddComponent<AnimState>();
 		hero.Hero.AddComponent<CharacterHealth>();
 		hero.Hero.AddComponent<CharacterPhysics>();
+		hero.Hero.AddComponent<VelocityTracker>();
 		return hero;
 	}
 
@@ -66,47 +95,88 @@ public static class Scenes
 		Transform root = game.transform;
 		root.gameObject.AddComponent<SuitCustomizer>();
 		Transform cameras = Singleton<CameraManager>.Instance.transform;
-		TreehouseLevel level = New<TreehouseLevel>("TreehouseLevel", root);
-		game.level = level;
+		TreehouseLevel level = Level<TreehouseLevel>(game);
 		InfoBox info = New<InfoBox>("InfoBox", root);
 		info.m_InfoBox = New<Animator>("Box", info.transform).gameObject;
 		info.m_Text = New<UnityEngine.UI.Text>("Text", info.m_InfoBox.transform);
 		AvatarDefinition avatars = New<AvatarDefinition>("AvatarDefinition", root);
 		avatars.m_avatarSets = new[] { new AvatarDefinition.AvatarSet(), new AvatarDefinition.AvatarSet { m_gender = AvatarDefinition.Gender.Female } };
 
-		ThoughtBubbleTouchControls bubble = New<ThoughtBubbleTouchControls>("thoughtBubble", root);
-		TestMovePortal portal = New<TestMovePortal>("Portal", bubble.transform);
-		portal.gameObject.AddComponent<MeshRenderer>();
-		portal.cameraToAlignTo = New<Camera>("FantasyCamera", bubble.transform);
+		ThoughtBubbleTouchControls bubble = Bubble("thoughtBubble", root);
 
-		TreeHouseStart start = New<TreeHouseStart>("TreeHouseStart", level.transform);
-		level.initialSection = start;
+		TreeHouseStart start = Section<TreeHouseStart>(level, "TreeHouseStart");
 
-		TreeHouseCameraOrbitScene orbit = New<TreeHouseCameraOrbitScene>("TreeHouseCameraOrbitScene", level.transform);
+		TreeHouseCameraOrbitScene orbit = Section<TreeHouseCameraOrbitScene>(level, "TreeHouseCameraOrbitScene");
 		start.sectionOnFirstRun = orbit;
 		orbit.thoughtBubbleToDeactivate = bubble.gameObject;
 		TreeHouseCam orbitCam = New<TreeHouseCam>("TreeHouseCam", cameras);
 		orbit.sectionCamera = orbitCam;
 		orbitCam.cameraSplines = new[] { new TreehouseCamera {
 			spline = Path("OrbitSpline", root, new Vector3(20, 8, 0), new Vector3(0, 8, 20), new Vector3(-20, 8, 0), new Vector3(0, 8, -20), new Vector3(20, 8, 0)),
-			target = new GameObject("Treehouse").transform } };
+			target = Child("Treehouse", root) } };
 
-		AvatarSelect avatar = New<AvatarSelect>("AvatarSelect", level.transform);
+		AvatarSelect avatar = Section<AvatarSelect>(level, "AvatarSelect");
 		orbit.nextSection = avatar;
 		avatar.sectionCamera = New<AvatarCam>("AvatarCam", cameras);
 		for (int i = 0; i < avatars.m_avatarSets.Length; i++)
 			New<AvatarLocator>("AvatarLocator" + i, avatar.transform).transform.position = new Vector3(i, 0, 0);
 		avatar.m_avatarTemplate = New<Animator>("AvatarTemplate", avatar.transform).gameObject;
-		avatar.m_AvatarSelectScreen = New<UIButtonForwarder>("AvatarSelectScreen", root).gameObject;
+		avatar.m_AvatarSelectScreen = Child("AvatarSelectScreen", root).gameObject;
+		foreach (string id in new[] { "Left", "Tick", "Right" })
+			New<UIButtonForwarder>(id, avatar.m_AvatarSelectScreen.transform).ButtonID = id;
 
-		StartGameCutsceneSection cutscene = New<StartGameCutsceneSection>("StartGameCutsceneSection", level.transform);
+		StartGameCutsceneSection cutscene = Cutscene<StartGameCutsceneSection>(level, "StartGameCutsceneSection", 12f);
 		avatar.nextSection = cutscene;
-		cutscene.m_anim = New<Animator>("IntroCutsceneRig", root);
+		// The intro's own play cloud stays active: the walk-outside camera reads ThoughtBubbleTouchControls.Instance
+		// while the first run's bubble is hidden.
+		cutscene.m_thoughtBubble = Bubble("PlayCloud", root);
 
-		TreeHouseWalkOutside outside = New<TreeHouseWalkOutside>("TreeHouseWalkOutside", level.transform);
+		TreeHouseWalkOutside outside = Section<TreeHouseWalkOutside>(level, "TreeHouseWalkOutside");
 		cutscene.nextSection = outside;
 		outside.thoughtBubble = bubble;
+		outside.teleportStartTransform = Child("HeroStart", outside.transform);
 		outside.m_totemUnlocker = New<TotemUnlocking>("Totems", root);
+		outside.sectionCamera = New<ElasticFixedCam>("ElasticFixedCam", cameras);
+		outside.sectionCamera.transform.position = new Vector3(0, 4, -10);
+		outside.m_colouringBookObject = Child("ColouringBook", root).gameObject;
+		New<ObjectPicker>("ObjectPicker", root);
+		CraftMaterialSpawnManager spawner = New<CraftMaterialSpawnManager>("CraftMaterialSpawnManager", root);
+		Child("Default", Child("SpawnPoints", spawner.transform));
+	}
+
+	static T Level<T>(TheGame game) where T : LevelBase
+	{
+		T level = New<T>(typeof(T).Name, game.transform);
+		game.level = level;
+		return level;
+	}
+
+	/// <summary>A section under the level; the first one made is the level's initial section.</summary>
+	static T Section<T>(LevelBase level, string name) where T : SectionBase
+	{
+		T section = New<T>(name, level.transform);
+		if (level.initialSection == null)
+			level.initialSection = section;
+		return section;
+	}
+
+	/// <summary>An animated section: its Animator sits on a rig beside the level, with a clip of the given length.</summary>
+	static T Cutscene<T>(LevelBase level, string name, float clipLength) where T : SectionAnimationBase
+	{
+		T section = Section<T>(level, name);
+		section.m_anim = New<Animator>(name + "Rig", level.transform.parent);
+		section.m_anim.gameObject.AddComponent<ClipEnd>().length = clipLength;
+		return section;
+	}
+
+	static ThoughtBubbleTouchControls Bubble(string name, Transform parent)
+	{
+		ThoughtBubbleTouchControls bubble = New<ThoughtBubbleTouchControls>(name, parent);
+		TestMovePortal portal = New<TestMovePortal>("Portal", bubble.transform);
+		portal.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+		portal.cameraToAlignTo = New<Camera>("FantasyCamera", bubble.transform);
+		bubble.thoughtHeadTransform = Singleton<TheGame>.Instance.hero.Hero.transform;
+		return bubble;
 	}
 
 	static Spline Path(string name, Transform parent, params Vector3[] points)
@@ -119,13 +189,32 @@ public static class Scenes
 
 	static T New<T>(string name, Transform parent = null) where T : Component
 	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent;
-		return go.AddComponent<T>();
+		return Child(name, parent).gameObject.AddComponent<T>();
 	}
 
-	static T Section<T>(LevelBase level, string name) where T : SectionBase
+	static Transform Child(string name, Transform parent)
 	{
-		return New<T>(name, level.transform);
+		Transform t = new GameObject(name).transform;
+		t.parent = parent;
+		return t;
+	}
+}
+
+/// <summary>Stands in for a cutscene clip's last animation event: once its Animator has played for
+/// the clip's length, the engine sends the clip's end event to the Animator's object.</summary>
+public class ClipEnd : MonoBehaviour
+{
+	public float length;
+	public string ev = "end_section";
+	float played;
+
+	void OnEnable() { played = 0f; }
+
+	void Update()
+	{
+		Animator anim = GetComponent<Animator>();
+		if (!anim.enabled || played > length || (played += Time.deltaTime * anim.speed) <= length)
+			return;
+		SendMessage("OnAnimationEvent", ev, SendMessageOptions.DontRequireReceiver);
 	}
 }

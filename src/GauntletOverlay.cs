@@ -83,7 +83,7 @@ public class GauntletOverlay : MonoBehaviour
 
 	void Start()
 	{
-		// Starts inactive; Update only runs once something activates the object.
+		// Starts inactive; Show activates it so Update runs.
 		gameObject.SetActive(false);
 		
 		if (m_mesh)
@@ -348,6 +348,7 @@ public class GauntletOverlay : MonoBehaviour
 	
 	private void Show()
 	{
+		gameObject.SetActive(true);
 		// Stops all audio listened to; Hide undoes this.
 		AudioListener.pause = true;
 

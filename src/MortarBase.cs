@@ -186,8 +186,8 @@ public class MortarBase : ProjectileBase
 		
 		EnableTrail();
 		
-		// Hide the catch sprite after we throw
-		ReleaseFromAttachment( showCatchSprite );
+		// Hide the catch sprite after we throw (the base one: MortarProjectile's override throws again)
+		base.ReleaseFromAttachment( showCatchSprite );
 	}
 
 	public void ThrowMortar( Vector3 direction, float speed, Collider[] ignoreColliders, bool showCatchSprite = true /*default */ )

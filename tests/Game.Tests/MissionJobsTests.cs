@@ -1,0 +1,420 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class MissionJobsTests
+{
+	readonly List<string> m_errors = new List<string>();
+
+	public MissionJobsTests()
+	{
+		EngineHost.Reset();
+		EngineHost.PersistentDataPath = Directory.CreateTempSubdirectory("missions").FullName;
+		Application.RegisterLogCallback((text, stack, type) => { if (type != LogType.Log) m_errors.Add(text); });
+	}
+
+	[Fact]
+	public void ArenaWaveClearedSavesNextPhaseAndShowsBanners()
+	{
+		ArenaCombat arena = null;
+		BadGuy template = null;
+		Mission("Arena_Crash_Site", game =>
+		{
+			arena = Section<ArenaCombat>(game, "Arena");
+			arena.m_PhaseUnlock = 1;
+			arena.m_exitOnAllDead = true;
+			New<NavigationNode>("Node", arena.transform);
+			BadGuyPath path = New<BadGuyPath>("Path", arena.transform);
+			path.m_nodes.Add(new BadGuyNode { m_spline = Spline(arena.transform, Vector3.zero, Vector3.forward * 5f), m_pathAction = new List<PathAction>(), m_attackSplines = new List<Spline>(), m_exitNodes = new List<BadGuyNode>() });
+			arena.m_firstWave = New<AttackWave>("Wave", arena.transform);
+			arena.m_firstWave.m_initialDelay = 0f;
+			template = Grunt();
+			arena.m_firstWave.m_badGuyPrefabs = new[] { template };
+		});
+		EngineHost.RunFrames(30);
+
+		BadGuy grunt = arena.m_firstWave.GetComponentInChildren<BadGuy>();
+		Assert.True(grunt.gameObject.activeSelf);
+		Assert.Contains(analytics_events.start_zone_2_2, Events());
+		Shoot(grunt, 200f);
+		EngineHost.RunFrames(120);
+
+		Assert.False(arena.gameObject.activeSelf);
+		Assert.Equal(1, SaveData.GetInt("ArenaCrashSite_Phase2"));
+		Assert.Equal("02", HUDSettings.Instance.m_LevelStartEnd.m_Text[5].text);
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void CaughtEnemyMortarIsAimedByADownwardDragAndThrownBack()
+	{
+		GameData.Get().GetProgressItem<ProgressItem>("Upgrade_SecondaryFire_Lvl1").progressState = ProgressItem.ProgressState.Completed;
+		BadGuy grunt = null;
+		Mission("Arena_Crash_Site", game =>
+		{
+			ArenaCombat arena = Section<ArenaCombat>(game, "Arena");
+			New<NavigationNode>("Node", arena.transform);
+			grunt = Grunt();
+			grunt.transform.parent = arena.transform;
+			ProjectileCombat.BadGuyProjectileCombat thrower = grunt.gameObject.AddComponent<ProjectileCombat.BadGuyProjectileCombat>();
+			thrower.m_missileType = ProjectileType.PlayerMortarLvl1;
+			thrower.m_rightProjectileHoldTransform = New<Transform>("Hand", grunt.transform);
+			thrower.m_rightProjectileHoldTransform.position = new Vector3(0f, 1f, 1.2f);
+			MortarPool();
+			UI<UIUnityEventForwarder>("MortarDetonator");
+			New<CharacterIntroductions>("Intros");
+		});
+		ProjectileCombat.HeroProjectileCombat hero = TheGame.Instance.hero.GetHeroProjectileCombatController();
+		EngineHost.RunFrames(5);
+
+		grunt.ThrowMissile();
+		grunt.gameObject.SendMessage("OnAnimationEvent", "ReleaseProjectile");
+		EngineHost.RunFrame();
+		MortarBase mortar = Assert.IsAssignableFrom<MortarBase>(ProjectileManager.ActiveInstance.GetActiveProjectilesOfType(ProjectileType.PlayerMortarLvl1)[0]);
+		UIUnityEventForwarder catchSprite = Array.Find(UnityEngine.Object.FindObjectsOfType<UIUnityEventForwarder>(), f => f.m_receiver == mortar.gameObject);
+		Assert.True(catchSprite.gameObject.activeSelf);
+		catchSprite.OnClick();
+		EngineHost.RunFrame();
+		Assert.Same(mortar, hero.m_mortarAim.heldMortar);
+
+		Drag(new Vector2(500f, 600f), new Vector2(500f, 500f), new Vector2(500f, 300f));
+		TheGame.Instance.hero.gameObject.SendMessage("OnAnimationEvent", "ReleaseProjectile");
+
+		Assert.Null(hero.m_mortarAim.heldMortar);
+		Assert.False(mortar.IsAttached());
+		Assert.False(SaveData.GetBool("FirstMortarUse", true));
+		Assert.Contains(analytics_events.mortar_used, Events());
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void GemsNearTheHeroBecomePlayPointsAndHealthOrbsHeal()
+	{
+		Mission("Arena_Crash_Site", game =>
+		{
+			New<NavigationNode>("Node", Section<ArenaCombat>(game, "Arena").transform);
+			HealthOrbManager healthOrbs = New<HealthOrbManager>("HealthOrbs");
+			healthOrbs.prefab = New<HealthOrb>("HealthOrb", healthOrbs.transform);
+			healthOrbs.poolSize = 1;
+		});
+		EngineHost.RunFrames(5);
+		int points = GameData.Get().GetPlaypointsItem().m_numPlaypoints;
+		CharacterHealth health = TheGame.Instance.hero.GetHealth();
+		health.DoDamage(20f);
+
+		OrbManager.Instance.ReleaseTheOrbs(new Vector3(2f, 0f, 0f), 3);
+		HealthOrbManager.Instance.CreateOrb(new Vector3(2f, 0f, 0f));
+		EngineHost.RunFrames(300);
+
+		Assert.False(OrbManager.Instance.HaveActiveOrbs());
+		Assert.Equal(points + 3, GameData.Get().GetPlaypointsItem().m_numPlaypoints);
+		Assert.Equal(3, HUDSettings.Instance.GetCollectedOrbTotal());
+		Assert.Equal(86f, health.health);
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void GemsLeftLyingDecayWithoutPoints()
+	{
+		Mission("Arena_Crash_Site", game => New<NavigationNode>("Node", Section<ArenaCombat>(game, "Arena").transform).transform.position = new Vector3(5f, 0f, 0f));
+		EngineHost.RunFrames(5);
+		int points = GameData.Get().GetPlaypointsItem().m_numPlaypoints;
+
+		OrbManager.Instance.ReleaseTheOrbs(new Vector3(5f, 0f, 0f), 2);
+		EngineHost.RunFrames(30 * 16);
+
+		Assert.False(OrbManager.Instance.HaveActiveOrbs());
+		Assert.Equal(points, GameData.Get().GetPlaypointsItem().m_numPlaypoints);
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void TutorialKeepsGemsUntilPickedUpThenHandsBackToTheArena()
+	{
+		ArenaCombatTutorial tutorial = null;
+		ArenaCombat arena = null;
+		Mission("Arena_Crash_Site", game =>
+		{
+			tutorial = Section<ArenaCombatTutorial>(game, "Tutorial");
+			New<NavigationNode>("Node", tutorial.transform).transform.position = new Vector3(5f, 0f, 0f);
+			tutorial.nextSection = arena = Section<ArenaCombat>(game, "Arena");
+			New<NavigationNode>("Node", arena.transform);
+			New<TutorialMessage>("Tutorials");
+		});
+		HeroControlScript hero = TheGame.Instance.hero;
+		EngineHost.RunFrame();
+		Assert.True(TheGame.Instance.tapToShootDisabled);
+		Assert.True(hero.shield.invulnerable);
+
+		OrbManager.Instance.ReleaseTheOrbs(new Vector3(5f, 0f, 0f), 1);
+		EngineHost.RunFrames(30 * 16);
+		Assert.Equal(ArenaCombatTutorial.TutorialGameType.PickupGems, tutorial.m_tutorialType);
+		Assert.False(TheGame.Instance.tapToShootDisabled);
+		Assert.True(OrbManager.Instance.HaveActiveOrbs());
+
+		hero.transform.position = new Vector3(5f, 0f, 0f);
+		EngineHost.RunFrames(30 * 3);
+		Assert.Same(arena, TheGame.Instance.level.currentSection);
+		Assert.False(TheGame.Instance.inTutorial);
+		Assert.False(hero.shield.invulnerable);
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void TappedAttackerIsFoughtInTheFightBoxAndTheArenaResumes()
+	{
+		ArenaCombat arena = null;
+		BadGuy grunt = null;
+		Mission("Arena_Crash_Site", game =>
+		{
+			arena = Section<ArenaCombat>(game, "Arena");
+			arena.m_fightBox = Section<SectionFightBox>(game, "FightBox");
+			New<NavigationNode>("Node", arena.transform);
+			BadGuyPath path = New<BadGuyPath>("Path", arena.transform);
+			path.m_nodes.Add(new BadGuyNode { m_direction = true, m_spline = Spline(arena.transform, new Vector3(0f, 0f, 3f), new Vector3(0f, 0f, 1.6f)), m_exitNodes = new List<BadGuyNode>(),
+				m_pathAction = new List<PathAction> { new PathAction { m_action = PathAction.Action.Attack, m_timeMin = 30f, m_timeMax = 30f } },
+				m_attackSplines = new List<Spline> { Spline(arena.transform, new Vector3(0f, 0f, 5f), new Vector3(0f, 0f, 1.6f)) } });
+			grunt = Grunt();
+			grunt.transform.parent = arena.transform;
+			grunt.m_canTapAttack = true;
+			MeleeCombat.GruntMeleeCombat fighter = grunt.gameObject.AddComponent<MeleeCombat.GruntMeleeCombat>();
+			fighter.m_combatData = new MeleeCombat.MeleeCombatData();
+			fighter.hitPoints = 10f;
+			path.m_badGuys.Add(grunt);
+			UI<UIUnityEventForwarder>("BadGuyAttack");
+			FightboxHUD fightHud = UI<FightboxHUD>("FightboxHUD");
+			fightHud.gameObject.AddComponent<Animator>();
+			fightHud.m_HeroHealth = UI<Image>("HeroHealth");
+			fightHud.m_EnemyHealth = UI<Image>("EnemyHealth");
+			fightHud.m_BeginBattle = new GameObject("Begin");
+			fightHud.m_WinHUD = new GameObject("Win");
+			fightHud.m_LoseHUD = new GameObject("Lose");
+			HUDSettings.Instance.m_FightboxHUD = fightHud;
+			New<TutorialMessage>("Tutorials").ResourceNames = new[] { new TutorialMessage.TutorialSet { Items = new string[0] }, new TutorialMessage.TutorialSet { Items = new string[0] } };
+		});
+		EngineHost.RunFrame();
+		grunt.m_path.ReachedEndOfSpline(); // the walk in (animation moves him) is over
+		EngineHost.RunFrames(2);
+		UIUnityEventForwarder attackSprite = Array.Find(UnityEngine.Object.FindObjectsOfType<UIUnityEventForwarder>(), f => f.m_receiver == grunt.gameObject);
+		attackSprite.OnClick();
+		EngineHost.RunFrames(2);
+		grunt.m_path.ReachedEndOfSpline(); // and his run at the hero
+		EngineHost.RunFrames(60);
+		Assert.Same(arena.m_fightBox, TheGame.Instance.level.currentSection);
+		Assert.Equal(0, SaveData.GetInt("HadFight", 1));
+
+		FightboxHUD.Instance.UnPause();
+		Tap(new Vector2(900f, 300f));
+		TheGame.Instance.hero.GetAnimState().ForceLayerState(AnimState.Layer.Main, AnimState.State.MeleeAttack);
+		TheGame.Instance.hero.gameObject.SendMessage("OnAnimationEvent", "impact_on");
+		EngineHost.RunFrames(30 * 6);
+
+		Assert.True(grunt.GetHealth().isDead);
+		Assert.Same(arena, TheGame.Instance.level.currentSection);
+		Assert.Equal(new[] { analytics_events.arena_fightbox_found, analytics_events.arena_fightbox_win }, Events().FindAll(e => e.ToString().StartsWith("arena_fightbox")));
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void RailFlightSpawnsTriggeredWaveTargetsTappedEnemyAndEndsAtSplineEnd()
+	{
+		RailSceneBase rail = null;
+		SectionBase next = null;
+		RailWaveTrigger trigger = null;
+		Mission("MainRail1", game =>
+		{
+			rail = Section<RailSceneBase>(game, "Rail");
+			rail.nextSection = next = Section<SectionBase>(game, "Next");
+			rail.m_splineFollower = New<SplineFollower>("Follower", rail.transform);
+			rail.m_splineFollower.m_spline = Spline(rail.transform, Vector3.zero, new Vector3(0f, 0f, 20f));
+			rail.m_splineFollower.m_startType = SplineFollower.StartType.StartAtDistanceOffset;
+			rail.m_splineFollower.m_targetTransform = new GameObject("RailTarget").transform;
+			rail.m_splineFollower.m_lookaheadTransform = new GameObject("RailLookahead").transform;
+			rail.m_splineFollower.m_masterSpeed = 5f;
+			rail.m_railWaveManager = New<RailWaveManager>("Waves", rail.transform);
+			RailEnemyWave wave = New<RailEnemyWave>("Wave", rail.m_railWaveManager.transform);
+			wave.m_isRelative = false;
+			BadGuy enemy = Grunt();
+			enemy.gameObject.AddComponent<PickableObject>();
+			wave.m_enemyData = new[] { new RailEnemyWave.EnemyData { m_enemyPrefab = enemy, m_spawnTransform = new GameObject("Spawn").transform, m_weaponFireData = new RailEnemyWave.WeaponFireData[0] } };
+			wave.m_enemyData[0].m_spawnTransform.position = new Vector3(0f, 0f, 10f);
+			GameObject triggerObject = new GameObject("WaveTrigger");
+			triggerObject.transform.parent = rail.m_railWaveManager.transform;
+			triggerObject.AddComponent<BoxCollider>();
+			trigger = triggerObject.AddComponent<RailWaveTrigger>();
+			trigger.m_triggerGroups = new[] { new RailWaveTrigger.TriggerGroup { m_possibilities = new[] { new RailWaveTrigger.Possibility { m_wave = wave } } } };
+		});
+		HeroControlScript hero = TheGame.Instance.hero;
+		EngineHost.RunFrame();
+		Assert.Equal(HeroControlScript.HeroState.HeroTrackSplineFollower, hero.GetState());
+
+		trigger.gameObject.SendMessage("OnTriggerEnter", hero.GetComponent<Collider>(), SendMessageOptions.DontRequireReceiver);
+		EngineHost.RunFrames(5);
+		BadGuy enemy = trigger.GetComponentInChildren<BadGuy>();
+		Assert.Equal(new Vector3(0f, 0f, 10f), enemy.transform.position);
+		Tap(Camera.main.WorldToScreenPoint(enemy.transform.position));
+		Assert.Same(enemy.gameObject, hero.currentAutoTarget);
+
+		EngineHost.RunFrames(150);
+		Assert.Same(next, TheGame.Instance.level.currentSection);
+		Assert.Empty(m_errors);
+	}
+
+	static T UI<T>(string name) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.AddComponent<RectTransform>();
+		return go.AddComponent<T>();
+	}
+
+	static void Tap(Vector2 at)
+	{
+		EngineHost.SetTouches(new Touch { fingerId = 0, position = at, phase = TouchPhase.Began });
+		EngineHost.RunFrame();
+		EngineHost.SetTouches(new Touch { fingerId = 0, position = at, phase = TouchPhase.Ended });
+		EngineHost.RunFrame();
+		EngineHost.SetTouches();
+		EngineHost.RunFrame();
+	}
+
+	static void MortarPool()
+	{
+		ProjectilePool pool = New<ProjectilePool>("Mortars", GameObject.Find("ProjectileManager").transform);
+		pool.projectileType = ProjectileType.PlayerMortarLvl1;
+		pool.poolSize = 2;
+		GameObject mortar = new GameObject("Mortar");
+		mortar.transform.parent = Prefabs();
+		mortar.AddComponent<Damage>();
+		pool.prefab = mortar.AddComponent<MortarProjectile>();
+		pool.prefab.m_canTapProjectile = true;
+	}
+
+	static void Drag(params Vector2[] path)
+	{
+		for (int i = 0; i < path.Length; i++)
+		{
+			EngineHost.SetTouches(new Touch { fingerId = 0, position = path[i], phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved });
+			EngineHost.RunFrame();
+		}
+		EngineHost.SetTouches(new Touch { fingerId = 0, position = path[path.Length - 1], phase = TouchPhase.Ended });
+		EngineHost.RunFrame();
+		EngineHost.SetTouches();
+		EngineHost.RunFrame();
+	}
+
+	// A hit as the engine hands it over when a shot's ray meets the enemy.
+	static void Shoot(BadGuy target, float damage)
+	{
+		GameObject shot = new GameObject("Shot");
+		ProjectileBase.ProjectileImpactData hit = new ProjectileBase.ProjectileImpactData { m_attacker = shot, m_damage = shot.AddComponent<Damage>() };
+		hit.m_damage.m_impactDamage = damage;
+		target.gameObject.SendMessage("HandleProjectileImpact", hit);
+	}
+
+	// The events queued for the stats server, as the game writes them out on a flush.
+	static List<analytics_events> Events()
+	{
+		analyticsSend.FlushStats();
+		byte[] dump = SaveData.LoadByteArrayExplicitKey("AnalyticsDump");
+		List<analytics_events> events = new List<analytics_events>();
+		for (int i = 1; i <= BitConverter.ToInt32(dump, 0); i++) events.Add((analytics_events)BitConverter.ToInt32(dump, i * 4));
+		return events;
+	}
+
+	void Mission(string scene, Action<TheGame> build)
+	{
+		EngineHost.RegisterScene(scene, () =>
+		{
+			TheGame game = New<TheGame>("TheGame");
+			New<LevelLoad>("LevelLoad");
+			CameraManager cameras = New<CameraManager>("CameraManager");
+			cameras.theCamera = New<Camera>("Main Camera", cameras.transform);
+			cameras.theCamera.tag = "MainCamera";
+			New<SoundEffectManager>("SoundEffectManager");
+			New<MusicManager>("MusicManager");
+			New<ObjectPicker>("ObjectPicker");
+			New<ProjectileManager>("ProjectileManager");
+			New<BulletTimeEffects>("BulletTime").m_postFx = cameras.theCamera.gameObject.AddComponent<MyTonemap>();
+			HUDSettings hud = New<HUDSettings>("HUD");
+			hud.m_bShowGemIndicators = false;
+			hud.m_LevelStartEnd = New<LevelStartEnd>("LevelStartEnd", hud.transform);
+			hud.m_LevelStartEnd.m_Text = new Text[6];
+			for (int i = 0; i < 6; i++) hud.m_LevelStartEnd.m_Text[i] = New<Text>("Text" + i, hud.m_LevelStartEnd.transform);
+			OrbManager orbs = New<OrbManager>("Orbs");
+			orbs.prefab = New<Orb>("Orb", orbs.transform);
+			orbs.m_orbPoolSize = 4;
+			game.hero = Hero(game.transform);
+			game.level = New<LevelBase>("Level", game.transform);
+			build(game);
+		});
+		Application.LoadLevel(scene);
+		EngineHost.RunFrame();
+	}
+
+	static HeroControlScript Hero(Transform parent)
+	{
+		HeroControlScript hero = New<HeroControlScript>("Hero", parent);
+		hero.Hero = hero.gameObject;
+		hero.gameObject.AddComponent<Rigidbody>();
+		hero.gameObject.AddComponent<HeroShield>();
+		ProjectileCombat.HeroProjectileCombat combat = hero.gameObject.AddComponent<ProjectileCombat.HeroProjectileCombat>();
+		combat.m_mortarAim.m_projectileUpgrades = new[] { new ProjectileCombat.MortarAim.MortarUnlock { m_requiredProgressItem = "Upgrade_SecondaryFire_Lvl1", m_projectileType = ProjectileType.PlayerMortarLvl1 } };
+		combat.m_rightMortarHoldTransform = New<Transform>("Hand", hero.transform);
+		combat.m_rightMortarHoldTransform.position = new Vector3(0f, 1f, 0.5f);
+		combat.m_mortarTarget = New<Transform>("Chest", hero.transform);
+		combat.m_mortarTarget.position = Vector3.up;
+		hero.gameObject.AddComponent<HeroProjectileMortarPath>();
+		HeroWeaponSelector weapons = hero.gameObject.AddComponent<HeroWeaponSelector>();
+		weapons.m_startingWeapon = hero.gameObject.AddComponent<Weapon>();
+		hero.gameObject.AddComponent<MeleeCombat.HeroMeleeCombat>().m_combatData = new MeleeCombat.MeleeCombatData();
+		foreach (HeroAutoTargeting.WeaponSide side in new[] { HeroAutoTargeting.WeaponSide.Left, HeroAutoTargeting.WeaponSide.Right })
+		{
+			HeroAutoTargeting arm = hero.gameObject.AddComponent<HeroAutoTargeting>();
+			arm.m_weaponSide = side;
+			arm.m_weaponSelector = weapons;
+		}
+		return hero;
+	}
+
+	// A prefab stand-in: active itself, held under an inactive object so only its copies run.
+	static BadGuy Grunt()
+	{
+		GameObject go = new GameObject("Grunt");
+		go.transform.parent = Prefabs();
+		go.AddComponent<Animator>();
+		go.AddComponent<AnimState>();
+		go.AddComponent<CharacterPhysics>();
+		go.AddComponent<CharacterHealth>();
+		return go.AddComponent<BadGuy>();
+	}
+
+	static Transform Prefabs()
+	{
+		GameObject holder = GameObject.Find("Prefabs") ?? new GameObject("Prefabs");
+		holder.SetActive(false);
+		return holder.transform;
+	}
+
+	static Spline Spline(Transform parent, params Vector3[] points)
+	{
+		Spline spline = New<Spline>("Spline", parent);
+		foreach (Vector3 p in points) New<SplineNode>("Node", spline.transform).Position = p;
+		return spline;
+	}
+
+	static T Section<T>(TheGame game, string name) where T : SectionBase
+	{
+		T section = New<T>(name, game.level.transform);
+		if (game.level.initialSection == null) game.level.initialSection = section;
+		return section;
+	}
+
+	static T New<T>(string name, Transform parent = null) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.transform.parent = parent;
+		return go.AddComponent<T>();
+	}
+}

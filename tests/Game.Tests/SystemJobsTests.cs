@@ -1,0 +1,256 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+public class SystemJobsTests : IDisposable
+{
+	readonly int m_width = Screen.width, m_height = Screen.height, m_sleep = Screen.sleepTimeout, m_fps = Application.targetFrameRate, m_memory = SystemInfo.systemMemorySize;
+	readonly DeviceType m_device = SystemInfo.deviceType;
+	readonly List<string> m_built = new List<string>();
+
+	public SystemJobsTests()
+	{
+		EngineHost.Reset();
+		EngineHost.PersistentDataPath = Directory.CreateTempSubdirectory("systemjobs").FullName;
+		SaveData.m_SaveSlot = "";
+	}
+
+	public void Dispose()
+	{
+		EngineHost.Reset();
+		Screen.width = m_width; Screen.height = m_height; Screen.sleepTimeout = m_sleep; Application.targetFrameRate = m_fps;
+		SystemInfo.systemMemorySize = m_memory; SystemInfo.deviceType = m_device;
+		QualityDetection.useLowMemLevels = false; QualityDetection.enableIntroVideo = QualityDetection.postSupported = QualityDetection.enableAdvancedParticles = true; QualityDetection.numAudioVoices = 48;
+		DrawingBoard.drawingRezDownsize = 1; TestMovePortal.backBufferDownsize = 1;
+		SaveData.m_SaveSlot = "";
+	}
+
+	void Scene(string name, Action build = null) => EngineHost.RegisterScene(name, () => { m_built.Add(name); build?.Invoke(); });
+
+	static T Make<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();
+
+	static void Start(int frames = 1)
+	{
+		Application.LoadLevel(0);
+		EngineHost.RunFrames(frames);
+	}
+
+	static string Logged(Action run)
+	{
+		StringWriter log = new StringWriter();
+		TextWriter console = Console.Out;
+		Console.SetOut(log);
+		try { run(); }
+		finally { Console.SetOut(console); }
+		return log.ToString();
+	}
+
+	static void Boot(DeviceType device, int memoryMB)
+	{
+		SystemInfo.deviceType = device;
+		SystemInfo.systemMemorySize = memoryMB;
+		Screen.width = 2560; Screen.height = 1440;
+	}
+
+	void BootScenes()
+	{
+		Scene("Boot", () => { GameObject go = new GameObject("Boot"); go.AddComponent<DelayedLoadNextScene>(); go.AddComponent<QualityDetection>(); });
+		Scene("Intro");
+	}
+
+	[Fact]
+	public void QualityDetectionSetsALowProfileOnASmallHandheldThenTheNextSceneLoads()
+	{
+		Boot(DeviceType.Handheld, 1024);
+		BootScenes();
+		Start(9);
+		Assert.Equal("Boot", Application.loadedLevelName);
+		EngineHost.RunFrame();
+		Assert.Equal("Intro", Application.loadedLevelName);
+		Assert.True(QualityDetection.useLowMemLevels);
+		Assert.False(QualityDetection.enableIntroVideo);
+		Assert.Equal(30, Application.targetFrameRate);
+		Assert.Equal((1440, 810), (Screen.width, Screen.height));
+		Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
+	}
+
+	[Fact]
+	public void HandheldWith1100MBKeepsTheFullProfile()
+	{
+		Boot(DeviceType.Handheld, 1100);
+		BootScenes();
+		Start(10);
+		Assert.Equal("Intro", Application.loadedLevelName);
+		Assert.False(QualityDetection.useLowMemLevels);
+		Assert.True(QualityDetection.enableIntroVideo);
+		Assert.Equal(m_fps, Application.targetFrameRate);
+	}
+
+	void IntroScenes()
+	{
+		Scene("Intro", () => Make<IntroSplashAndVideo>("Intro"));
+		Scene("Treehouse");
+	}
+
+	[Fact]
+	public void ReturningPlayerSeesTheIntroMovieThenTheTreehouseLoads()
+	{
+		PlayerPrefs.SetInt("hasPlayedGame", 1);
+		IntroScenes();
+		string log = Logged(() => Start(2));
+		Assert.Contains("intro.mp4", log);
+		Assert.Equal("Treehouse", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void IntroReadsHasPlayedFromTheChosenSaveSlot()
+	{
+		PlayerPrefs.SetInt("SaveDataSlot", 3);
+		PlayerPrefs.SetInt("hasPlayedGame", 1);
+		IntroScenes();
+		string log = Logged(() => Start(2));
+		Assert.DoesNotContain("intro.mp4", log);
+		Assert.Equal("SLOT3_hasPlayedGame", SaveData.GetKey("hasPlayedGame"));
+		Assert.Equal("Treehouse", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void SectionEndGoesThroughTheInterstitialLoaderToTheNextScene()
+	{
+		SectionBase section = null;
+		Scene("Treehouse", () =>
+		{
+			Make<CameraManager>("Cameras");
+			Make<LevelLoad>("LevelLoad");
+			section = Make<SectionBase>("Section");
+			section.nextUnityScene = LevelLoad.KnownScenes.ArenaCrashSite;
+		});
+		Scene("ArenaAndCutscenes");
+		Scene("InterstitialLoader", () => { Make<LevelLoad>("LevelLoad"); Make<InterstitialSceneLoader>("Loader"); });
+		Scene("Arena_Crash_Site", () => new GameObject("ArenaRoot"));
+		Start();
+		SaveData.SetInt("Gems", 3);
+		section.FadeAndLoadUnityScene();
+		for (int i = 0; i < 200 && Application.loadedLevelName != "Arena_Crash_Site"; i++) EngineHost.RunFrame();
+		Assert.Equal(new[] { "Treehouse", "InterstitialLoader", "Arena_Crash_Site" }, m_built);
+		Assert.NotNull(GameObject.Find("ArenaRoot"));
+		Assert.Equal(LevelLoad.KnownScenes.ArenaCrashSite, GameGlobals.Get().m_nextScene);
+		Assert.Contains("Gems", File.ReadAllText(Path.Combine(EngineHost.PersistentDataPath, "PlayerPrefs.json")));
+	}
+
+	[Fact]
+	public void OverlaySceneLoaderAddsTheHudScenesOnTopOfTheLevel()
+	{
+		Scene("Level", () => Make<OverlaySceneLoader>("Overlay").m_sceneNames = new[] { "HUD", "Menus" });
+		Scene("HUD", () => new GameObject("HUDRoot"));
+		Scene("Menus", () => new GameObject("MenusRoot"));
+		Start(2);
+		Assert.Equal("Level", Application.loadedLevelName);
+		Assert.Equal(new[] { "Level", "HUD", "Menus" }, m_built);
+		Assert.NotNull(GameObject.Find("Overlay"));
+		Assert.NotNull(GameObject.Find("HUDRoot"));
+		Assert.NotNull(GameObject.Find("MenusRoot"));
+	}
+
+	static int[] Dump()
+	{
+		byte[] bytes = SaveData.LoadByteArrayExplicitKey("AnalyticsDump");
+		return Enumerable.Range(0, bytes.Length / 4).Select(i => BitConverter.ToInt32(bytes, i * 4)).ToArray();
+	}
+
+	[Fact]
+	public void PauseSavesAndWritesTheQueuedAnalyticsToTheDump()
+	{
+		SaveData.GetInstance();
+		SaveData.SetInt("Gems", 4);
+		analyticsSend.SendEvent(analytics_events.session_first);
+		EngineHost.ApplicationPause(true);
+		EngineHost.Reset();
+		Assert.Equal(4, PlayerPrefs.GetInt("Gems"));
+		Assert.Equal(new[] { 1, (int)analytics_events.session_first }, Dump());
+	}
+
+	[Fact]
+	public void QuitQueuesTheQuitEventBeforeFlushing()
+	{
+		SaveData.GetInstance();
+		EngineHost.ApplicationQuit();
+		EngineHost.Reset();
+		Assert.Equal(new[] { 1, (int)analytics_events.appilcation_quit }, Dump());
+	}
+
+	[Fact]
+	public void ScrambledSaveFileRoundTripsAndATamperedOneLoadsAsNull()
+	{
+		byte[] data = Enumerable.Range(0, 40).Select(i => (byte)i).ToArray();
+		SaveData.m_SaveSlot = "SLOT2_";
+		SaveData.SaveByteArray((byte[])data.Clone(), "Drawing");
+		Assert.Equal(data, SaveData.LoadByteArray("Drawing"));
+		Assert.Null(SaveData.LoadByteArrayExplicitKey("Drawing"));
+		string file = Directory.GetFiles(EngineHost.PersistentDataPath, "*.sav").Single();
+		byte[] raw = File.ReadAllBytes(file);
+		raw[5] ^= 1;
+		File.WriteAllBytes(file, raw);
+		Assert.Null(SaveData.LoadByteArray("Drawing"));
+	}
+
+	[Fact]
+	public void BackKeyPausesThroughTheOverlayAfterASceneChange()
+	{
+		GauntletOverlay overlay = null;
+		Scene("Boot", () => Make<AndroidBackButtonBehaviour>("BackButton"));
+		Scene("Level", () =>
+		{
+			Camera camera = Make<Camera>("Camera");
+			Make<CameraManager>("Cameras").theCamera = camera;
+			Make<SoundEffectManager>("Sound");
+			HUDSettings hud = Make<HUDSettings>("HUD");
+			hud.enabled = false;
+			hud.m_MainHUD = new GameObject("MainHUD");
+			hud.m_TreehouseUnlockedButton = new GameObject("Unlocked");
+			overlay = Make<GauntletOverlay>("Overlay");
+			overlay.m_camera = Make<Camera>("WristView");
+			overlay.m_Reticule = new GameObject("Reticule");
+			overlay.m_PauseButton = new GameObject("Pause");
+			overlay.m_HUDbuttons = Make<RectTransform>("Buttons").gameObject;
+			GauntletButtons buttons = overlay.m_HUDbuttons.AddComponent<GauntletButtons>();
+			buttons.m_ResumeButton = new GameObject("Resume");
+			buttons.m_Plus = new GameObject("Plus");
+			buttons.m_UnlockedTotal = new GameObject("Total");
+		});
+		Start(2);
+		Application.LoadLevel(1);
+		EngineHost.RunFrames(2);
+		Assert.NotNull(GameObject.Find("BackButton"));
+		EngineHost.SetKey(KeyCode.Escape, true);
+		EngineHost.RunFrame();
+		Assert.True(TimingManager.IsPaused);
+		Assert.Equal(SleepTimeout.SystemSetting, Screen.sleepTimeout);
+	}
+
+	[Fact]
+	public void VersionCheckWithoutLocalNetworkLeavesTheNewVersionMessageHidden()
+	{
+		VersionCheck check = null;
+		Scene("Treehouse", () =>
+		{
+			check = Make<VersionCheck>("VersionCheck");
+			check.NewVersionMessage = new GameObject("NewVersion");
+			check.NewVersionMessage.AddComponent<MeshRenderer>().enabled = false;
+		});
+		Start(200);
+		Assert.Equal("", check.StoreVersion);
+		Assert.False(check.NewVersionMessage.GetComponent<Renderer>().enabled);
+	}
+
+	[Fact]
+	public void SleepSettingsKeepsTheScreenAwakeFromTheStartOfItsScene()
+	{
+		Screen.sleepTimeout = SleepTimeout.SystemSetting;
+		Scene("Level", () => Make<SleepSettings>("Sleep"));
+		Start();
+		Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
+	}
+}
