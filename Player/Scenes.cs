@@ -71,6 +71,7 @@ public static class Scenes
 	{
 		HeroControlScript hero = New<HeroControlScript>("Hero", parent);
 		GameObject go = hero.gameObject;
+		go.AddComponent<Rigidbody>();
 		go.AddComponent<HeroShield>();
 		go.AddComponent<ProjectileCombat.HeroProjectileCombat>();
 		HeroWeaponSelector weapons = go.AddComponent<HeroWeaponSelector>();
@@ -81,11 +82,11 @@ public static class Scenes
 			arm.m_weaponSide = side;
 			arm.m_weaponSelector = weapons;
 		}
-		hero.Hero = New<Animator>("Model", go.transform).gameObject;
-		hero.Hero.AddComponent<AnimState>();
-		hero.Hero.AddComponent<CharacterHealth>();
-		hero.Hero.AddComponent<CharacterPhysics>();
-		hero.Hero.AddComponent<VelocityTracker>();
+		hero.Hero = go;
+		go.AddComponent<AnimState>();
+		go.AddComponent<CharacterHealth>();
+		go.AddComponent<CharacterPhysics>();
+		go.AddComponent<VelocityTracker>();
 		return hero;
 	}
 

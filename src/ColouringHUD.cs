@@ -55,7 +55,7 @@ public class ColouringHUD : MonoBehaviour
         if (bFirstTime)
         {
             analyticsSend.SendEvent(analytics_events.colouring_found);
-            SaveData.GetBool("ColouringBookFound", false);
+            SaveData.SetBool("ColouringBookFound", false);
         }
         else
         {

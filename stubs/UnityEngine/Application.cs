@@ -17,7 +17,7 @@ namespace UnityEngine
 		public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
 		public static int targetFrameRate { get; set; } = -1;
 		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
-		public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
+		public static NetworkReachability internetReachability { get; internal set; }
 
 		static int Index(string name) => Engine.s_scenes.FindIndex(s => s.name == name);
 		public static bool CanStreamedLevelBeLoaded(int levelIndex) => levelIndex >= 0 && levelIndex < Engine.s_scenes.Count;

@@ -27,7 +27,7 @@ namespace UnityEngine
 			foreach (var g in Roots()) try { DestroyNow(g); } catch (Exception e) { Debug.LogException(e); }
 			s_objects.Clear(); s_destroys.Clear(); s_invokes.Clear(); s_coroutines.Clear(); s_scenes.Clear(); s_loads.Clear();
 			s_loadedLevel = 0; s_loadedLevelName = ""; s_building = s_loadingAsset = s_quit = s_quitSent = false;
-			Time.Reset(); Input.Reset(); Random.InitState(0); PlayerPrefs.Unload(); Resources.ClearCache(); Application.s_logCallback = null;
+			Time.Reset(); Input.Reset(); Random.InitState(0); PlayerPrefs.Unload(); Resources.ClearCache(); Application.s_logCallback = null; Application.internetReachability = NetworkReachability.NotReachable;
 		}
 
 		internal static T[] Typed<T>(IEnumerable<T> items, Type type) where T : class
@@ -385,8 +385,10 @@ namespace UnityEngine
 		{
 			foreach (var f in Fields(o.GetType()))
 			{
-				if (IsEngine(f.DeclaringType) || !Serialized(f) || f.GetValue(o) != null) continue;
+				if (IsEngine(f.DeclaringType) || !Serialized(f)) continue;
 				var t = f.FieldType;
+				object cur = f.GetValue(o);
+				if (cur != null) { if (depth < 7 && t.IsClass && t != typeof(string) && !t.IsArray && !t.IsGenericType && !typeof(Object).IsAssignableFrom(t)) InitSerialized(cur, depth + 1); continue; }
 				object v = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0)
 					: t.IsGenericType ? Activator.CreateInstance(t)
 					: t.IsClass && !typeof(Object).IsAssignableFrom(t) && depth < 7 && t.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(t) : null;

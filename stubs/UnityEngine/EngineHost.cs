@@ -11,6 +11,7 @@ namespace UnityEngine
 		public static string ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
 		public static bool QuitRequested => Engine.s_quit;
 
+		public static NetworkReachability InternetReachability { get => Application.internetReachability; set => Application.internetReachability = value; }
 		public static void Reset() => Engine.Reset();
 		public static void RegisterScene(string name, Action build) => Engine.s_scenes.Add((name, build));
 		public static void RunFrame() => Engine.RunFrame();

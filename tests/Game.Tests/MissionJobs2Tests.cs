@@ -38,6 +38,322 @@ public class MissionJobs2Tests
 		Assert.Empty(m_errors);
 	}
 
+	[Fact]
+	public void RestartButtonReloadsTheCurrentPhaseThroughTheLoader()
+	{
+		TheGame game = Mission(null);
+		GauntletOverlay overlay = Overlay(game);
+		GameObject restart = New<RestartPhase>("RestartButton").gameObject;
+		EngineHost.RunFrames(2);
+		overlay.ShowHide();
+		EngineHost.RunFrames(5);
+
+		restart.SendMessage("OnMouseDown");
+		EngineHost.RunFrames(60);
+
+		Assert.Equal("InterstitialLoader", Application.loadedLevelName);
+		Assert.Equal(LevelLoad.KnownScenes.ArenaCrashSite, GameGlobals.Get().m_nextScene);
+		Assert.Equal(1, GameGlobals.Get().m_StartPhase);
+	}
+
+	[Fact]
+	public void WristSummaryCountsGemsThenShowsButtonsAndResumes()
+	{
+		GauntletMenu menu = null;
+		TheGame game = Mission(g =>
+		{
+			OrbManager orbs = New<OrbManager>("Orbs");
+			orbs.prefab = New<Orb>("Orb", orbs.transform);
+			orbs.m_orbPoolSize = 1;
+			menu = New<GauntletMenu>("GauntletMenu");
+			menu.GauntletBone = new GameObject("Bone");
+			menu.WristCamera = New<GauntletMenuCamera>("WristCamera");
+			menu.ShowCurve = menu.m_SpinCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			menu.m_GameHUDs = new GameObject("GameHUDs");
+			menu.m_InfoButton = new GameObject("Info");
+			menu.m_InfoButtonDisabled = new GameObject("InfoDisabled");
+			GauntletSummary summary = New<GauntletSummary>("Summary");
+			summary.gameObject.AddComponent<RectTransform>();
+			summary.m_CollectedGemsText = New<Text>("Gems", summary.transform);
+			summary.m_TotalPoints = New<ScoreNumbers>("Total", summary.transform);
+			summary.m_TotalPoints.m_leftImage = New<Image>("Digit", summary.m_TotalPoints.transform).gameObject;
+			summary.m_TotalPoints.m_leftImage.AddComponent<RectTransform>();
+			menu.SummaryHUD = summary.gameObject;
+			GauntletButtons buttons = Buttons(menu.transform);
+			buttons.gameObject.SetActive(false);
+			menu.ButtonsHUD = buttons.gameObject;
+		});
+		HUDSettings.Instance.OnOrbCollected(5);
+
+		menu.ShowHide();
+		EngineHost.RunFrames(90);
+		Assert.True(TimingManager.IsPaused);
+		Assert.False(menu.m_GameHUDs.activeSelf);
+		Assert.Equal("You collected 5 of 0 gems", menu.SummaryHUD.GetComponent<GauntletSummary>().m_CollectedGemsText.text);
+
+		menu.CloseSummary();
+		EngineHost.RunFrames(30);
+		Assert.True(menu.ButtonsHUD.activeSelf);
+		Assert.False(menu.ButtonsHUD.GetComponent<GauntletButtons>().m_ResumeButton.activeSelf);
+
+		menu.ShowHide();
+		EngineHost.RunFrames(2);
+		Assert.False(TimingManager.IsPaused);
+		Assert.True(menu.m_GameHUDs.activeSelf);
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void GemsPastAnUnlockShowTheNoticeOnceAndUnlockTheNextPhase()
+	{
+		SaveData.SetInt("ProgressItemPlaypoints_m_numPlaypoints_PlayPoints", 150);
+		TheGame game = Mission(null);
+		UnlockMessage message = HUDSettings.Instance.m_TreehouseUnlockMessage;
+
+		game.hero.AddPlayPoints(5);
+		Assert.True(message.gameObject.activeSelf);
+		Assert.True(TimingManager.IsPaused);
+		Assert.Equal(155, SaveData.GetInt("LastUnlockNotifiedPlaypoints"));
+		Assert.Equal(1, SaveData.GetInt("ArenaCrashSite_Phase2"));
+
+		message.LoopForResponse();
+		message.OnResumeGame();
+		message.Hide();
+		game.hero.AddPlayPoints(5);
+		Assert.False(message.gameObject.activeSelf);
+		Assert.False(TimingManager.IsPaused);
+		Assert.Equal(155, SaveData.GetInt("LastUnlockNotifiedPlaypoints"));
+		Assert.Contains(analytics_events.choose_resume, Sent());
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void FatalHitSendsTheDeathEventAndRunsTheDeathSection()
+	{
+		SectionBase death = null;
+		TheGame game = Mission(g => g.level.deathSection = death = New<SectionBase>("Death", g.level.transform));
+		GameObject missile = New<Damage>("Missile").gameObject;
+		missile.GetComponent<Damage>().m_impactDamage = 150f;
+
+		game.hero.HandleImpact(missile, true);
+		Assert.True(game.hero.GetHealth().isDead);
+		EngineHost.RunFrames(30);
+
+		Assert.Same(death, game.level.currentSection);
+		Assert.Contains(analytics_events.death_arena2, Sent());
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void FirstTutorialPagesStepThroughAndClose()
+	{
+		TutorialMessage tutorial = null;
+		TheGame game = Mission(g => tutorial = Tutorial());
+
+		tutorial.CheckStartTutorial();
+		Assert.True(TimingManager.IsPaused);
+		Assert.Equal(0.4f, Singleton<MusicManager>.Instance.musicVolume);
+		Assert.Equal(2, tutorial.GetComponentsInChildren<TutorialNextPageButton>().Length);
+
+		tutorial.GetComponentInChildren<TutorialNextPageButton>().NextPage();
+		EngineHost.RunFrames(20);
+		tutorial.NextPage();
+		EngineHost.RunFrame();
+
+		Assert.False(tutorial.IsActive);
+		Assert.False(TimingManager.IsPaused);
+		Assert.Equal(1f, Singleton<MusicManager>.Instance.musicVolume);
+		Assert.Empty(tutorial.GetComponentsInChildren<TutorialNextPageButton>());
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void SuitItemTutorialShowsOnceAfterTheFirstRun()
+	{
+		TutorialMessage tutorial = null;
+		TheGame game = Mission(g => tutorial = Tutorial());
+		tutorial.m_UnlockedItems = new[] { new TutorialMessage.UnlockTutorial { SuitItem = "Upgrade_Helmet", ResourceName = "TutorialTapShoot" } };
+		tutorial.CheckStartTutorial();
+		tutorial.HideHelp();
+
+		tutorial.CheckStartTutorial();
+		Assert.False(tutorial.IsActive);
+		GameData.Get().GetProgressItem<ProgressItem>("Upgrade_Helmet").progressState = ProgressItem.ProgressState.Completed;
+		tutorial.CheckStartTutorial();
+		Assert.True(tutorial.IsActive);
+		Assert.Equal(1, SaveData.GetInt("TutorialTutorialTapShoot"));
+
+		tutorial.GetComponentInChildren<TutorialNextPageButton>().EndTutorial();
+		tutorial.CheckStartTutorial();
+		Assert.False(tutorial.IsActive);
+		Assert.False(TimingManager.IsPaused);
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void WaveStartIntroducesANewEnemyOnceWithTimeStopped()
+	{
+		TheGame game = Mission(null);
+		CharacterIntroductions intros = CharacterIntroductions.Instance;
+		intros.m_IntroData = new[] { new CharacterIntroductions.IntroData { IntroResourceName = "IntroGrunt", BadGuyName = "Grunt", Phase = 1, Wave = 0, SoundEffect = "intro_grunt" } };
+		AttackWave wave = New<AttackWave>("Wave");
+		wave.m_initialDelay = 1f;
+
+		HUDSettings.WaveStart(wave);
+		EngineHost.RunFrames(100);
+		Assert.True(intros.IsVisible);
+		Assert.Equal(0f, Time.timeScale);
+		CharacterIntro intro = intros.m_IntroParent.GetComponentInChildren<CharacterIntro>();
+
+		intro.OnComplete();
+		EngineHost.RunFrame();
+		Assert.True(intros.IsIdle);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Null(intros.m_IntroParent.GetComponentInChildren<CharacterIntro>());
+		Assert.False(intros.CheckEnemyType(1, 0, 1f));
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void WindowAndSceneryBreakIntoPiecesThatAreClearedLater()
+	{
+		TheGame game = Mission(g => New<WindowSmashManager>("WindowSmash"));
+		SmashableWindow window = New<SmashableWindow>("Window");
+		New<MeshFilter>("Pane", window.transform);
+		FracturableScenery wall = New<FracturableScenery>("Wall");
+		FracturedSceneryChunk chunk = New<FracturedSceneryChunk>("Chunk", wall.transform);
+		chunk.gameObject.SetActive(false);
+		wall.m_chunks = new[] { chunk };
+
+		WindowSmashManager.Get().CreateWindowSmash(window);
+		Assert.True(wall.ReplaceStaticMeshWithFractured());
+		Assert.False(wall.ReplaceStaticMeshWithFractured());
+
+		Assert.True(window.isSmashed);
+		Assert.False(wall.gameObject.activeSelf);
+		Assert.True(chunk.gameObject.activeInHierarchy);
+		GameObject shards = GameObject.Find("windowSmash_0");
+		Assert.Same(RuntimeObjects.GetRootObject().transform, shards.transform.parent);
+		EngineHost.RunFrames(460);
+		Assert.True(shards == null);
+		Assert.True(chunk == null);
+	}
+
+	[Fact]
+	public void CompletingAnItemSavesItAndTheItemsItUnlocks()
+	{
+		GameData data = GameData.Get();
+		Assert.False(GameData.HasSuitUpgrade(GameData.SuitUpgrade.Upgrade_Helmet));
+
+		data.GetProgressItem<ProgressItem>("HelmetBase").progressState = ProgressItem.ProgressState.Completed;
+		Assert.Equal("Completed", SaveData.GetString("ProgressItem_m_progressState_HelmetBase", ""));
+		Assert.Equal("Unlocked", SaveData.GetString("ProgressItem_m_progressState_Upgrade_Helmet", ""));
+
+		data.GetProgressItem<ProgressItem>("Upgrade_Helmet").progressState = ProgressItem.ProgressState.Completed;
+		Assert.True(GameData.HasSuitUpgrade(GameData.SuitUpgrade.Upgrade_Helmet));
+		Assert.Equal("Completed", SaveData.GetString("ProgressItem_m_progressState_Upgrade_Helmet", ""));
+	}
+
+	[Fact]
+	public void OneStateChangeRipplesThroughAChainInDependencyOrder()
+	{
+		GameObject root = new GameObject("Progress");
+		root.SetActive(false);
+		ProgressItemMulti last = New<ProgressItemMulti>("Last", root.transform);
+		ProgressItemFeatureUnlock middle = New<ProgressItemFeatureUnlock>("Middle", root.transform);
+		ProgressItemCraftMaterial first = New<ProgressItemCraftMaterial>("First", root.transform);
+		first.m_playpoints = New<ProgressItemPlaypoints>("PlayPoints", root.transform);
+		first.m_playPointsRequired = 50;
+		middle.m_requiredCompletion = first;
+		last.m_requirements = new[] { new ProgressItemMulti.Requirement { m_item = middle, m_requiredState = ProgressItem.ProgressState.Unlocked } };
+		last.m_stateOnTrue = ProgressItem.ProgressState.Completed;
+		GameData data = root.AddComponent<GameData>();
+		root.SetActive(true);
+		Assert.Equal(ProgressItem.ProgressState.Locked, first.progressState);
+
+		data.AddPlaypoints(50);
+		Assert.Equal(ProgressItem.ProgressState.Unlocked, first.progressState);
+		first.progressState = ProgressItem.ProgressState.Completed;
+
+		Assert.Equal(ProgressItem.ProgressState.Unlocked, middle.progressState);
+		Assert.Equal(ProgressItem.ProgressState.Completed, last.progressState);
+		Assert.Equal("Completed", SaveData.GetString("ProgressItem_m_progressState_Last", ""));
+	}
+
+	[Fact]
+	public void CraftedPartColoursShowOnTheSuitAndAMissingPartIsHidden()
+	{
+		GameObject hero = new GameObject("Hero");
+		ColourablePiece helmet = New<ColourablePiece>("HelmetMesh", hero.transform);
+		helmet.PartName = "Helmet";
+		MeshRenderer renderer = helmet.gameObject.AddComponent<MeshRenderer>();
+		renderer.sharedMaterial = new Material(Shader.Find("Diffuse"));
+		SuitCustomizer suit = hero.AddComponent<SuitCustomizer>();
+
+		suit.ApplySuitCustomisation(new SuitCustomizer.CustomPart { partName = "Helmet", isPresent = true, colour1 = Color.red, colour2 = Color.blue, colour3 = Color.green, colour1Weight = 100, colour2Weight = 5, colour3Weight = 1 });
+		Assert.Equal(Color.red, renderer.material.GetColor("DstColor1"));
+		Assert.Equal(0.8f, renderer.material.GetColor("DstColor2").r, 4);
+		Assert.Equal(Color.red, GameGlobals.Get().m_customSuit.suitParts.Single(p => p.partName == "Helmet").colour1);
+
+		suit.ApplySuitCustomisation(new SuitCustomizer.CustomPart { partName = "Helmet", isPresent = false });
+		Assert.False(helmet.gameObject.activeSelf);
+		Assert.False(SuitCustomizer.HaveIGotAHelmet());
+	}
+
+	[Fact]
+	public void MenusAndCreditsShowTheLanguagesText()
+	{
+		New<MusicManager>("MusicManager");
+		New<SoundEffectManager>("SoundEffectManager");
+		GameObject menuObject = new GameObject("SFXMenu");
+		menuObject.SetActive(false);
+		SFXMenu menu = menuObject.AddComponent<SFXMenu>();
+		menu.m_MusicText = New<Text>("Music", menuObject.transform);
+		menu.m_SFXText = New<Text>("SFX", menuObject.transform);
+		menuObject.SetActive(true);
+		Assert.Equal("Music: On", menu.m_MusicText.text);
+
+		menu.ToggleMusic();
+		Assert.Equal("Music: Off", menu.m_MusicText.text);
+		Assert.Equal(0f, PlayerPrefs.GetFloat("MusicVolume"));
+
+		GameObject credits = new GameObject("Credits");
+		credits.SetActive(false);
+		credits.AddComponent<CreditsLocalisation>().m_CreditsText = New<Text>("Text", credits.transform);
+		credits.GetComponent<CreditsLocalisation>().m_CreditsText.text = "<b>Legal1</b>";
+		credits.SetActive(true);
+		Assert.Equal("<b>All trademarks are the property of their respective owners.</b>", credits.GetComponent<CreditsLocalisation>().m_CreditsText.text);
+	}
+
+	[Fact]
+	public void SoundsPlayByIdAndMusicDucksUnderMenus()
+	{
+		AudioClip press = new AudioClip();
+		GameObject sfxObject = new GameObject("SFX");
+		SoundEffectBank bank = sfxObject.AddComponent<SoundEffectBank>();
+		bank.m_audioClips = new[] { new SoundEffectBank.Clip { clipId = "gauntlet_start", clip = press, m_volume = 0.5f } };
+		SoundEffectManager sfx = sfxObject.AddComponent<SoundEffectManager>();
+		MusicManager music = New<MusicManager>("Music");
+		AudioClip arena = new AudioClip();
+		music.m_audioClips = new[] { new MusicManager.Clip { id = MusicManager.MusicID.InGameArena, clip = arena } };
+		EngineHost.RunFrame();
+
+		Assert.Same(press, sfx.PlayClip("gauntlet_start").source.clip);
+		Assert.Equal(0.5f, sfx.PlayClip("gauntlet_start").source.volume);
+		Assert.Null(sfx.PlayClip("no_such_clip"));
+
+		TutorialMessage.DuckMusic();
+		music.PlayClip(MusicManager.MusicID.InGameArena);
+		Assert.Same(arena, music.GetComponent<AudioSource>().clip);
+		Assert.Equal(0.65f * 0.4f, music.GetComponent<AudioSource>().volume, 4);
+		TutorialMessage.RestoreMusic();
+		Assert.Equal(1f, music.musicVolume);
+
+		music.musicVolume = 0f;
+		TutorialMessage.DuckMusic();
+		Assert.Equal(0f, music.musicVolume);
+	}
+
 	// ---- set-up
 
 	TheGame Mission(Action<TheGame> build)
@@ -97,16 +413,30 @@ public class MissionJobs2Tests
 		overlay.m_Reticule = Child(overlay, "Reticule");
 		overlay.m_mesh = Child(overlay, "Mesh");
 		overlay.m_MoveCurve = overlay.m_SpinCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-		GauntletButtons buttons = New<GauntletButtons>("Buttons", overlay.transform);
+		overlay.m_HUDbuttons = Buttons(overlay.transform).gameObject;
+		overlay.m_HUDbuttons.SetActive(false);
+		return overlay;
+	}
+
+	static GauntletButtons Buttons(Transform parent)
+	{
+		GauntletButtons buttons = New<GauntletButtons>("Buttons", parent);
+		buttons.gameObject.AddComponent<RectTransform>();
 		buttons.m_Plus = Child(buttons, "Plus");
 		buttons.m_UnlockedTotal = Child(buttons, "Total");
 		buttons.m_ResumeButton = Child(buttons, "Resume");
 		buttons.m_BackButton = Child(buttons, "Back");
 		buttons.m_TreehouseButton = New<Image>("Treehouse", buttons.transform);
-		buttons.gameObject.AddComponent<RectTransform>();
-		overlay.m_HUDbuttons = buttons.gameObject;
-		buttons.gameObject.SetActive(false);
-		return overlay;
+		return buttons;
+	}
+
+	static TutorialMessage Tutorial()
+	{
+		TutorialMessage tutorial = New<TutorialMessage>("Tutorials");
+		tutorial.ResourceNames = new[] { new TutorialMessage.TutorialSet { Items = new[] { "TutorialTapShoot", "TutorialSwipeCollect" } } };
+		tutorial.m_NextPageCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		tutorial.m_HUD = new GameObject("HUD");
+		return tutorial;
 	}
 
 	static HeroControlScript Hero(Transform parent)

@@ -19,7 +19,6 @@ public class MissionJobsTests
 	public void ArenaWaveClearedSavesNextPhaseAndShowsBanners()
 	{
 		ArenaCombat arena = null;
-		BadGuy template = null;
 		Mission("Arena_Crash_Site", game =>
 		{
 			arena = Section<ArenaCombat>(game, "Arena");
@@ -27,18 +26,20 @@ public class MissionJobsTests
 			arena.m_exitOnAllDead = true;
 			New<NavigationNode>("Node", arena.transform);
 			BadGuyPath path = New<BadGuyPath>("Path", arena.transform);
-			path.m_nodes.Add(new BadGuyNode { m_spline = Spline(arena.transform, Vector3.zero, Vector3.forward * 5f), m_pathAction = new List<PathAction>(), m_attackSplines = new List<Spline>(), m_exitNodes = new List<BadGuyNode>() });
+			path.m_nodes.Add(new BadGuyNode { m_direction = true, m_spline = Spline(arena.transform, new Vector3(0f, 0f, 5f), new Vector3(0f, 0f, 9f)), m_pathAction = new List<PathAction>(), m_attackSplines = new List<Spline>(), m_exitNodes = new List<BadGuyNode>() });
 			arena.m_firstWave = New<AttackWave>("Wave", arena.transform);
 			arena.m_firstWave.m_initialDelay = 0f;
-			template = Grunt();
-			arena.m_firstWave.m_badGuyPrefabs = new[] { template };
+			arena.m_firstWave.m_badGuyPrefabs = new[] { Grunt() };
+			arena.m_firstWave.m_badGuyPrefabs[0].gameObject.AddComponent<PickableObject>();
 		});
 		EngineHost.RunFrames(30);
 
 		BadGuy grunt = arena.m_firstWave.GetComponentInChildren<BadGuy>();
 		Assert.True(grunt.gameObject.activeSelf);
 		Assert.Contains(analytics_events.start_zone_2_2, Events());
-		Shoot(grunt, 200f);
+		Tap(Camera.main.WorldToScreenPoint(grunt.transform.position));
+		Assert.Same(grunt.gameObject, TheGame.Instance.hero.currentAutoTarget);
+		Shoot(grunt.gameObject, 200f);
 		EngineHost.RunFrames(120);
 
 		Assert.False(arena.gameObject.activeSelf);
@@ -62,7 +63,7 @@ public class MissionJobsTests
 			thrower.m_missileType = ProjectileType.PlayerMortarLvl1;
 			thrower.m_rightProjectileHoldTransform = New<Transform>("Hand", grunt.transform);
 			thrower.m_rightProjectileHoldTransform.position = new Vector3(0f, 1f, 1.2f);
-			MortarPool();
+			MortarPool<MortarProjectile>();
 			UI<UIUnityEventForwarder>("MortarDetonator");
 			New<CharacterIntroductions>("Intros");
 		});
@@ -262,6 +263,191 @@ public class MissionJobsTests
 		Assert.Empty(m_errors);
 	}
 
+	[Fact]
+	public void BossWeakSpotShotWhileOpenDropsGemsAndEndsThePhase()
+	{
+		BossRailPhase phase = null;
+		SectionBase next = null;
+		WelvalioWeakspot spot = null;
+		Mission("BossRail1", game =>
+		{
+			phase = Section<BossRailPhase>(game, "Phase1");
+			phase.nextSection = next = Section<SectionBase>(game, "Phase2");
+			phase.m_splineFollower = Follower(phase.transform, 1f);
+			phase.m_welvalioController = New<WelvalioController>("Welvalio");
+			phase.m_welvalioController.m_splineFollower = Follower(phase.m_welvalioController.transform, 0f);
+			phase.m_welvalioController.gameObject.AddComponent<CharacterHealth>();
+			spot = New<WelvalioWeakspot>("Eye", phase.m_welvalioController.transform);
+			phase.m_welvalioController.m_phaseData = new[] { new WelvalioController.PhaseData { m_weaponData = new WelvalioController.WeaponData[0],
+				m_weakSpotData = new[] { new WelvalioController.WeakspotData { m_timeInactive = 1f, m_timeActiveUnhit = 3f, m_timeActiveHit = 1f, m_numHitsRequired = 2, m_numGems = 2, m_weakSpot = spot } } } };
+		});
+		EngineHost.RunFrames(15);
+		int points = GameData.Get().GetPlaypointsItem().m_numPlaypoints;
+		Shoot(spot.gameObject);
+		Assert.Equal(2, spot.numHitsRemaining);
+
+		EngineHost.RunFrames(30);
+		Shoot(spot.gameObject);
+		Shoot(spot.gameObject);
+		EngineHost.RunFrame();
+		Assert.True(phase.m_welvalioController.currentPhaseCompleted);
+		EngineHost.RunFrames(30 * 5);
+
+		Assert.Same(next, TheGame.Instance.level.currentSection);
+		Assert.Equal(points + 2, GameData.Get().GetPlaypointsItem().m_numPlaypoints);
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void FinaleTapThrowsTheMortarThenCreditsCompleteTheGameAndHeadHome()
+	{
+		BossRail1FinalCutscene finale = null;
+		BossSpectatorRailScene victory = null;
+		BossRail1ReallyFinalCutscene ending = null;
+		EngineHost.RegisterScene("InterstitialLoader", () => { });
+		Mission("BossRail1", game =>
+		{
+			finale = Section<BossRail1FinalCutscene>(game, "Finale");
+			finale.m_anim = New<Animator>("Rig", finale.transform);
+			finale.m_projectileTransform = New<Transform>("Hold", finale.transform);
+			finale.nextSection = victory = Section<BossSpectatorRailScene>(game, "Victory");
+			victory.m_splineFollower = Follower(victory.transform, 0f);
+			victory.m_creditsHud = new GameObject("Credits");
+			victory.nextSection = ending = Section<BossRail1ReallyFinalCutscene>(game, "Ending");
+			ending.m_anim = New<Animator>("Rig", ending.transform);
+			ending.nextUnityScene = LevelLoad.KnownScenes.Treehouse;
+			New<PickableObject>("Crane").transform.position = new Vector3(0f, 0f, 10f);
+			MortarPool<MortarProjectile>();
+			HUDSettings.Instance.m_MainHUD = new GameObject("MainHUD");
+			HUDSettings.Instance.m_TreehouseUnlockedButton = new GameObject("Unlocked");
+		});
+		EngineHost.RunFrame();
+		foreach (string ev in new[] { "enable_interaction", "spawn_projectile" }) finale.m_anim.gameObject.SendMessage("OnAnimationEvent", ev);
+		ProjectileBase mortar = ProjectileManager.ActiveInstance.GetActiveProjectilesOfType(ProjectileType.PlayerMortarLvl1)[0];
+		Tap(Camera.main.WorldToScreenPoint(new Vector3(0f, 0f, 10f)));
+		Assert.True(finale.m_anim.GetBool("DoPlayerInteraction"));
+		foreach (string ev in new[] { "detonate_projectile", "end_section" }) finale.m_anim.gameObject.SendMessage("OnAnimationEvent", ev);
+		Assert.False(mortar.gameObject.activeSelf);
+
+		EngineHost.RunFrames(2);
+		Assert.Same(victory, TheGame.Instance.level.currentSection);
+		Assert.True(victory.m_creditsHud.activeSelf);
+		Assert.False(SaveData.GetBool("GameComplete", true));
+		Assert.Contains(analytics_events.game_complete, Events());
+
+		victory.gameObject.SendMessage("OnAnimationEvent", "credits_end");
+		EngineHost.RunFrames(60);
+		Assert.Same(ending, TheGame.Instance.level.currentSection);
+		ending.m_anim.gameObject.SendMessage("OnAnimationEvent", "final_fade");
+		EngineHost.RunFrames(30 * 6);
+		Assert.Equal("InterstitialLoader", Application.loadedLevelName);
+		Assert.Equal(LevelLoad.KnownScenes.Treehouse, GameGlobals.Get().m_nextScene);
+		Assert.True(GameGlobals.Get().m_didJustWatchFinalCutscene);
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void ArenaEndedWithTheHeroDeadUnlocksNoPhase()
+	{
+		BadGuy grunt = null;
+		Mission("Arena_Crash_Site", game =>
+		{
+			ArenaCombat arena = Section<ArenaCombat>(game, "Arena");
+			arena.m_PhaseUnlock = 1;
+			arena.m_exitOnAllDead = true;
+			New<NavigationNode>("Node", arena.transform);
+			grunt = Grunt();
+			grunt.transform.parent = arena.transform;
+		});
+		EngineHost.RunFrame();
+		TheGame.Instance.hero.GetHealth().KillMeQuick();
+		grunt.GetHealth().KillMeQuick();
+		EngineHost.RunFrames(2);
+
+		Assert.Null(TheGame.Instance.level.currentSection);
+		Assert.Equal(1, SaveData.GetInt("ArenaCrashSite_Phase1"));
+		Assert.Equal(0, SaveData.GetInt("ArenaCrashSite_Phase2"));
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void MortarAimReleasedAboveTheStartIsCancelled()
+	{
+		GameData.Get().GetProgressItem<ProgressItem>("Upgrade_SecondaryFire_Lvl1").progressState = ProgressItem.ProgressState.Completed;
+		Mission("Arena_Crash_Site", game =>
+		{
+			New<NavigationNode>("Node", Section<ArenaCombat>(game, "Arena").transform);
+			MortarPool<MortarProjectile>();
+			New<CharacterIntroductions>("Intros");
+		});
+		ProjectileCombat.MortarAim aim = TheGame.Instance.hero.GetHeroProjectileCombatController().m_mortarAim;
+		EngineHost.RunFrames(5);
+
+		Drag(new Vector2(500f, 600f), new Vector2(500f, 500f), new Vector2(500f, 450f), new Vector2(500f, 700f));
+
+		Assert.False(SaveData.GetBool("FirstMortarUse", true));
+		Assert.False(aim.mortarAimActive);
+		Assert.Null(aim.heldMortar);
+		Assert.Empty(ProjectileManager.ActiveInstance.GetActiveProjectilesOfType(ProjectileType.PlayerMortarLvl1));
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void SightSeeingTapsCycleRailFirstPersonAndFlyByCameras()
+	{
+		RailSceneBase rail = null;
+		Mission("MainRail1", game =>
+		{
+			rail = Section<RailSceneBase>(game, "Rail");
+			rail.m_sightSeeingMode = true;
+			rail.sectionCamera = New<SimpleFixedCam>("RailCam");
+			rail.m_splineFollower = Follower(rail.transform, 1f);
+			rail.m_firstPersonCam = New<SimpleFixedCam>("FirstPerson");
+			rail.m_flyByCam = New<SimpleFixedCam>("FlyBy");
+		});
+		EngineHost.RunFrame();
+
+		Tap(new Vector2(400f, 300f));
+		Assert.Same(rail.m_firstPersonCam, CameraManager.Instance.GetCurrentCamera());
+		Tap(new Vector2(400f, 300f));
+		Assert.Same(rail.m_flyByCam, CameraManager.Instance.GetCurrentCamera());
+		Tap(new Vector2(400f, 300f));
+		Assert.Same(rail.sectionCamera, CameraManager.Instance.GetCurrentCamera());
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void TappedIceMortarBlowsUpInsteadOfBeingCaught()
+	{
+		Mission("Arena_Crash_Site", game =>
+		{
+			New<NavigationNode>("Node", Section<ArenaCombat>(game, "Arena").transform);
+			MortarPool<IceMortar>();
+			UI<UIUnityEventForwarder>("MortarDetonator");
+		});
+		EngineHost.RunFrames(2);
+		MortarBase ice = (MortarBase)ProjectileManager.ActiveInstance.CreateProjectile(ProjectileType.PlayerMortarLvl1, new GameObject("Thrower"), new GameObject("Muzzle").transform, null, null);
+		ice.ThrowMortar(Vector3.up, 5f, new Collider[0]);
+
+		Array.Find(UnityEngine.Object.FindObjectsOfType<UIUnityEventForwarder>(), f => f.m_receiver == ice.gameObject).OnClick();
+
+		Assert.True(ice.hasDetonated);
+		Assert.False(ice.gameObject.activeSelf);
+		Assert.False(TheGame.Instance.hero.GetHeroProjectileCombatController().IsCatching());
+		Assert.Empty(m_errors);
+	}
+
+	static SplineFollower Follower(Transform parent, float speed)
+	{
+		SplineFollower follower = New<SplineFollower>("Follower", parent);
+		follower.m_spline = Spline(parent, Vector3.zero, new Vector3(0f, 0f, 100f));
+		follower.m_startType = SplineFollower.StartType.StartAtDistanceOffset;
+		follower.m_targetTransform = new GameObject("Target").transform;
+		follower.m_lookaheadTransform = new GameObject("Lookahead").transform;
+		follower.m_masterSpeed = speed;
+		return follower;
+	}
+
 	static T UI<T>(string name) where T : Component
 	{
 		GameObject go = new GameObject(name);
@@ -279,7 +465,7 @@ public class MissionJobsTests
 		EngineHost.RunFrame();
 	}
 
-	static void MortarPool()
+	static void MortarPool<T>() where T : MortarBase
 	{
 		ProjectilePool pool = New<ProjectilePool>("Mortars", GameObject.Find("ProjectileManager").transform);
 		pool.projectileType = ProjectileType.PlayerMortarLvl1;
@@ -287,7 +473,7 @@ public class MissionJobsTests
 		GameObject mortar = new GameObject("Mortar");
 		mortar.transform.parent = Prefabs();
 		mortar.AddComponent<Damage>();
-		pool.prefab = mortar.AddComponent<MortarProjectile>();
+		pool.prefab = mortar.AddComponent<T>();
 		pool.prefab.m_canTapProjectile = true;
 	}
 
@@ -304,13 +490,12 @@ public class MissionJobsTests
 		EngineHost.RunFrame();
 	}
 
-	// A hit as the engine hands it over when a shot's ray meets the enemy.
-	static void Shoot(BadGuy target, float damage)
+	// The hero's shot as the engine hands it over when the shot's ray meets the target.
+	static void Shoot(GameObject target, float damage = 0f)
 	{
-		GameObject shot = new GameObject("Shot");
-		ProjectileBase.ProjectileImpactData hit = new ProjectileBase.ProjectileImpactData { m_attacker = shot, m_damage = shot.AddComponent<Damage>() };
+		ProjectileBase.ProjectileImpactData hit = new ProjectileBase.ProjectileImpactData { m_attacker = TheGame.Instance.hero.gameObject, m_damage = new GameObject("Shot").AddComponent<Damage>() };
 		hit.m_damage.m_impactDamage = damage;
-		target.gameObject.SendMessage("HandleProjectileImpact", hit);
+		target.SendMessage("HandleProjectileImpact", hit);
 	}
 
 	// The events queued for the stats server, as the game writes them out on a flush.
@@ -358,6 +543,7 @@ public class MissionJobsTests
 		HeroControlScript hero = New<HeroControlScript>("Hero", parent);
 		hero.Hero = hero.gameObject;
 		hero.gameObject.AddComponent<Rigidbody>();
+		hero.gameObject.AddComponent<VelocityTracker>();
 		hero.gameObject.AddComponent<HeroShield>();
 		ProjectileCombat.HeroProjectileCombat combat = hero.gameObject.AddComponent<ProjectileCombat.HeroProjectileCombat>();
 		combat.m_mortarAim.m_projectileUpgrades = new[] { new ProjectileCombat.MortarAim.MortarUnlock { m_requiredProgressItem = "Upgrade_SecondaryFire_Lvl1", m_projectileType = ProjectileType.PlayerMortarLvl1 } };
@@ -374,6 +560,7 @@ public class MissionJobsTests
 			HeroAutoTargeting arm = hero.gameObject.AddComponent<HeroAutoTargeting>();
 			arm.m_weaponSide = side;
 			arm.m_weaponSelector = weapons;
+			arm.m_shoulderTransform = arm.m_aimingOverlayRelativeTransform = arm.m_weaponMuzzleTransform = hero.transform;
 		}
 		return hero;
 	}
@@ -392,7 +579,7 @@ public class MissionJobsTests
 
 	static Transform Prefabs()
 	{
-		GameObject holder = GameObject.Find("Prefabs") ?? new GameObject("Prefabs");
+		GameObject holder = new GameObject("Prefabs");
 		holder.SetActive(false);
 		return holder.transform;
 	}

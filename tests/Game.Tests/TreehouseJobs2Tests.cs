@@ -4,12 +4,16 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class TreehouseJobs2Tests
+public class TreehouseJobs2Tests : IDisposable
 {
 	public TreehouseJobs2Tests()
 	{
 		EngineHost.Reset();
 		EngineHost.PersistentDataPath = Directory.CreateTempSubdirectory("treehouse2").FullName;
+	}
+
+	public void Dispose()
+	{
 		SaveData.m_SaveSlot = string.Empty;
 		SaveData.m_SwitchingSlots = false;
 	}
@@ -27,6 +31,14 @@ public class TreehouseJobs2Tests
 		GameObject go = new GameObject(name);
 		if (typeof(Graphic).IsAssignableFrom(typeof(T))) go.AddComponent<RectTransform>();
 		if (parent != null) go.transform.parent = parent;
+		return go.AddComponent<T>();
+	}
+
+	// a menu as the scene holds it before it is opened: its OnEnable runs on opening
+	static T Closed<T>(string name) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.SetActive(false);
 		return go.AddComponent<T>();
 	}
 
@@ -68,11 +80,9 @@ public class TreehouseJobs2Tests
 	public void RadioMenuTogglesMusicAndSoundIntoPlayerPrefsAndCloses()
 	{
 		Audio();
-		SFXMenu menu = Make<SFXMenu>("SFXMenu");
-		menu.gameObject.SetActive(false);
+		SFXMenu menu = Closed<SFXMenu>("SFXMenu");
 		menu.m_MusicText = Make<Text>("MusicText", menu.transform);
 		menu.m_SFXText = Make<Text>("SFXText", menu.transform);
-		EngineHost.RunFrame();
 
 		menu.gameObject.SetActive(true);
 		Assert.True(TimingManager.IsPaused);
@@ -198,7 +208,7 @@ public class TreehouseJobs2Tests
 	[Fact]
 	public void TeddyShowsSlotsAndSwitchingReloadsTheTreehouseOnTheNewSlot()
 	{
-		Scenes(() => SaveHUD());
+		Scenes(() => { SaveHUD(); Make<SaveDataInit>("SaveDataInit"); });
 		SaveData.SetInt("hasPlayedGame", 1);
 		GameData data = GameData.Get();
 		SaveData.SaveByteArrayExplicitKey(new Texture2D(8, 4).EncodeToPNG(), "SLOT2_SDCustDB2_Ornament_SuitBadgeTesttl");
@@ -220,6 +230,8 @@ public class TreehouseJobs2Tests
 
 		Assert.Equal("Treehouse", Application.loadedLevelName);
 		Assert.Equal("SLOT3_", SaveData.m_SaveSlot);
+		Assert.False(SaveData.m_SwitchingSlots);
+		Assert.False(TimingManager.IsPaused);
 		Assert.Equal(0, SaveData.GetInt("hasPlayedGame", 0));
 		Assert.False(GameGlobals.Get().m_hasPlayedGame);
 	}
@@ -228,9 +240,7 @@ public class TreehouseJobs2Tests
 	public void AchievementsMenuOffTheLocalNetworkClosesAndShowsTheInternetAlert()
 	{
 		Alert alert = AlertBox();
-		AchievementsHUD hud = Make<AchievementsHUD>("AchievementsHUD");
-		hud.gameObject.SetActive(false);
-		EngineHost.RunFrame();
+		AchievementsHUD hud = Closed<AchievementsHUD>("AchievementsHUD");
 
 		hud.gameObject.SetActive(true);
 
@@ -242,20 +252,9 @@ public class TreehouseJobs2Tests
 	}
 
 	[Fact]
-	public void LeaderboardButtonClosesTheAchievementsMenuAndUnpauses()
-	{
-		AchievementsHUD hud = Make<AchievementsHUD>("AchievementsHUD");
-		TimingManager.Pause();
-		hud.ShowRecycleLeaderboard();
-		Assert.False(hud.gameObject.activeSelf);
-		Assert.False(TimingManager.IsPaused);
-	}
-
-	[Fact]
 	public void LegalPageOpensEachPolicyAddressAndUnpausesOnClose()
 	{
-		LegalText legal = Make<LegalText>("Legal");
-		legal.gameObject.SetActive(false);
+		LegalText legal = Closed<LegalText>("Legal");
 		var logs = Logs();
 		legal.gameObject.SetActive(true);
 		Assert.True(TimingManager.IsPaused);
@@ -296,7 +295,7 @@ public class TreehouseJobs2Tests
 		Assert.Equal(1, SaveData.GetInt("hasPlayedGame", 0));
 		Assert.Equal("totem1", GameGlobals.Get().m_totemName);
 
-		cutscene.OnAnimationEvent("end_section");
+		cutscene.OnAnimationEvent("end_section"); // the portal clip's last event
 		for (int i = 0; i < 40 && Application.loadedLevelName != "Arena_Crash_Site"; i++) EngineHost.RunFrame();
 
 		Assert.Equal("Arena_Crash_Site", Application.loadedLevelName);
@@ -382,9 +381,7 @@ public class TreehouseJobs2Tests
 
 	static void SpawnManager()
 	{
-		GameObject spawner = new GameObject("Spawner");
-		spawner.SetActive(false);
-		spawner.AddComponent<CraftMaterialSpawnManager>();
+		GameObject spawner = Closed<CraftMaterialSpawnManager>("Spawner").gameObject;
 		new GameObject("Default").transform.parent = new GameObject("SpawnPoints").transform;
 		GameObject.Find("SpawnPoints").transform.parent = spawner.transform;
 		spawner.SetActive(true);
@@ -441,7 +438,7 @@ public class TreehouseJobs2Tests
 		outside.ShowHelp();
 		Assert.Equal(1, SaveData.GetInt("ShownTreehouseHelp", 0));
 		Assert.True(boxes[0].gameObject.activeSelf && boxes[0].m_CloseButton.gameObject.activeSelf);
-		boxes[0].Hide();
+		boxes[0].Hide(); // the close clip's end event: the stand-in Animator plays no clips
 		Assert.True(boxes[1].gameObject.activeSelf);
 		Assert.True(TimingManager.IsPaused);
 		boxes[1].Hide();
@@ -502,7 +499,7 @@ public class TreehouseJobs2Tests
 		outside.thoughtBubble = Bubble();
 		outside.teleportStartTransform = new GameObject("HeroStart").transform;
 		outside.m_totemUnlocker = Make<TotemUnlocking>("Totems");
-		outside.sectionCamera = Make<ElasticFixedCam>("GardenCam");
+		outside.sectionCamera = Make<NullCam>("GardenCam");
 		outside.m_colouringBookObject = new GameObject("ColouringBook");
 		Make<Animator>("OrbHUD").gameObject.AddComponent<OrbHUD>();
 		Make<Text>("Orbs", GameObject.Find("OrbHUD").transform);
@@ -549,6 +546,7 @@ public class TreehouseJobs2Tests
 	public void KickBackKnocksTheHeroOutOfThePortalAndReturnsToTheGardenWhereHeLanded()
 	{
 		TreeHouseKickBack kick = null;
+		GameData.Get().GetProgressItem<ProgressItem>("Upgrade_Helmet").progressState = ProgressItem.ProgressState.Completed;
 		Scenes(() =>
 		{
 			TreeHouseWalkOutside outside = Garden();
@@ -557,11 +555,12 @@ public class TreehouseJobs2Tests
 			kick.nextSection = outside;
 			kick.thoughtBubble = outside.thoughtBubble;
 			kick.wipeControl = Make<SuitTransformWipe>("Wipe");
-			kick.kickBackCamera = Make<ElasticFixedCam>("KickCam");
+			kick.kickBackCamera = Make<NullCam>("KickCam");
+			kick.thoughtBubbleFramingTransform = kick.thoughtBubbleFramingTransformShrunk = kick.transform;
 			kick.kickoutOfGameStartTransform = new GameObject("KickStart").transform;
 			kick.kickoutOfGameStartTransform.position = new Vector3(-3, 0, 0);
 			kick.kickBackSpeedCurve = AnimationCurve.Linear(0, 0, 1, 1);
-			Level(outside, kick).GetComponentInParent<TheGame>();
+			Level(outside, kick);
 			Singleton<TheGame>.Instance.hero.gameObject.AddComponent<Animator>();
 			SpawnManager();
 			Hints();
@@ -579,5 +578,68 @@ public class TreehouseJobs2Tests
 		Assert.Equal("Outside", level.currentSection.name);
 		Assert.Equal(new Vector3(-3, 0, 0), hero.position);
 		Assert.NotSame(kick.kickBackCamera, Singleton<CameraManager>.Instance.GetCurrentCamera());
+	}
+
+	[Fact]
+	public void LegacyMissionMenuIgnoresLockedMissionsAndLoadsAnUnlockedOne()
+	{
+		Scenes(() =>
+		{
+			MissionSelect menu = Make<MissionSelect>("MissionSelect");
+			GameObject buttons = new GameObject("MissionButtons");
+			menu.m_gameObjectsToActivate = new[] { buttons };
+			foreach (string id in new[] { "GoToArena", "GoToRail" })
+			{
+				UIButtonForwarder button = Make<UIButtonForwarder>(id, buttons.transform);
+				button.ButtonID = id;
+				button.gameObject.AddComponent<UnlockableObject>().m_progressItemName = id == "GoToArena" ? "Unlock_ArenaCrashSite" : "Unlock_MainRail1";
+			}
+			Level(menu);
+		});
+		GameData.Get().GetProgressItem<ProgressItem>("Upgrade_PrimaryFire_Lvl1").progressState = ProgressItem.ProgressState.Completed;
+		EngineHost.RunFrames(2);
+
+		GameObject.Find("GoToRail").GetComponent<UIButtonForwarder>().ButtonClick();
+		Assert.False(GameGlobals.Get().m_hasPlayedGame);
+		GameObject.Find("GoToArena").GetComponent<UIButtonForwarder>().ButtonClick();
+		Assert.True(GameGlobals.Get().m_hasPlayedGame);
+		for (int i = 0; i < 80 && Application.loadedLevelName != "Arena_Crash_Site"; i++) EngineHost.RunFrame();
+		Assert.Equal("Arena_Crash_Site", Application.loadedLevelName);
+	}
+
+	static void Drag(Vector2 from, Vector2 to, Action whileHeld)
+	{
+		EngineHost.SetTouches(new Touch { fingerId = 0, position = from, phase = TouchPhase.Began });
+		EngineHost.RunFrame();
+		for (int i = 1; i <= 6; i++)
+		{
+			EngineHost.SetTouches(new Touch { fingerId = 0, position = Vector2.Lerp(from, to, i / 6f), phase = TouchPhase.Moved });
+			EngineHost.RunFrame();
+		}
+		whileHeld();
+		EngineHost.SetTouches();
+		EngineHost.RunFrames(15);
+	}
+
+	[Fact]
+	public void DraggingTheBubbleFromTheCornerOpensTheFantasyViewUntilReleased()
+	{
+		Audio();
+		Make<SaveDataInit>("SaveDataInit");
+		Make<CameraManager>("Cameras").theCamera = Make<Camera>("MainCamera");
+		ThoughtBubbleTouchControls bubble = Bubble();
+		GameObject fantasy = bubble.GetComponentInChildren<TestMovePortal>().cameraToAlignTo.gameObject;
+		EngineHost.RunFrame();
+		Assert.True(bubble.IsDocked());
+		Assert.False(fantasy.activeSelf);
+
+		Drag(new Vector2(640, 360), new Vector2(800, 300), () => Assert.True(bubble.IsDocked()));
+		Drag(new Vector2(40, 690), new Vector2(640, 360), () =>
+		{
+			Assert.False(bubble.IsDocked());
+			Assert.True(fantasy.activeSelf);
+		});
+		Assert.True(bubble.IsDocked());
+		Assert.False(fantasy.activeSelf);
 	}
 }

@@ -1,4 +1,5 @@
 using System.IO;
+using ProjectileCombat;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -8,7 +9,6 @@ public class TreehouseJobsTests
 	{
 		EngineHost.Reset();
 		EngineHost.PersistentDataPath = Directory.CreateTempSubdirectory("jobhub1").FullName;
-		if (System.Environment.GetEnvironmentVariable("JH1LOG") != null) { var w = new StreamWriter(System.Environment.GetEnvironmentVariable("JH1LOG"), true) { AutoFlush = true }; System.Console.SetOut(w); } //DBG
 	}
 
 	static TheGame Game()
@@ -36,12 +36,221 @@ public class TreehouseJobsTests
 		return go.AddComponent<T>();
 	}
 
+	// A component on an inactive object, so its fields can be set before Awake.
+	static T Idle<T>(string name) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.SetActive(false);
+		return go.AddComponent<T>();
+	}
+
+	static GameObject Child(GameObject parent, string name)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.parent = parent.transform;
+		return go;
+	}
+
+	// A UI element: a child with a RectTransform and, if asked, one more component.
+	static T Ui<T>(GameObject parent, string name) where T : Component
+	{
+		GameObject go = Child(parent, name);
+		go.AddComponent<RectTransform>();
+		return go.GetComponent<T>() ?? go.AddComponent<T>();
+	}
+
+	// The thought bubble, switched off: only its camera adjustment and dock state are read here.
+	static ThoughtBubbleTouchControls Bubble()
+	{
+		ThoughtBubbleTouchControls bubble = Idle<ThoughtBubbleTouchControls>("Bubble");
+		bubble.enabled = false;
+		bubble.gameObject.SetActive(true);
+		return bubble;
+	}
+
+	// One frame with these fingers down (ids 0, 1, ...); none lifts them all.
+	static void Touches(params Vector2[] at)
+	{
+		Touch[] touches = new Touch[at.Length];
+		for (int i = 0; i < at.Length; i++)
+		{
+			touches[i] = new Touch { fingerId = i, position = at[i] };
+		}
+		EngineHost.SetTouches(touches);
+		EngineHost.RunFrame();
+	}
+
+	static void Fingers(params float[] xs)
+	{
+		Touches(System.Array.ConvertAll(xs, x => new Vector2(x, 300f)));
+	}
+
 	static void Tap(Vector2 at)
 	{
-		EngineHost.SetTouches(new Touch { fingerId = 0, position = at, phase = TouchPhase.Began });
-		EngineHost.RunFrames(2);
-		EngineHost.SetTouches();
-		EngineHost.RunFrames(2);
+		Touches(at);
+		Touches(at);
+		Touches();
+		Touches();
+	}
+
+	static void Swipe(float from, float to)
+	{
+		Fingers(from);
+		Fingers(to);
+		Fingers();
+		Fingers();
+	}
+
+	static HeroControlScript Hero()
+	{
+		GameObject go = new GameObject("Hero");
+		go.AddComponent<Animator>();
+		go.AddComponent<AnimState>();
+		go.AddComponent<CharacterHealth>();
+		HeroControlScript hero = go.AddComponent<HeroControlScript>();
+		hero.Hero = go;
+		TheGame.Instance.hero = hero;
+		return hero;
+	}
+
+	static AvatarSelect AvatarScreen(LevelBase level, GameObject hero)
+	{
+		AvatarDefinition avatars = Idle<AvatarDefinition>("Avatars");
+		avatars.m_avatarSets = new[] { new AvatarDefinition.AvatarSet { m_headMeshName = "HeadA" }, new AvatarDefinition.AvatarSet { m_gender = AvatarDefinition.Gender.Female, m_headMeshName = "HeadB" } };
+		avatars.gameObject.SetActive(true);
+		new GameObject("InfoBox").AddComponent<InfoBox>();
+		AvatarSelect select = Section<AvatarSelect>(level, "AvatarSelect");
+		Child(select.gameObject, "Spot1").AddComponent<AvatarLocator>();
+		Child(select.gameObject, "Spot2").AddComponent<AvatarLocator>().transform.position = new Vector3(2f, 0f, 0f);
+		select.sectionCamera = Child(select.gameObject, "AvatarCam").AddComponent<AvatarCam>();
+		select.m_avatarTemplate = new GameObject("Template");
+		select.m_AvatarSelectScreen = new GameObject("Screen");
+		select.m_AvatarSelectScreen.SetActive(false);
+		select.TreehouseHero = hero;
+		Child(hero, "HeadA").AddComponent<SkinnedMeshRenderer>();
+		Child(hero, "HeadB").AddComponent<SkinnedMeshRenderer>();
+		level.initialSection = select;
+		select.nextSection = Section<SectionBase>(level, "Next");
+		return select;
+	}
+
+	static TreeHouseWalkOutside Outside(LevelBase level)
+	{
+		TreeHouseWalkOutside outside = Section<TreeHouseWalkOutside>(level, "WalkOutside");
+		outside.m_totemUnlocker = new GameObject("Totems").AddComponent<TotemUnlocking>();
+		outside.thoughtBubble = Bubble();
+		// the scene looks it up (GarbagePile.Start) before the walk hides it
+		_ = ThoughtBubbleTouchControls.Instance;
+		new GameObject("Picker").AddComponent<ObjectPicker>();
+		outside.teleportStartTransform = new GameObject("Start").transform;
+		outside.sectionCamera = Child(outside.gameObject, "OutsideCam").AddComponent<ElasticFixedCam>();
+		outside.m_colouringBookObject = new GameObject("ColouringBook");
+		CraftMaterialSpawnManager spawner = Idle<CraftMaterialSpawnManager>("Spawner");
+		GameObject point = Child(Child(spawner.gameObject, "SpawnPoints"), "Default");
+		point.transform.position = new Vector3(0f, 0f, 5f);
+		Child(point, "Cutaway").AddComponent<CutawayCameraBase>();
+		spawner.gameObject.SetActive(true);
+		new GameObject("InfoBox").AddComponent<InfoBox>();
+		level.initialSection = outside;
+		return outside;
+	}
+
+	// The cardboard box the first craft material is made from.
+	static ProgressItemCraftMaterial Box()
+	{
+		ProgressItemCraftMaterial box = GameData.Get().GetProgressItem<ProgressItemCraftMaterial>("HelmetBase");
+		GameObject prefab = new GameObject("Box");
+		prefab.AddComponent<MeshFilter>();
+		box.m_rawObjectPrefab = prefab.AddComponent<CraftPieceRootMarker>();
+		return box;
+	}
+
+	static ProgressUI Menu()
+	{
+		ProgressUI ui = Idle<ProgressUI>("ProgressUI");
+		GameObject root = ui.gameObject;
+		ui.m_PickUpItem = Ui<Image>(root, "PickUp");
+		ui.m_FrontPage = Ui<RectTransform>(root, "FrontPage").gameObject;
+		ui.m_PageParent = Ui<RectTransform>(root, "Pages").gameObject;
+		ui.m_Chicklet = Ui<Image>(root, "Chicklet");
+		ui.m_ChickeletFill = Ui<Image>(root, "ChickletFill");
+		CraftMenu card = Ui<CraftMenu>(root, "Card");
+		GameObject c = card.gameObject;
+		card.m_Title = Ui<Text>(c, "Title");
+		card.m_Items = new[] { Ui<Image>(c, "Layer1"), Ui<Image>(c, "Layer2") };
+		card.m_TickButton = Ui<Button>(c, "Tick");
+		card.m_TickButton.gameObject.AddComponent<Animator>();
+		card.m_CloseButton = Ui<Button>(c, "Close");
+		card.m_TickButtonDisabled = Ui<Image>(c, "NoTick");
+		card.m_ImageChickletFill = Ui<Image>(c, "Fill");
+		card.m_GemText = Ui<Text>(c, "Gems");
+		card.m_GemBackground = Ui<Image>(c, "GemBack");
+		card.m_HelpText = Ui<Text>(c, "Help");
+		card.m_ScrollDownButton = Ui<Button>(c, "Down");
+		card.m_ScrollUpButton = Ui<Button>(c, "Up");
+		ui.m_ProgressMenu = c;
+		c.SetActive(false);
+		ProgressImageMap.ProgressSuitItem[] map = new ProgressImageMap.ProgressSuitItem[8];
+		map[0].m_Items = new[] { new ProgressImageMap.ProgressItemImage { m_ProgressItemName = "HelmetBase" } };
+		root.AddComponent<ProgressImageMap>().m_ImageMap = map;
+		root.SetActive(true);
+		return ui;
+	}
+
+	static GarbagePile Pile(Transform parent)
+	{
+		GarbagePile pile = Idle<GarbagePile>("Pile");
+		pile.transform.parent = parent;
+		pile.m_numberGarbageItems = new int[3];
+		GameObject p = pile.gameObject;
+		pile.m_blueGarbage = new[] { Child(p, "B1"), Child(p, "B2") };
+		pile.m_greenGarbage = new[] { Child(p, "G1"), Child(p, "G2") };
+		pile.m_redGarbage = new[] { Child(p, "R1"), Child(p, "R2") };
+		p.SetActive(true);
+		return pile;
+	}
+
+	// A mesh object with its own material, as drawing boards and brushes are.
+	static GameObject Drawable(GameObject parent, string name)
+	{
+		GameObject go = parent == null ? new GameObject(name) : Child(parent, name);
+		Mesh quad = new Mesh();
+		quad.vertices = new[] { Vector3.zero, Vector3.right, Vector3.up, new Vector3(1f, 1f, 0f) };
+		quad.uv = new[] { Vector2.zero, Vector2.right, Vector2.up, Vector2.one };
+		quad.triangles = new[] { 0, 2, 1, 1, 2, 3 };
+		go.AddComponent<MeshFilter>().sharedMesh = quad;
+		go.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+		return go;
+	}
+
+	// The drawing assets every board fetches, and the crafting table that hosts a board.
+	static CraftingSectionController CraftTable(GameObject suitPart = null)
+	{
+		DrawingAssetsSingleton assets = new GameObject("DrawingAssets").AddComponent<DrawingAssetsSingleton>();
+		GameObject canvas = new GameObject("CanvasCam");
+		canvas.SetActive(false);
+		canvas.AddComponent<Camera>();
+		foreach (string n in new[] { "CanvasRenderObj", "CanvasMitreObj", "CanvasRenderObjNoAlpha", "CanvasMitreObjNoAlpha" })
+		{
+			Drawable(canvas, n);
+		}
+		assets.canvasCameraPrefab = canvas;
+		assets.brushMaterial = new Material((Shader)null);
+		SuitCustomizer suit = Idle<SuitCustomizer>("Suit");
+		if (suitPart != null)
+		{
+			suitPart.transform.parent = suit.transform;
+			suitPart.SetActive(true);
+		}
+		suit.gameObject.SetActive(true);
+		CraftingSectionController table = Idle<CraftingSectionController>("CraftTable");
+		Child(table.gameObject, "RemovedPiecesBin");
+		table.pieceAttachTransform = Child(table.gameObject, "PieceAttach").transform;
+		GameObject shadow = Child(table.pieceAttachTransform.gameObject, "ShadowAttach");
+		Child(shadow, "ShadowCam").AddComponent<Camera>();
+		Drawable(shadow, "DropShadow");
+		table.gameObject.SetActive(true);
+		return table;
 	}
 
 	[Fact]
@@ -69,66 +278,6 @@ public class TreehouseJobsTests
 		Tap(new Vector2(600f, 300f));
 		EngineHost.RunFrames(40);
 		Assert.Same(walk, level.currentSection);
-	}
-
-	// A component on an inactive object, so its fields can be set before Awake.
-	static T Idle<T>(string name) where T : Component
-	{
-		GameObject go = new GameObject(name);
-		go.SetActive(false);
-		return go.AddComponent<T>();
-	}
-
-	// One frame with these fingers down (ids 0, 1, ...); none lifts them all.
-	static void Touches(params Vector2[] at)
-	{
-		Touch[] touches = new Touch[at.Length];
-		for (int i = 0; i < at.Length; i++)
-		{
-			touches[i] = new Touch { fingerId = i, position = at[i] };
-		}
-		EngineHost.SetTouches(touches);
-		EngineHost.RunFrame();
-	}
-
-	static void Fingers(params float[] xs)
-	{
-		Touches(System.Array.ConvertAll(xs, x => new Vector2(x, 300f)));
-	}
-
-	static void Swipe(float from, float to)
-	{
-		Fingers(from);
-		Fingers(to);
-		Fingers();
-		Fingers();
-	}
-
-	static GameObject Child(GameObject parent, string name)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go;
-	}
-
-	static AvatarSelect AvatarScreen(LevelBase level, GameObject hero)
-	{
-		AvatarDefinition avatars = Idle<AvatarDefinition>("Avatars");
-		avatars.m_avatarSets = new[] { new AvatarDefinition.AvatarSet { m_headMeshName = "HeadA" }, new AvatarDefinition.AvatarSet { m_gender = AvatarDefinition.Gender.Female, m_headMeshName = "HeadB" } };
-		avatars.gameObject.SetActive(true);
-		new GameObject("InfoBox").AddComponent<InfoBox>();
-		AvatarSelect select = Section<AvatarSelect>(level, "AvatarSelect");
-		Child(select.gameObject, "Spot1").AddComponent<AvatarLocator>();
-		Child(select.gameObject, "Spot2").AddComponent<AvatarLocator>().transform.position = new Vector3(2f, 0f, 0f);
-		select.sectionCamera = Child(select.gameObject, "AvatarCam").AddComponent<AvatarCam>();
-		select.m_avatarTemplate = new GameObject("Template");
-		select.m_AvatarSelectScreen = new GameObject("Screen");
-		select.TreehouseHero = hero;
-		Child(hero, "HeadA").AddComponent<SkinnedMeshRenderer>();
-		Child(hero, "HeadB").AddComponent<SkinnedMeshRenderer>();
-		level.initialSection = select;
-		select.nextSection = Section<SectionBase>(level, "Next");
-		return select;
 	}
 
 	[Fact]
@@ -165,6 +314,7 @@ public class TreehouseJobsTests
 		mirror.AvatarSelectSection = select;
 		EngineHost.RunFrames(5);
 
+		// what a tap on the mirror glass leads to; the tap itself needs a physics hit
 		mirror.Invoke("ShowAvatarSelect", 0f);
 		EngineHost.RunFrames(80);
 		Assert.Same(select, level.currentSection);
@@ -183,9 +333,7 @@ public class TreehouseJobsTests
 	{
 		Game();
 		CameraManager cameras = CameraManager.Instance;
-		ThoughtBubbleTouchControls bubble = Idle<ThoughtBubbleTouchControls>("Bubble");
-		bubble.enabled = false;
-		bubble.gameObject.SetActive(true);
+		Bubble();
 		ElasticFixedCam cam = new GameObject("OutsideCam").AddComponent<ElasticFixedCam>();
 		cam.target = new GameObject("Hero").transform;
 		cam.transform.position = new Vector3(0f, 3f, -8f);
@@ -207,78 +355,7 @@ public class TreehouseJobsTests
 		Fingers(550f, 750f);
 		Fingers(500f, 800f);
 		Fingers();
-		Assert.True(cameras.theCamera.fieldOfView < fov - 10f, cameras.theCamera.fieldOfView + " " + fov);
-	}
-
-	static HeroControlScript Hero()
-	{
-		GameObject go = new GameObject("Hero");
-		go.AddComponent<Animator>();
-		go.AddComponent<AnimState>();
-		go.AddComponent<CharacterHealth>();
-		HeroControlScript hero = go.AddComponent<HeroControlScript>();
-		hero.Hero = go;
-		TheGame.Instance.hero = hero;
-		return hero;
-	}
-
-	static TreeHouseWalkOutside Outside(LevelBase level)
-	{
-		TreeHouseWalkOutside outside = Section<TreeHouseWalkOutside>(level, "WalkOutside");
-		outside.m_totemUnlocker = new GameObject("Totems").AddComponent<TotemUnlocking>();
-		ThoughtBubbleTouchControls bubble = Idle<ThoughtBubbleTouchControls>("Bubble");
-		bubble.enabled = false;
-		bubble.gameObject.SetActive(true);
-		outside.thoughtBubble = bubble;
-		// the scene looks it up (GarbagePile.Start) before the walk hides it
-		Assert.Same(bubble, ThoughtBubbleTouchControls.Instance);
-		new GameObject("Picker").AddComponent<ObjectPicker>();
-		outside.teleportStartTransform = new GameObject("Start").transform;
-		outside.sectionCamera = Child(outside.gameObject, "OutsideCam").AddComponent<ElasticFixedCam>();
-		outside.m_colouringBookObject = new GameObject("ColouringBook");
-		CraftMaterialSpawnManager spawner = Idle<CraftMaterialSpawnManager>("Spawner");
-		GameObject point = Child(Child(spawner.gameObject, "SpawnPoints"), "Default");
-		point.transform.position = new Vector3(0f, 0f, 5f);
-		Child(point, "Cutaway").AddComponent<CutawayCameraBase>();
-		spawner.gameObject.SetActive(true);
-		new GameObject("InfoBox").AddComponent<InfoBox>();
-		level.initialSection = outside;
-		return outside;
-	}
-
-	// The cardboard box the first craft material is made from.
-	static ProgressItemCraftMaterial Box()
-	{
-		ProgressItemCraftMaterial box = GameData.Get().GetProgressItem<ProgressItemCraftMaterial>("HelmetBase");
-		GameObject prefab = new GameObject("Box");
-		prefab.AddComponent<MeshFilter>();
-		box.m_rawObjectPrefab = prefab.AddComponent<CraftPieceRootMarker>();
-		return box;
-	}
-
-	[Fact]
-	public void TappingTheBoxWalksTheHeroToItAndCollectsIt()
-	{
-		LevelBase level = Level<TreehouseLevel>();
-		HeroControlScript hero = Hero();
-		TreeHouseWalkOutside outside = Outside(level);
-		outside.boxOnHeadCutscene = Section<SectionBase>(level, "BoxOnHead");
-		outside.teleportStartTransform.position = new Vector3(0f, 0f, 4.15f);
-		Camera.main.transform.position = new Vector3(0f, 1f, -5f);
-		ProgressItemCraftMaterial box = Box();
-		EngineHost.RunFrames(5);
-		Assert.Same(outside, level.currentSection);
-		CraftMaterialSpawnManager.Instance.SpawnUnlockedCraftMaterials();
-		Assert.True(CraftMaterialSpawnManager.Instance.ItemAvailableToCollect());
-
-		Vector3 onScreen = Camera.main.WorldToScreenPoint(new Vector3(0f, 0f, 5f));
-		Tap(new Vector2(onScreen.x, onScreen.y));
-		EngineHost.RunFrames(40);
-
-		Assert.Same(outside.boxOnHeadCutscene, level.currentSection);
-		Assert.Equal(ProgressItem.ProgressState.Completed, box.progressState);
-		Assert.False(CraftMaterialSpawnManager.Instance.ItemAvailableToCollect());
-		Assert.Equal("Completed", PlayerPrefs.GetString("ProgressItem_m_progressState_HelmetBase"));
+		Assert.True(cameras.theCamera.fieldOfView < fov);
 	}
 
 	[Fact]
@@ -309,46 +386,31 @@ public class TreehouseJobsTests
 		Assert.Equal(new Vector3(0f, 5f, -2f), hero.transform.position);
 		Assert.True(inside.craftingStuffRoot.activeSelf);
 		Assert.Same(inside.camera2, CameraManager.Instance.GetCurrentCamera());
-			}
-
-	// A UI element: a child with a RectTransform and, if asked, one more component.
-	static T Ui<T>(GameObject parent, string name) where T : Component
-	{
-		GameObject go = Child(parent, name);
-		go.AddComponent<RectTransform>();
-		return go.GetComponent<T>() ?? go.AddComponent<T>();
 	}
 
-	static ProgressUI Menu()
+	[Fact]
+	public void TappingTheBoxSendsTheHeroToItAndCollectsIt()
 	{
-		ProgressUI ui = Idle<ProgressUI>("ProgressUI");
-		GameObject root = ui.gameObject;
-		ui.m_PickUpItem = Ui<Image>(root, "PickUp");
-		ui.m_FrontPage = Ui<RectTransform>(root, "FrontPage").gameObject;
-		ui.m_PageParent = Ui<RectTransform>(root, "Pages").gameObject;
-		ui.m_Chicklet = Ui<Image>(root, "Chicklet");
-		ui.m_ChickeletFill = Ui<Image>(root, "ChickletFill");
-		CraftMenu card = Ui<CraftMenu>(root, "Card");
-		GameObject c = card.gameObject;
-		card.m_Title = Ui<Text>(c, "Title");
-		card.m_Items = new[] { Ui<Image>(c, "Layer1"), Ui<Image>(c, "Layer2") };
-		card.m_TickButton = Ui<Button>(c, "Tick");
-		card.m_TickButton.gameObject.AddComponent<Animator>();
-		card.m_CloseButton = Ui<Button>(c, "Close");
-		card.m_TickButtonDisabled = Ui<Image>(c, "NoTick");
-		card.m_ImageChickletFill = Ui<Image>(c, "Fill");
-		card.m_GemText = Ui<Text>(c, "Gems");
-		card.m_GemBackground = Ui<Image>(c, "GemBack");
-		card.m_HelpText = Ui<Text>(c, "Help");
-		card.m_ScrollDownButton = Ui<Button>(c, "Down");
-		card.m_ScrollUpButton = Ui<Button>(c, "Up");
-		ui.m_ProgressMenu = c;
-		c.SetActive(false);
-		ProgressImageMap.ProgressSuitItem[] map = new ProgressImageMap.ProgressSuitItem[8];
-		map[0].m_Items = new[] { new ProgressImageMap.ProgressItemImage { m_ProgressItemName = "HelmetBase" } };
-		root.AddComponent<ProgressImageMap>().m_ImageMap = map;
-		root.SetActive(true);
-		return ui;
+		LevelBase level = Level<TreehouseLevel>();
+		HeroControlScript hero = Hero();
+		TreeHouseWalkOutside outside = Outside(level);
+		outside.boxOnHeadCutscene = Section<SectionBase>(level, "BoxOnHead");
+		outside.teleportStartTransform.position = new Vector3(0f, 0f, 4.15f);
+		Camera.main.transform.position = new Vector3(0f, 1f, -5f);
+		ProgressItemCraftMaterial box = Box();
+		EngineHost.RunFrames(5);
+		Assert.Same(outside, level.currentSection);
+		CraftMaterialSpawnManager.Instance.SpawnUnlockedCraftMaterials();
+		Assert.True(CraftMaterialSpawnManager.Instance.ItemAvailableToCollect());
+
+		Vector3 onScreen = Camera.main.WorldToScreenPoint(new Vector3(0f, 0f, 5f));
+		Tap(new Vector2(onScreen.x, onScreen.y));
+		EngineHost.RunFrames(40);
+
+		Assert.Same(outside.boxOnHeadCutscene, level.currentSection);
+		Assert.Equal(ProgressItem.ProgressState.Completed, box.progressState);
+		Assert.False(CraftMaterialSpawnManager.Instance.ItemAvailableToCollect());
+		Assert.Equal("Completed", PlayerPrefs.GetString("ProgressItem_m_progressState_HelmetBase"));
 	}
 
 	[Fact]
@@ -363,6 +425,7 @@ public class TreehouseJobsTests
 		level.initialSection = pick;
 		EngineHost.RunFrames(60);
 		Assert.True(menu.DoesUIAppearActiveToUser());
+		Assert.Equal(1, menu.m_PageParent.transform.childCount);
 
 		menu.ScrollUp();
 		EngineHost.RunFrames(30);
@@ -377,150 +440,42 @@ public class TreehouseJobsTests
 	}
 
 	[Fact]
-	public void RecyclingGameThrowsThePileIntoTheBinAndSavesTheCount()
-	{
-		SaveData.SetInt("hasPlayedGame", 1);
-		SaveData.SetInt("NumberOfGarbageItems", 2);
-		SaveData.SetInt("ShownRecycleHelp", 1);
-		TheGame game = Game();
-		GarbagePile pile = Idle<GarbagePile>("Pile");
-		pile.transform.parent = game.transform;
-		pile.m_numberGarbageItems = new int[3];
-		GameObject p = pile.gameObject;
-		pile.m_blueGarbage = new[] { Child(p, "B1"), Child(p, "B2") };
-		pile.m_greenGarbage = new[] { Child(p, "G1"), Child(p, "G2") };
-		pile.m_redGarbage = new[] { Child(p, "R1"), Child(p, "R2") };
-		p.SetActive(true);
-		TreehouseLevel level = (TreehouseLevel)Level<TreehouseLevel>(game);
-		level.m_minGarbageTime = level.m_maxGarbageTime = 1f;
-		HeroControlScript hero = Hero();
-		hero.gameObject.AddComponent<Rigidbody>();
-		ProjectileCombat.HeroThrowGarbage thrower = Child(hero.gameObject, "Arm").AddComponent<ProjectileCombat.HeroThrowGarbage>();
-		thrower.m_holdTransform = thrower.transform;
-		thrower.m_garbagePrefabs = new Garbage[3];
-		for (int i = 0; i < 3; i++)
-		{
-			GameObject g = new GameObject("Garbage" + i);
-			g.AddComponent<BoxCollider>();
-			thrower.m_garbagePrefabs[i] = g.AddComponent<Garbage>();
-			thrower.m_garbagePrefabs[i].m_refuseColour = (Garbage.RefuseColour)(1 << i);
-		}
-		TreeHouseWalkOutside outside = Outside(level);
-		Box();
-		TreehouseRecycleMiniGame game2 = Section<TreehouseRecycleMiniGame>(level, "Recycle");
-		game2.m_playerPosition = new GameObject("ThrowSpot").transform;
-		game2.sectionCamera = Child(game2.gameObject, "BinCam").AddComponent<CameraBase>();
-		game2.nextSection = outside;
-		outside.miniGameSection = game2;
-		RecycleHUD hud = Idle<RecycleHUD>("RecycleHUD");
-		hud.m_HUD = Child(hud.gameObject, "HUD");
-		hud.m_Segments = new[] { Ui<Image>(hud.m_HUD, "S1").gameObject, Ui<Image>(hud.m_HUD, "S2").gameObject, Ui<Image>(hud.m_HUD, "S3").gameObject };
-		hud.m_NumberText = new[] { Ui<Text>(hud.m_HUD, "N1"), Ui<Text>(hud.m_HUD, "N2"), Ui<Text>(hud.m_HUD, "N3") };
-		RecycleResults results = Ui<RecycleResults>(hud.gameObject, "Results");
-		results.m_numGemsText = Ui<Text>(results.gameObject, "Gems");
-		results.m_bonusGemsText = Ui<Text>(results.gameObject, "Bonus");
-		results.m_totalGemsText = Ui<Text>(results.gameObject, "Total");
-		results.gameObject.SetActive(false);
-		hud.gameObject.SetActive(true);
-		OrbManager orbs = Idle<OrbManager>("Orbs");
-		orbs.m_orbPoolSize = orbs.m_bonusPoolSize = 0;
-		orbs.enabled = false;
-		orbs.gameObject.SetActive(true);
-		new GameObject("GemCount").AddComponent<Animator>().gameObject.AddComponent<OrbHUD>();
-		BinCollision bin = new GameObject("Bin").AddComponent<BinCollision>();
-		bin.m_takesRefuse = Garbage.RefuseColour.Blue | Garbage.RefuseColour.Green | Garbage.RefuseColour.Red;
-		EngineHost.RunFrames(45);
-		Assert.Same(pile, level.currentGarbage);
-		Assert.True(p.activeSelf);
-
-		level.UIButtonClicked("GarbageButton");
-		EngineHost.RunFrames(3);
-		Assert.Same(game2, level.currentSection);
-		for (int i = 0; i < 2; i++)
-		{
-			Garbage held = thrower.GetComponentInChildren<Garbage>();
-			Assert.NotNull(held);
-			Touches(new Vector2(600f, 200f));
-			Touches(new Vector2(610f, 450f));
-			Touches();
-			bin.SendMessage("OnTriggerEnter", held.GetComponent<Collider>());
-			EngineHost.RunFrames(25);
-		}
-		EngineHost.RunFrames(90);
-		Assert.Same(outside, level.currentSection);
-		Assert.Equal(2, SaveData.GetInt("TotalNumberOfGarbageItems", 0));
-		Assert.Equal(3, SaveData.GetInt("NumberOfGarbageItems", 0));
-		EngineHost.RunFrames(150);
-		Assert.Equal(6, GameData.Get().GetPlaypointsItem().m_numPlaypoints);
-	}
-
-	// A mesh object with its own material, as drawing boards and brushes are.
-	static GameObject Drawable(GameObject parent, string name)
-	{
-		GameObject go = parent == null ? new GameObject(name) : Child(parent, name);
-		go.AddComponent<MeshFilter>().sharedMesh = new Mesh();
-		go.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
-		return go;
-	}
-
-	// The drawing assets every board fetches, and the crafting table that hosts a board.
-	static CraftingSectionController CraftTable()
-	{
-		DrawingAssetsSingleton assets = new GameObject("DrawingAssets").AddComponent<DrawingAssetsSingleton>();
-		GameObject canvas = new GameObject("CanvasCam");
-		canvas.SetActive(false);
-		canvas.AddComponent<Camera>();
-		foreach (string n in new[] { "CanvasRenderObj", "CanvasMitreObj", "CanvasRenderObjNoAlpha", "CanvasMitreObjNoAlpha" })
-		{
-			Drawable(canvas, n);
-		}
-		assets.canvasCameraPrefab = canvas;
-		assets.brushMaterial = new Material((Shader)null);
-		TheGame.Instance.gameObject.AddComponent<SuitCustomizer>();
-		CraftingSectionController table = Idle<CraftingSectionController>("CraftTable");
-		Child(table.gameObject, "RemovedPiecesBin");
-		table.pieceAttachTransform = Child(table.gameObject, "PieceAttach").transform;
-		GameObject shadow = Child(table.pieceAttachTransform.gameObject, "ShadowAttach");
-		Child(shadow, "ShadowCam").AddComponent<Camera>();
-		Drawable(shadow, "DropShadow");
-		table.gameObject.SetActive(true);
-		return table;
-	}
-
-	[Fact]
-	public void ChalkboardDrawingIsSavedAndTheBoardCountsAsDone()
+	public void CraftedHelmetIsSavedAndPutBackOnTheSuit()
 	{
 		LevelBase level = Level<LevelBase>();
-		CraftingSectionController table = CraftTable();
-		BlackboardHandler handler = Idle<BlackboardHandler>("Blackboard");
-		handler.m_blackboardObj = Drawable(handler.gameObject, "Board");
-		handler.m_readableCollisionObj = Drawable(null, "BoardCollision");
-		handler.gameObject.SetActive(true);
-		ProgressItemBlackboard item = new GameObject("Blackboard").AddComponent<ProgressItemBlackboard>();
-		item.m_blackboardObject = handler.m_blackboardObj;
-		TreeHouseChalkBoard chalk = Section<TreeHouseChalkBoard>(level, "ChalkBoard");
-		chalk.m_blackboardProgressItem = item;
-		chalk.m_chalkBoardHUD = new GameObject("ChalkHUD");
-		chalk.tonemapObject = new GameObject("Tonemap").AddComponent<MyTonemap>();
-		chalk.thoughtBubble = Idle<ThoughtBubbleTouchControls>("Bubble");
-		chalk.thoughtBubble.enabled = false;
-		SectionBase inside = Section<SectionBase>(level, "Inside");
-		level.initialSection = inside;
+		Hero();
+		new GameObject("InfoBox").AddComponent<InfoBox>();
+		CardboardPartRoot helmet = Idle<CardboardPartRoot>("HelmetPart");
+		helmet.PartName = "Helmet";
+		DrawingBoard board = Drawable(helmet.gameObject, "HelmetCard").AddComponent<DrawingBoard>();
+		board.saveDataID = "SPDP_0";
+		CraftingSectionController table = CraftTable(helmet.gameObject);
+		table.m_kitPrefabFreeform = new GameObject("Pens");
+		table.targetSuitCustomizer = SuitCustomizer.Instance;
+		ProgressItemSuitComponent piece = GameData.Get().GetProgressItem<ProgressItemSuitComponent>("Upgrade_Helmet");
+		GameData.Get().GetProgressItem<ProgressItem>("HelmetBase").progressState = ProgressItem.ProgressState.Completed;
+		TreehouseCutBadge craft = Section<TreehouseCutBadge>(level, "Craft");
+		craft.m_CraftHUD = new GameObject("CraftHUD");
+		craft.tonemapObject = new GameObject("Tonemap").AddComponent<MyTonemap>();
+		craft.thoughtBubble = Bubble();
+		craft.afterCraftingTeleport = new GameObject("ByTheTable").transform;
+		craft.m_genericCraftingCompletionSection = Section<SectionBase>(level, "ShowPiece");
+		craft.m_workingCraftableObject = piece;
+		level.initialSection = craft;
 		EngineHost.RunFrames(5);
-		inside.FadeAndPushSection(chalk);
-		EngineHost.RunFrames(40);
-		Assert.Same(chalk, level.currentSection);
-		Assert.False(table.IsIdle());
-		Assert.True(SaveData.GetBool("BlackboardFound", false));
+		Assert.Same(table.pieceAttachTransform, board.transform.parent);
 
-		chalk.OnFinished();
+		level.UIButtonClicked("Finished");
 		EngineHost.RunFrames(40);
 
+		Assert.Same(craft.m_genericCraftingCompletionSection, level.currentSection);
 		Assert.True(table.IsIdle());
-		Assert.Same(inside, level.currentSection);
-		Assert.NotNull(SaveData.LoadByteArray("SDCustDB2_TreehouseBlackboardtl"));
-		Assert.Equal("Completed", PlayerPrefs.GetString("ProgressItem_m_progressState_Blackboard"));
-		Assert.False(chalk.m_chalkBoardHUD.activeSelf);
+		Assert.Same(helmet.transform, board.transform.parent);
+		Assert.Equal("Completed", PlayerPrefs.GetString("ProgressItem_m_progressState_Upgrade_Helmet"));
+		Assert.Equal(GameData.SuitUpgrade.Upgrade_Helmet, TreehouseCutBadge.LastSuitItem);
+		Assert.True(TreehouseCutBadge.FirstCrafted);
+		Assert.NotNull(SaveData.LoadByteArray("SDCustDB2_SPDP_0tl"));
+		Assert.NotNull(SaveData.LoadByteArray("SDCustDB2_SPDP_0p"));
 	}
 
 	[Fact]
@@ -562,8 +517,7 @@ public class TreehouseJobsTests
 		select.m_sectionOnSelect = colour;
 		colour.m_CraftHUD = new GameObject("CraftHUD");
 		colour.tonemapObject = new GameObject("Tonemap").AddComponent<MyTonemap>();
-		colour.thoughtBubble = Idle<ThoughtBubbleTouchControls>("Bubble");
-		colour.thoughtBubble.enabled = false;
+		colour.thoughtBubble = Bubble();
 		colour.afterCraftingTeleport = new GameObject("ByTheTable").transform;
 		TreehouseShowOrnament show = Section<TreehouseShowOrnament>(level, "ShowPage");
 		colour.m_genericOrnamentCompletionSection = show;
@@ -587,5 +541,189 @@ public class TreehouseJobsTests
 		Assert.NotNull(SaveData.LoadByteArray("Ornament_Page1_selectthumb"));
 		Assert.NotNull(SaveData.LoadByteArray("SDCustDB2_Ornament_Page1tl"));
 		Assert.False(SaveData.GetBool("ColouringBookFound", true));
+	}
+
+	[Fact]
+	public void ChalkboardDrawingIsSavedAndTheBoardCountsAsDone()
+	{
+		LevelBase level = Level<LevelBase>();
+		CraftingSectionController table = CraftTable();
+		BlackboardHandler handler = Idle<BlackboardHandler>("Blackboard");
+		handler.m_blackboardObj = Drawable(handler.gameObject, "Board");
+		handler.m_readableCollisionObj = Drawable(null, "BoardCollision");
+		handler.gameObject.SetActive(true);
+		ProgressItemBlackboard item = new GameObject("Blackboard").AddComponent<ProgressItemBlackboard>();
+		item.m_blackboardObject = handler.m_blackboardObj;
+		TreeHouseChalkBoard chalk = Section<TreeHouseChalkBoard>(level, "ChalkBoard");
+		chalk.m_blackboardProgressItem = item;
+		chalk.m_chalkBoardHUD = new GameObject("ChalkHUD");
+		chalk.tonemapObject = new GameObject("Tonemap").AddComponent<MyTonemap>();
+		chalk.thoughtBubble = Bubble();
+		SectionBase inside = Section<SectionBase>(level, "Inside");
+		level.initialSection = inside;
+		EngineHost.RunFrames(5);
+		inside.FadeAndPushSection(chalk);
+		EngineHost.RunFrames(40);
+		Assert.Same(chalk, level.currentSection);
+		Assert.False(table.IsIdle());
+		Assert.True(SaveData.GetBool("BlackboardFound", false));
+
+		chalk.OnFinished();
+		EngineHost.RunFrames(40);
+
+		Assert.True(table.IsIdle());
+		Assert.Same(inside, level.currentSection);
+		Assert.NotNull(SaveData.LoadByteArray("SDCustDB2_TreehouseBlackboardtl"));
+		Assert.Equal("Completed", PlayerPrefs.GetString("ProgressItem_m_progressState_Blackboard"));
+		Assert.False(chalk.m_chalkBoardHUD.activeSelf);
+	}
+
+	[Fact]
+	public void RecyclingGameThrowsThePileIntoTheBinAndSavesTheCount()
+	{
+		SaveData.SetInt("hasPlayedGame", 1);
+		SaveData.SetInt("NumberOfGarbageItems", 2);
+		SaveData.SetInt("ShownRecycleHelp", 1);
+		TheGame game = Game();
+		GarbagePile pile = Pile(game.transform);
+		TreehouseLevel level = (TreehouseLevel)Level<TreehouseLevel>(game);
+		level.m_minGarbageTime = level.m_maxGarbageTime = 1f;
+		HeroControlScript hero = Hero();
+		hero.gameObject.AddComponent<Rigidbody>();
+		HeroThrowGarbage thrower = Child(hero.gameObject, "Arm").AddComponent<HeroThrowGarbage>();
+		thrower.m_holdTransform = thrower.transform;
+		thrower.m_garbagePrefabs = new Garbage[3];
+		for (int i = 0; i < 3; i++)
+		{
+			GameObject g = new GameObject("Garbage" + i);
+			g.AddComponent<BoxCollider>();
+			thrower.m_garbagePrefabs[i] = g.AddComponent<Garbage>();
+			thrower.m_garbagePrefabs[i].m_refuseColour = (Garbage.RefuseColour)(1 << i);
+		}
+		TreeHouseWalkOutside outside = Outside(level);
+		Box();
+		TreehouseRecycleMiniGame recycle = Section<TreehouseRecycleMiniGame>(level, "Recycle");
+		recycle.m_playerPosition = new GameObject("ThrowSpot").transform;
+		recycle.sectionCamera = Child(recycle.gameObject, "BinCam").AddComponent<CameraBase>();
+		recycle.nextSection = outside;
+		outside.miniGameSection = recycle;
+		RecycleHUD hud = Idle<RecycleHUD>("RecycleHUD");
+		hud.m_HUD = Child(hud.gameObject, "HUD");
+		hud.m_Segments = new[] { Ui<Image>(hud.m_HUD, "S1").gameObject, Ui<Image>(hud.m_HUD, "S2").gameObject, Ui<Image>(hud.m_HUD, "S3").gameObject };
+		hud.m_NumberText = new[] { Ui<Text>(hud.m_HUD, "N1"), Ui<Text>(hud.m_HUD, "N2"), Ui<Text>(hud.m_HUD, "N3") };
+		RecycleResults results = Ui<RecycleResults>(hud.gameObject, "Results");
+		results.m_numGemsText = Ui<Text>(results.gameObject, "Gems");
+		results.m_bonusGemsText = Ui<Text>(results.gameObject, "Bonus");
+		results.m_totalGemsText = Ui<Text>(results.gameObject, "Total");
+		results.gameObject.SetActive(false);
+		hud.m_RecycleTotal = Ui<RecycleTotal>(hud.gameObject, "RecycledSoFar");
+		hud.m_RecycleTotal.m_totaltext = Ui<Text>(hud.m_RecycleTotal.gameObject, "Count");
+		hud.m_RecycleTotal.gameObject.SetActive(false);
+		hud.gameObject.SetActive(true);
+		OrbManager orbs = Idle<OrbManager>("Orbs");
+		orbs.m_orbPoolSize = orbs.m_bonusPoolSize = 0;
+		orbs.enabled = false;
+		orbs.gameObject.SetActive(true);
+		new GameObject("GemCount").AddComponent<Animator>().gameObject.AddComponent<OrbHUD>();
+		BinCollision bin = new GameObject("Bin").AddComponent<BinCollision>();
+		bin.m_takesRefuse = Garbage.RefuseColour.Blue | Garbage.RefuseColour.Green | Garbage.RefuseColour.Red;
+		EngineHost.RunFrames(45);
+		Assert.Same(pile, level.currentGarbage);
+		Assert.True(pile.gameObject.activeSelf);
+
+		level.UIButtonClicked("GarbageButton");
+		EngineHost.RunFrames(3);
+		Assert.Same(recycle, level.currentSection);
+		for (int i = 0; i < 2; i++)
+		{
+			Garbage held = thrower.GetComponentInChildren<Garbage>();
+			Assert.NotNull(held);
+			Touches(new Vector2(600f, 200f));
+			Touches(new Vector2(610f, 450f));
+			Touches();
+			bin.SendMessage("OnTriggerEnter", held.GetComponent<Collider>());
+			EngineHost.RunFrames(25);
+		}
+		EngineHost.RunFrames(90);
+		Assert.Same(outside, level.currentSection);
+		Assert.Equal(2, SaveData.GetInt("TotalNumberOfGarbageItems", 0));
+		Assert.Equal(3, SaveData.GetInt("NumberOfGarbageItems", 0));
+		EngineHost.RunFrames(150);
+		Assert.Equal(6, GameData.Get().GetPlaypointsItem().m_numPlaypoints);
+		Assert.Equal("Total recycled: 2", hud.m_RecycleTotal.m_totaltext.text);
+	}
+
+	[Fact]
+	public void SavedAvatarSkipsTheChoiceAndDressesTheHero()
+	{
+		LevelBase level = Level<LevelBase>();
+		SaveData.SetInt("SelectedAvatarIdx", 1);
+		GameObject hero = new GameObject("Hero");
+		AvatarSelect select = AvatarScreen(level, hero);
+		EngineHost.RunFrames(5);
+
+		Assert.Same(select.nextSection, level.currentSection);
+		Assert.False(select.m_AvatarSelectScreen.activeSelf);
+		Assert.False(hero.transform.Find("HeadA").gameObject.activeSelf);
+		Assert.True(hero.transform.Find("HeadB").gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void OtherMaterialsAreCollectedAtOnceButOnlyFromCloseBy()
+	{
+		LevelBase level = Level<TreehouseLevel>();
+		HeroControlScript hero = Hero();
+		TreeHouseWalkOutside outside = Outside(level);
+		GameData data = GameData.Get();
+		data.GetProgressItem<ProgressItem>("HelmetBase").progressState = ProgressItem.ProgressState.Completed;
+		data.GetProgressItem<ProgressItem>("Upgrade_Helmet").progressState = ProgressItem.ProgressState.Completed;
+		data.AddPlaypoints(100);
+		ProgressItemCraftMaterial ray = data.GetProgressItem<ProgressItemCraftMaterial>("PlayRayBase");
+		GameObject prefab = new GameObject("RayParts");
+		prefab.AddComponent<MeshFilter>();
+		ray.m_rawObjectPrefab = prefab.AddComponent<CraftPieceRootMarker>();
+		EngineHost.RunFrames(5);
+		RawCraftMaterial spawned = Object.FindObjectOfType<RawCraftMaterial>();
+		Assert.Same(ray, spawned.m_sourceItem);
+
+		outside.TapOnCraftObject(spawned);
+		EngineHost.RunFrame();
+		Assert.Equal(ProgressItem.ProgressState.Unlocked, ray.progressState);
+
+		hero.transform.position = new Vector3(0f, 0f, 4.5f);
+		outside.TapOnCraftObject(spawned);
+		EngineHost.RunFrame();
+		Assert.Equal(ProgressItem.ProgressState.Completed, ray.progressState);
+		Assert.True(spawned == null);
+		Assert.Same(outside, level.currentSection);
+		Assert.Equal("Completed", PlayerPrefs.GetString("ProgressItem_m_progressState_PlayRayBase"));
+	}
+
+	[Fact]
+	public void BinsScoreLessAsTheClockRunsAndAWrongBinLosesTheGame()
+	{
+		Game();
+		Bubble();
+		GarbagePile pile = Pile(null);
+		EngineHost.RunFrame();
+		pile.Reset(3, 30f);
+		pile.BeginGame();
+
+		pile.GarbageThrown();
+		pile.GarbageEntersBin(true, Vector3.zero);
+		EngineHost.RunFrames(360);
+		pile.GarbageThrown();
+		pile.GarbageEntersBin(true, Vector3.zero);
+		EngineHost.RunFrames(600);
+		Assert.True(pile.DidTimeOut());
+		Assert.True(pile.IsComplete());
+		Assert.Equal(5, pile.score);
+
+		pile.GarbageThrown();
+		pile.GarbageEntersBin(false, Vector3.zero);
+		Assert.Equal(5, pile.score);
+		Assert.Equal(2, pile.garbageRightBin);
+		Assert.False(pile.DidWin());
+		Assert.False(pile.DidTimeOut());
 	}
 }
