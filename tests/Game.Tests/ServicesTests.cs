@@ -40,7 +40,7 @@ public class ServicesTests
 		try
 		{
 			analyticsSend.SendEvent(analytics_events.session_first);
-			for (int i = 0; i < 300 && server.Events.Count == 0; i++)
+			for (int i = 0; i < 300 && !server.Events.Exists(x => x.Query == "testapp_Google:session_first"); i++)
 			{
 				EngineHost.RunFrame();
 				System.Threading.Thread.Sleep(10);
@@ -48,7 +48,8 @@ public class ServicesTests
 		}
 		finally { server.Stop(); }
 
-		StatsServer.Event e = Assert.Single(server.Events);
+		// Another test's request may still reach the same port; this one's own event is the one checked.
+		StatsServer.Event e = server.Events.Find(x => x.Query == "testapp_Google:session_first");
 		Assert.Equal("testapp_Google:session_first", e.Query);
 		string url = "http://127.0.0.1:8137/incing?q=testapp_Google:session_first";
 		Assert.Equal(Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(url))), e.Checksum);

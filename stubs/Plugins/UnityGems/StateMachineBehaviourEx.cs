@@ -60,8 +60,8 @@ public abstract class StateMachineBehaviourEx : MonoBehaviour
 	protected virtual void OnLateUpdate() { }
 
 	void Awake() { OnAwake(); }
-	void Update() { OnUpdate(); CallState("Update"); }
-	void LateUpdate() { OnLateUpdate(); CallState("LateUpdate"); }
+	void Update() { CallState("Update"); OnUpdate(); }
+	void LateUpdate() { CallState("LateUpdate"); OnLateUpdate(); }
 	void FixedUpdate() { CallState("FixedUpdate"); }
 
 	void CallState(string message, object param = null)
