@@ -215,7 +215,6 @@ public class GameData : MonoBehaviour
                 i.progressState = ProgressItem.ProgressState.Completed;
             }
         }
-        RefreshProgressDependancies();
     }
 
     public void ShowDebugInfo()

@@ -13,14 +13,14 @@ public class MissionJobs2Tests
 	{
 		EngineHost.Reset();
 		EngineHost.PersistentDataPath = Directory.CreateTempSubdirectory("missions2").FullName;
-		Application.RegisterLogCallback((text, stack, type) => { if (type != LogType.Log && type != LogType.Warning) { m_errors.Add(text); File.AppendAllText("/tmp/jobmis2-err.txt", text + "\n" + stack + "\n"); } });
+		Application.RegisterLogCallback((text, stack, type) => { if (type != LogType.Log && type != LogType.Warning) m_errors.Add(text); });
 	}
 
 	[Fact]
 	public void PauseButtonPausesShowsTheWristAndResumes()
 	{
-		TheGame game = Mission(null);
-		GauntletOverlay overlay = Overlay(game);
+		Mission(null);
+		GauntletOverlay overlay = Overlay();
 		EngineHost.RunFrames(2);
 
 		overlay.ShowHide();
@@ -39,10 +39,38 @@ public class MissionJobs2Tests
 	}
 
 	[Fact]
+	public void HelpSpinsTheWristToTheTutorialPagesAndBack()
+	{
+		Mission(null);
+		GauntletOverlay overlay = Overlay();
+		TutorialMessage tutorial = overlay.m_Tutorials = Tutorial();
+		tutorial.ResourceNames = new[] { tutorial.ResourceNames[0], tutorial.ResourceNames[0], tutorial.ResourceNames[0] };
+		tutorial.m_GauntletMask = New<RectTransform>("Mask").gameObject;
+		EngineHost.RunFrames(2);
+		overlay.ShowHide();
+		EngineHost.RunFrames(40);
+
+		overlay.ShowHelp();
+		EngineHost.RunFrames(20);
+		TutorialNextPageButton[] pages = tutorial.m_GauntletMask.GetComponentsInChildren<TutorialNextPageButton>();
+		Assert.Equal(2, pages.Length);
+		Assert.False(pages[0].m_Previous.activeSelf);
+		Assert.False(pages[1].m_Next.activeSelf);
+		Assert.True(overlay.m_HUDbuttons.GetComponent<GauntletButtons>().m_BackButton.activeSelf);
+
+		overlay.HideHelp();
+		EngineHost.RunFrames(20);
+		Assert.Empty(tutorial.m_GauntletMask.GetComponentsInChildren<TutorialNextPageButton>());
+		Assert.True(overlay.m_HUDbuttons.activeSelf);
+		Assert.True(overlay.CanForceResume());
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
 	public void RestartButtonReloadsTheCurrentPhaseThroughTheLoader()
 	{
-		TheGame game = Mission(null);
-		GauntletOverlay overlay = Overlay(game);
+		Mission(null);
+		GauntletOverlay overlay = Overlay();
 		GameObject restart = New<RestartPhase>("RestartButton").gameObject;
 		EngineHost.RunFrames(2);
 		overlay.ShowHide();
@@ -60,7 +88,7 @@ public class MissionJobs2Tests
 	public void WristSummaryCountsGemsThenShowsButtonsAndResumes()
 	{
 		GauntletMenu menu = null;
-		TheGame game = Mission(g =>
+		Mission(g =>
 		{
 			OrbManager orbs = New<OrbManager>("Orbs");
 			orbs.prefab = New<Orb>("Orb", orbs.transform);
@@ -148,7 +176,7 @@ public class MissionJobs2Tests
 	public void FirstTutorialPagesStepThroughAndClose()
 	{
 		TutorialMessage tutorial = null;
-		TheGame game = Mission(g => tutorial = Tutorial());
+		Mission(g => tutorial = Tutorial());
 
 		tutorial.CheckStartTutorial();
 		Assert.True(TimingManager.IsPaused);
@@ -171,7 +199,7 @@ public class MissionJobs2Tests
 	public void SuitItemTutorialShowsOnceAfterTheFirstRun()
 	{
 		TutorialMessage tutorial = null;
-		TheGame game = Mission(g => tutorial = Tutorial());
+		Mission(g => tutorial = Tutorial());
 		tutorial.m_UnlockedItems = new[] { new TutorialMessage.UnlockTutorial { SuitItem = "Upgrade_Helmet", ResourceName = "TutorialTapShoot" } };
 		tutorial.CheckStartTutorial();
 		tutorial.HideHelp();
@@ -193,7 +221,7 @@ public class MissionJobs2Tests
 	[Fact]
 	public void WaveStartIntroducesANewEnemyOnceWithTimeStopped()
 	{
-		TheGame game = Mission(null);
+		Mission(null);
 		CharacterIntroductions intros = CharacterIntroductions.Instance;
 		intros.m_IntroData = new[] { new CharacterIntroductions.IntroData { IntroResourceName = "IntroGrunt", BadGuyName = "Grunt", Phase = 1, Wave = 0, SoundEffect = "intro_grunt" } };
 		AttackWave wave = New<AttackWave>("Wave");
@@ -217,7 +245,7 @@ public class MissionJobs2Tests
 	[Fact]
 	public void WindowAndSceneryBreakIntoPiecesThatAreClearedLater()
 	{
-		TheGame game = Mission(g => New<WindowSmashManager>("WindowSmash"));
+		Mission(g => New<WindowSmashManager>("WindowSmash"));
 		SmashableWindow window = New<SmashableWindow>("Window");
 		New<MeshFilter>("Pane", window.transform);
 		FracturableScenery wall = New<FracturableScenery>("Wall");
@@ -404,7 +432,7 @@ public class MissionJobs2Tests
 		hud.m_TreehouseUnlockMessage.gameObject.SetActive(false);
 	}
 
-	static GauntletOverlay Overlay(TheGame game)
+	static GauntletOverlay Overlay()
 	{
 		GauntletOverlay overlay = New<GauntletOverlay>("GauntletOverlay");
 		overlay.m_camera = New<Camera>("GauntletCamera");

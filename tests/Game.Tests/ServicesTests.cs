@@ -73,6 +73,15 @@ public class ServicesTests
 	}
 
 	[Fact]
+	public void SavedProgressSurvivesReloadingTheGraph()
+	{
+		GameData.Get().GetProgressItem<ProgressItem>("HelmetBase").progressState = ProgressItem.ProgressState.Completed;
+		UnityEngine.Object.DestroyImmediate(GameData.Get().gameObject);
+
+		Assert.Equal(ProgressItem.ProgressState.Completed, GameData.Get().GetProgressItem<ProgressItem>("HelmetBase").progressState);
+	}
+
+	[Fact]
 	public void BothBootsCompleteThePairAndOpenTheRailTotem()
 	{
 		GameData data = GameData.Get();

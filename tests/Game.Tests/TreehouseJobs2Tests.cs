@@ -252,6 +252,24 @@ public class TreehouseJobs2Tests : IDisposable
 	}
 
 	[Fact]
+	public void AchievementsMenuOnTheLocalNetworkAsksToSignInAndTriesAgainOnOk()
+	{
+		Alert alert = AlertBox();
+		AchievementsHUD hud = Closed<AchievementsHUD>("AchievementsHUD");
+		EngineHost.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+
+		hud.gameObject.SetActive(true);
+
+		Assert.False(hud.gameObject.activeSelf);
+		Assert.Equal("Sign in to see your achievements?", alert.m_AlertBox.m_MainText.text);
+		Assert.True(alert.m_AlertBox.m_Cancel.gameObject.activeSelf);
+		alert.Hide(true);
+		Assert.False(TimingManager.IsPaused);
+		Assert.True(Achievements.m_InitRun);
+		Assert.True(SaveData.GetBool("DeclinedGooglePlayServices", false));
+	}
+
+	[Fact]
 	public void LegalPageOpensEachPolicyAddressAndUnpausesOnClose()
 	{
 		LegalText legal = Closed<LegalText>("Legal");
