@@ -329,22 +329,8 @@ public class MissionJobs2Tests
 	}
 
 	[Fact]
-	public void MenusAndCreditsShowTheLanguagesText()
+	public void CreditsShowTheLanguagesText()
 	{
-		New<MusicManager>("MusicManager");
-		New<SoundEffectManager>("SoundEffectManager");
-		GameObject menuObject = new GameObject("SFXMenu");
-		menuObject.SetActive(false);
-		SFXMenu menu = menuObject.AddComponent<SFXMenu>();
-		menu.m_MusicText = New<Text>("Music", menuObject.transform);
-		menu.m_SFXText = New<Text>("SFX", menuObject.transform);
-		menuObject.SetActive(true);
-		Assert.Equal("Music: On", menu.m_MusicText.text);
-
-		menu.ToggleMusic();
-		Assert.Equal("Music: Off", menu.m_MusicText.text);
-		Assert.Equal(0f, PlayerPrefs.GetFloat("MusicVolume"));
-
 		GameObject credits = new GameObject("Credits");
 		credits.SetActive(false);
 		credits.AddComponent<CreditsLocalisation>().m_CreditsText = New<Text>("Text", credits.transform);

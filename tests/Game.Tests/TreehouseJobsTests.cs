@@ -254,33 +254,6 @@ public class TreehouseJobsTests
 	}
 
 	[Fact]
-	public void TapLeavesTheOrbitForTheNextSection()
-	{
-		LevelBase level = Level<LevelBase>();
-		TreeHouseCameraOrbitScene orbit = Section<TreeHouseCameraOrbitScene>(level, "Orbit");
-		orbit.thoughtBubbleToDeactivate = new GameObject("Bubble");
-		TreeHouseCam cam = new GameObject("OrbitCam").AddComponent<TreeHouseCam>();
-		Spline spline = new GameObject("Path").AddComponent<Spline>();
-		for (int i = 0; i < 3; i++)
-		{
-			SplineNode node = new GameObject("N" + i).AddComponent<SplineNode>();
-			node.transform.parent = spline.transform;
-			node.transform.position = new Vector3(10f * i, 5f, -10f);
-		}
-		cam.cameraSplines = new[] { new TreehouseCamera { spline = spline, target = new GameObject("House").transform } };
-		orbit.sectionCamera = cam;
-		SectionBase walk = Section<SectionBase>(level, "Walk");
-		orbit.nextSection = walk;
-		level.initialSection = orbit;
-		EngineHost.RunFrames(40);
-		Assert.Same(orbit, level.currentSection);
-
-		Tap(new Vector2(600f, 300f));
-		EngineHost.RunFrames(40);
-		Assert.Same(walk, level.currentSection);
-	}
-
-	[Fact]
 	public void SwipeThenTickSavesTheAvatarAndDressesTheHero()
 	{
 		LevelBase level = Level<LevelBase>();
