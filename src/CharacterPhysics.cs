@@ -3,16 +3,13 @@ using System.Collections.Generic;
 
 /// <summary>
 /// A character's physics bodies: the "simple physics" bodies that stand for the whole character
-/// (by default those on its own object), and the ragdoll bodies of its bones (every other body
-/// below it), which go limp when the character dies.
+/// (those on its own object), and the ragdoll bodies of its bones (every other body below it),
+/// which go limp when the character dies.
 /// </summary>
 public class CharacterPhysics : MonoBehaviour
 {
-	public Rigidbody[] m_simplePhysicsRigidbodies;
-	public Collider[] m_simplePhysicsColliders;
-	// Colliders that the character's own projectiles must not hit; all of its colliders if unset.
-	public Collider[] m_weaponCollisionColliders;
-
+	private Rigidbody[] m_simplePhysicsRigidbodies;
+	private Collider[] m_simplePhysicsColliders;
 	private Rigidbody[] m_ragDollRigidbodies;
 	private Collider[] m_allColliders;
 	private Animator m_animator;
@@ -33,20 +30,9 @@ public class CharacterPhysics : MonoBehaviour
 			return;
 		}
 
-		if (m_simplePhysicsRigidbodies == null || m_simplePhysicsRigidbodies.Length == 0)
-		{
-			m_simplePhysicsRigidbodies = GetComponents<Rigidbody>();
-		}
-		if (m_simplePhysicsColliders == null || m_simplePhysicsColliders.Length == 0)
-		{
-			m_simplePhysicsColliders = GetComponents<Collider>();
-		}
-
+		m_simplePhysicsRigidbodies = GetComponents<Rigidbody>();
+		m_simplePhysicsColliders = GetComponents<Collider>();
 		m_allColliders = GetComponentsInChildren<Collider>(true);
-		if (m_weaponCollisionColliders == null || m_weaponCollisionColliders.Length == 0)
-		{
-			m_weaponCollisionColliders = m_allColliders;
-		}
 
 		List<Rigidbody> bodies = new List<Rigidbody>();
 		foreach (Rigidbody body in GetComponentsInChildren<Rigidbody>(true))
@@ -158,9 +144,10 @@ public class CharacterPhysics : MonoBehaviour
 		return m_allColliders;
 	}
 
+	// The character's own projectiles must not hit any of its colliders.
 	public Collider[] GetWeaponCollisionColliders()
 	{
 		Init();
-		return m_weaponCollisionColliders;
+		return m_allColliders;
 	}
 }

@@ -46,8 +46,8 @@ public class HeroShield : MonoBehaviour
 			return false;
 		}
 
-		// Around the hero's moving transform when no shield object places it.
-		Vector3 centre = (m_shieldObject != null) ? m_shieldObject.transform.position : Singleton<TheGame>.Instance.hero.transform.position;
+		// Around the hero when no shield object places it.
+		Vector3 centre = (m_shieldObject != null) ? m_shieldObject.transform.position : transform.position;
 		return (projectile.position - centre).sqrMagnitude <= m_shieldRadius * m_shieldRadius;
 	}
 

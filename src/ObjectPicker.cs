@@ -18,11 +18,7 @@ public class ObjectPicker : Singleton<ObjectPicker>
 			return null;
 		}
 
-		HeroAutoTargeting weapon = null;
-		if (Singleton<TheGame>.Exists() && Singleton<TheGame>.Instance.hero != null)
-		{
-			weapon = Singleton<TheGame>.Instance.hero.activeAutoTargetingWeapon;
-		}
+		HeroAutoTargeting weapon = Singleton<TheGame>.Instance.hero.activeAutoTargetingWeapon;
 
 		PickableObject picked = null;
 		float closestDist = float.MaxValue;

@@ -2,9 +2,6 @@ public static class Soundmanager
 {
 	public static void PlayTreehouseIntro()
 	{
-		if (Singleton<MusicManager>.Exists())
-		{
-			Singleton<MusicManager>.Instance.PlayClip(MusicManager.MusicID.Treehouse);
-		}
+		Singleton<MusicManager>.Instance.PlayClip(MusicManager.MusicID.Treehouse);
 	}
 }

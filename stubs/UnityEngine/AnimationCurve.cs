@@ -33,16 +33,6 @@ namespace UnityEngine
             set { m_Keys = (Keyframe[])(value ?? new Keyframe[0]).Clone(); Array.Sort(m_Keys, (p, q) => p.time.CompareTo(q.time)); }
         }
         public int length => m_Keys.Length;
-        public Keyframe this[int index] => m_Keys[index];
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe key)
-        {
-            foreach (var k in m_Keys) if (k.time == key.time) return -1;
-            var list = new System.Collections.Generic.List<Keyframe>(m_Keys) { key };
-            keys = list.ToArray();
-            return Array.FindIndex(m_Keys, k => k.time == key.time);
-        }
 
         public float Evaluate(float time)
         {

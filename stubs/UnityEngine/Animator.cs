@@ -44,7 +44,6 @@ namespace UnityEngine
         public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
         public float GetFloat(int id) { float v; floats.TryGetValue(id, out v); return v; }
         public void SetInteger(string name, int value) { ints[StringToHash(name)] = value; }
-        public void SetInteger(int id, int value) { ints[id] = value; }
         public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
         public int GetInteger(int id) { int v; ints.TryGetValue(id, out v); return v; }
         public void SetBool(string name, bool value) { bools[StringToHash(name)] = value; }

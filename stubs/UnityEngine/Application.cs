@@ -5,7 +5,7 @@ using System.IO;
 namespace UnityEngine
 {
 	public delegate void LogCallback(string condition, string stackTrace, LogType type);
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+	public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork = 2 }
 
 	public static class Application
 	{
@@ -20,7 +20,6 @@ namespace UnityEngine
 		public static NetworkReachability internetReachability { get; internal set; }
 
 		static int Index(string name) => Engine.s_scenes.FindIndex(s => s.name == name);
-		public static bool CanStreamedLevelBeLoaded(int levelIndex) => levelIndex >= 0 && levelIndex < Engine.s_scenes.Count;
 		public static bool CanStreamedLevelBeLoaded(string levelName) => Index(levelName) >= 0;
 		public static void LoadLevel(int index) => Engine.RequestLoad(index, false, new AsyncOperation());
 		public static void LoadLevel(string name) => LoadLevel(Index(name));

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: audio sources, clips, listener and filters (held: nothing is heard or plays).
 namespace UnityEngine
 {
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+    public enum AudioRolloffMode { Logarithmic, Linear }
 
     public class AudioClip : Object
     {

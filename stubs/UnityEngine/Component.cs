@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: Component, Behaviour and MonoBehaviour (Invoke, coroutines).
 using System;
 using System.Collections;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -18,21 +17,14 @@ namespace UnityEngine
 		public Component GetComponent(Type type) => m_go.GetComponent(type);
 		public T[] GetComponents<T>() => m_go.GetComponents<T>();
 		public T GetComponentInChildren<T>() => m_go.GetComponentInChildren<T>();
-		public T GetComponentInChildren<T>(bool includeInactive) => m_go.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>() => m_go.GetComponentsInChildren<T>();
 		public T[] GetComponentsInChildren<T>(bool includeInactive) => m_go.GetComponentsInChildren<T>(includeInactive);
 		public Component[] GetComponentsInChildren(Type type) => m_go.GetComponentsInChildren(type);
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive) => m_go.GetComponentsInChildren(type, includeInactive);
 		public T GetComponentInParent<T>() => m_go.GetComponentInParent<T>();
 		public T[] GetComponentsInParent<T>(bool includeInactive) => m_go.GetComponentsInParent<T>(includeInactive);
 
-		public void SendMessage(string methodName) => m_go.SendMessage(methodName);
 		public void SendMessage(string methodName, object value) => m_go.SendMessage(methodName, value);
-		public void SendMessage(string methodName, SendMessageOptions options) => m_go.SendMessage(methodName, options);
 		public void SendMessage(string methodName, object value, SendMessageOptions options) => m_go.SendMessage(methodName, value, options);
-		public void SendMessageUpwards(string methodName) => m_go.SendMessageUpwards(methodName);
-		public void SendMessageUpwards(string methodName, object value) => m_go.SendMessageUpwards(methodName, value);
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) => m_go.SendMessageUpwards(methodName, options);
 		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) => m_go.SendMessageUpwards(methodName, value, options);
 	}
 
@@ -51,7 +43,6 @@ namespace UnityEngine
 
 		public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1f);
 		public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.AddInvoke(this, methodName, time, repeatRate);
-		public void CancelInvoke() => Engine.CancelInvoke(this, null);
 		public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
 
 		public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine, null);
@@ -83,7 +74,6 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { m_seconds = seconds; }
 	}
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 
 	public class AsyncOperation : YieldInstruction
 	{

@@ -9,7 +9,7 @@ namespace UnityEngine
 {
 	internal static class Engine
 	{
-		internal static bool s_loadingAsset, s_building, s_quit, s_quitSent;
+		internal static bool s_loadingAsset, s_building, s_quit;
 		static readonly List<GameObject> s_objects = new List<GameObject>();
 		static readonly List<WeakReference<Object>> s_all = new List<WeakReference<Object>>();
 		static readonly List<(Object obj, float time)> s_destroys = new List<(Object, float)>();
@@ -26,7 +26,7 @@ namespace UnityEngine
 		{
 			foreach (var g in Roots()) try { DestroyNow(g); } catch (Exception e) { Debug.LogException(e); }
 			s_objects.Clear(); s_destroys.Clear(); s_invokes.Clear(); s_coroutines.Clear(); s_scenes.Clear(); s_loads.Clear();
-			s_loadedLevel = 0; s_loadedLevelName = ""; s_building = s_loadingAsset = s_quit = s_quitSent = false;
+			s_loadedLevel = 0; s_loadedLevelName = ""; s_building = s_loadingAsset = s_quit = false;
 			Time.Reset(); Input.Reset(); Random.InitState(0); PlayerPrefs.Unload(); Resources.ClearCache(); Application.s_logCallback = null; Application.internetReachability = NetworkReachability.NotReachable;
 		}
 
@@ -171,7 +171,7 @@ namespace UnityEngine
 
 		// ---- invoke
 		internal static void AddInvoke(MonoBehaviour mb, string name, float time, float rate) => s_invokes.Add(new InvokeEntry { mb = mb, name = name, due = Time.time + time, rate = rate });
-		internal static void CancelInvoke(MonoBehaviour mb, string name) => s_invokes.RemoveAll(i => i.mb == mb && (name == null || i.name == name));
+		internal static void CancelInvoke(MonoBehaviour mb, string name) => s_invokes.RemoveAll(i => i.mb == mb && i.name == name);
 		static void RunInvokes()
 		{
 			foreach (var i in s_invokes.ToArray())
@@ -221,15 +221,14 @@ namespace UnityEngine
 		{
 			foreach (var c in s_coroutines.Where(c => c.m_owner == mb && match(c)).ToArray()) { c.m_done = true; s_coroutines.Remove(c); }
 		}
-		static void RunCoroutines(int phase)
+		static void RunCoroutines(bool endOfFrame)
 		{
 			foreach (var c in s_coroutines.ToArray())
 			{
 				if (c.m_done) continue;
 				var y = c.m_wait;
-				bool ready = phase == 1 ? y is WaitForFixedUpdate
-					: phase == 3 ? y is WaitForEndOfFrame
-					: !(y is WaitForFixedUpdate || y is WaitForEndOfFrame) && c.m_frame < Time.frameCount && (y switch
+				bool ready = endOfFrame ? y is WaitForEndOfFrame
+					: !(y is WaitForEndOfFrame) && c.m_frame < Time.frameCount && (y switch
 					{
 						WaitForSeconds _ => Time.time >= c.m_waitUntil,
 						Coroutine child => child.m_done,
@@ -284,28 +283,29 @@ namespace UnityEngine
 		{
 			Input.BeginFrame();
 			RunLoads();
-			foreach (var mb in Behaviours(true).Where(b => !b.m_started)) StartOne(mb);
-			foreach (var mb in Behaviours(true)) if (mb.m_started && mb.m_enableCalled) Call(mb, "FixedUpdate");
-			RunCoroutines(1);
+			foreach (var mb in Behaviours(true)) StartOne(mb);
+			// Fixed steps of fixedDeltaTime catch up with the frame's game time, so none run while timeScale is 0.
+			float frameEnd = Time.time + Time.deltaTime;
+			for (Time.s_inFixedStep = true; Time.fixedDeltaTime > 0f && Time.s_fixedTime + Time.fixedDeltaTime <= frameEnd; Time.s_fixedTime += Time.fixedDeltaTime)
+				foreach (var mb in Behaviours(true)) if (mb.m_started && mb.m_enableCalled) Call(mb, "FixedUpdate");
+			Time.s_inFixedStep = false;
 			foreach (var mb in Behaviours(true))
 			{
-				if (!mb.m_enableCalled || mb.m_destroyed) continue;
-				if (!mb.m_started) StartOne(mb);
-				if (mb.m_enableCalled && !mb.m_destroyed) Call(mb, "Update");
+				StartOne(mb);
+				if (mb.m_enableCalled) Call(mb, "Update");
 			}
 			RunInvokes();
-			RunCoroutines(2);
-			foreach (var mb in Behaviours(true)) if (mb.m_started && mb.m_enableCalled && !mb.m_destroyed) Call(mb, "LateUpdate");
-			RunCoroutines(3);
+			RunCoroutines(false);
+			foreach (var mb in Behaviours(true)) if (mb.m_started && mb.m_enableCalled) Call(mb, "LateUpdate");
+			RunCoroutines(true);
 			foreach (var d in s_destroys.ToArray())
 				if (d.time <= Time.time) { s_destroys.Remove(d); if (!d.obj.m_destroyed) DestroyNow(d.obj); }
-			if (s_quit) SendQuit();
 			Time.EndFrame();
 		}
 		internal static void SendQuit()
 		{
-			if (s_quitSent) return;
-			s_quitSent = true;
+			if (s_quit) return;
+			s_quit = true;
 			Broadcast("OnApplicationQuit");
 			PlayerPrefs.Save();
 		}
@@ -317,7 +317,7 @@ namespace UnityEngine
 		}
 
 		// ---- Instantiate
-		internal static Object Clone(Object original, Vector3? pos, Quaternion? rot, Transform parent)
+		internal static Object Clone(Object original, Vector3? pos, Quaternion? rot)
 		{
 			if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
 			var srcGo = original as GameObject ?? (original as Component)?.m_go;
@@ -339,8 +339,9 @@ namespace UnityEngine
 			}
 			finally { s_building = wasBuilding; s_loadingAsset = wasAsset; }
 			root.name = srcGo.name + "(Clone)";
-			if (parent != null) { root.m_transform.m_parent = parent; parent.m_children.Add(root.m_transform); }
-			if (pos.HasValue) { root.m_transform.position = pos.Value; root.m_transform.rotation = rot.Value; }
+			// Without a position the clone takes the original's world position and rotation.
+			root.m_transform.position = pos ?? srcGo.m_transform.position;
+			root.m_transform.rotation = rot ?? srcGo.m_transform.rotation;
 			RefreshTree(root);
 			return map[original];
 		}
@@ -420,7 +421,7 @@ namespace UnityEngine
 					return nl;
 			}
 			var t = v.GetType();
-			if (t.IsValueType || depth > 7 || !t.IsSerializable || IsEngine(t) || (t.Namespace ?? "").StartsWith("System")) return v;
+			if (t.IsEnum || depth > 7 || !t.IsSerializable || IsEngine(t) || (t.Namespace ?? "").StartsWith("System")) return v;
 			var n = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 			t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(n, null);
 			CopyFields(v, n, map, depth + 1);
@@ -430,9 +431,15 @@ namespace UnityEngine
 		{
 			var copy = (Object)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, null);
 			copy.NewId();
+			// As the engine copies an asset: the copy gets its own arrays (nested ones too), lists and dictionaries.
 			foreach (var f in Fields(o.GetType()))
-				if (f.FieldType.IsArray && f.GetValue(o) is Array a) f.SetValue(copy, a.Clone());
+				if (f.GetValue(o) is ICollection c) f.SetValue(copy, c is Array a ? Rows((Array)a.Clone()) : Activator.CreateInstance(c.GetType(), c));
 			return copy;
+		}
+		static Array Rows(Array a)
+		{
+			if (a is Array[] rows) for (int i = 0; i < rows.Length; i++) rows[i] = (Array)rows[i]?.Clone();
+			return a;
 		}
 	}
 }

@@ -20,6 +20,6 @@ namespace UnityEngine
 		public static void SetMouse(Vector3 position, bool button0) => Input.SetMouse(position, button0);
 		public static void SetKey(KeyCode key, bool down) => Input.SetKey(key, down);
 		public static void ApplicationPause(bool paused) => Engine.Broadcast("OnApplicationPause", paused, true);
-		public static void ApplicationQuit() { Engine.s_quit = true; Engine.SendQuit(); }
+		public static void ApplicationQuit() => Engine.SendQuit();
 	}
 }

@@ -32,7 +32,6 @@ namespace UnityEngine
 		public bool isStatic { get; set; }
 		public bool activeSelf => m_activeSelf;
 		public bool activeInHierarchy => m_activeSelf && (m_transform.m_parent == null || m_transform.m_parent.m_go.activeInHierarchy);
-		public bool active { get => activeInHierarchy; set => SetActive(value); }
 		public void SetActive(bool value)
 		{
 			if (m_activeSelf == value) return;
@@ -44,8 +43,7 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (var rt in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-					if (rt != null && GetComponent(rt) == null) AddComponent(rt);
+				if (GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.m_go = this;
 			if (c is Transform t)
@@ -90,9 +88,6 @@ namespace UnityEngine
 		public void SendMessage(string methodName, object value) => Engine.Send(new[] { this }, methodName, value, true, SendMessageOptions.RequireReceiver);
 		public void SendMessage(string methodName, SendMessageOptions options) => Engine.Send(new[] { this }, methodName, null, false, options);
 		public void SendMessage(string methodName, object value, SendMessageOptions options) => Engine.Send(new[] { this }, methodName, value, true, options);
-		public void SendMessageUpwards(string methodName) => Engine.Send(Ancestry().ToArray(), methodName, null, false, SendMessageOptions.RequireReceiver);
-		public void SendMessageUpwards(string methodName, object value) => Engine.Send(Ancestry().ToArray(), methodName, value, true, SendMessageOptions.RequireReceiver);
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) => Engine.Send(Ancestry().ToArray(), methodName, null, false, options);
 		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) => Engine.Send(Ancestry().ToArray(), methodName, value, true, options);
 
 		public static GameObject Find(string name)

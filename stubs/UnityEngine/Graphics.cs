@@ -20,9 +20,8 @@ namespace UnityEngine
 
 	public static class QualitySettings
 	{
-		static int level = 5;
 		public static int masterTextureLimit { get; set; }
-		public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => level = index;
+		public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) { }
 	}
 
 	public static class Gizmos

@@ -1,8 +1,8 @@
 // Stand-in for the Unity engine: handheld device calls and the Android Java bridge (held: no device, no Android).
 namespace UnityEngine
 {
-    public enum FullScreenMovieControlMode { Full, Minimal, CancelOnInput, Hidden }
-    public enum AndroidActivityIndicatorStyle { DontShow = -1, Large = 0, InversedLarge = 1, Small = 2, InversedSmall = 3 }
+    public enum FullScreenMovieControlMode { CancelOnInput = 2 }
+    public enum AndroidActivityIndicatorStyle { Small = 2 }
 
     public static class Handheld
     {

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: lights, light probes, lightmaps, skybox and lens flare (values held only).
 namespace UnityEngine
 {
-	public enum LightType { Spot, Directional, Point, Area }
+	public enum LightType { Spot, Directional, Point }
 
 	public class Light : Behaviour
 	{

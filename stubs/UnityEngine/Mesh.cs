@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
+	public enum MeshTopology { Triangles = 0 }
 
 	public struct BoneWeight
 	{
@@ -33,8 +33,8 @@ namespace UnityEngine
 		public Color[] colors { get => Copy(col); set => col = Copy(value); }
 		public Color32[] colors32
 		{
-			get => Array.ConvertAll(col, c => new Color32((byte)(Mathf.Clamp01(c.r) * 255f + 0.5f), (byte)(Mathf.Clamp01(c.g) * 255f + 0.5f), (byte)(Mathf.Clamp01(c.b) * 255f + 0.5f), (byte)(Mathf.Clamp01(c.a) * 255f + 0.5f)));
-			set => col = Array.ConvertAll(Copy(value), c => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f));
+			get => Array.ConvertAll(col, c => (Color32)c);
+			set => col = Array.ConvertAll(Copy(value), c => (Color)c);
 		}
 		public BoneWeight[] boneWeights { get => Copy(bw); set => bw = Copy(value); }
 		public Matrix4x4[] bindposes { get => Copy(bind); set => bind = Copy(value); }
@@ -45,7 +45,7 @@ namespace UnityEngine
 		public int[] triangles
 		{
 			get { var all = new List<int>(); foreach (int[] s in subs) all.AddRange(s); return all.ToArray(); }
-			set => subs = new List<int[]> { Copy(value) };
+			set { subs = new List<int[]> { Copy(value) }; RecalculateBounds(); }
 		}
 		public int subMeshCount
 		{

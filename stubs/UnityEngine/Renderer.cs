@@ -72,10 +72,8 @@ namespace UnityEngine
 
 	public class LineRenderer : Renderer
 	{
-		Vector3[] positions = new Vector3[0];
-		float startWidth = 1f, endWidth = 1f;
-		public void SetVertexCount(int count) => System.Array.Resize(ref positions, count);
-		public void SetPosition(int index, Vector3 position) => positions[index] = position;
-		public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
+		public void SetVertexCount(int count) { }
+		public void SetPosition(int index, Vector3 position) { }
+		public void SetWidth(float start, float end) { }
 	}
 }

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Text.Json;
 
@@ -13,9 +12,7 @@ namespace UnityEngine
 	public class TextAsset : Object
 	{
 		readonly byte[] m_bytes;
-		public TextAsset() : this(new byte[0]) { }
 		internal TextAsset(byte[] bytes) { m_bytes = bytes; }
-		public byte[] bytes => m_bytes;
 		public string text => Encoding.UTF8.GetString(m_bytes);
 		public override string ToString() => text;
 	}
@@ -35,10 +32,9 @@ namespace UnityEngine
 			if (typeof(GameObject) == type || typeof(Component).IsAssignableFrom(type) || type == typeof(Object))
 				asset = Cached(basePath + ".prefab.json", f => LoadPrefab(f, Path.GetFileName(path)));
 			if (asset == null && (typeof(Texture).IsAssignableFrom(type) || type == typeof(Object)))
-				asset = Cached(basePath + ".png", f => { var t = new Texture2D(2, 2); t.LoadImage(File.ReadAllBytes(f)); t.name = Path.GetFileName(path); return t; })
-					?? Cached(basePath + ".jpg", f => { var t = new Texture2D(2, 2); t.LoadImage(File.ReadAllBytes(f)); t.name = Path.GetFileName(path); return t; });
+				asset = Cached(basePath + ".png", f => { var t = new Texture2D(2, 2); t.LoadImage(File.ReadAllBytes(f)); t.name = Path.GetFileName(path); return t; });
 			if (asset == null && (type == typeof(TextAsset) || type == typeof(Object)))
-				foreach (var ext in new[] { ".txt", ".bytes", ".json", ".xml", ".csv" })
+				foreach (var ext in new[] { ".txt", ".bytes", ".json" })
 					if ((asset = Cached(basePath + ext, f => new TextAsset(File.ReadAllBytes(f)) { name = Path.GetFileName(path) })) != null) break;
 			if (asset is GameObject g && typeof(Component).IsAssignableFrom(type)) return g.GetComponent(type);
 			return asset != null && type.IsInstanceOfType(asset) ? asset : null;
@@ -54,7 +50,7 @@ namespace UnityEngine
 		public static Object[] FindObjectsOfTypeAll(Type type) => Engine.Typed(Engine.AllObjects().Where(type.IsInstanceOfType), type);
 		public static T[] FindObjectsOfTypeAll<T>() where T : Object => Engine.AllObjects().OfType<T>().ToArray();
 
-		// ---- prefab JSON: {"name","active","tag","layer","position","rotation","scale","components":[{"type","enabled","fields"}],"children":[...]}
+		// ---- prefab JSON: {"name","active","components":[{"type","fields"}],"children":[...]}
 		static GameObject LoadPrefab(string file, string name)
 		{
 			using var doc = JsonDocument.Parse(File.ReadAllText(file));
@@ -73,25 +69,17 @@ namespace UnityEngine
 		static GameObject Build(JsonElement e, Transform parent, List<(object, JsonElement)> pending)
 		{
 			var go = new GameObject(e.TryGetProperty("name", out var n) ? n.GetString() : "GameObject");
-			if (e.TryGetProperty("tag", out var tag)) go.tag = tag.GetString();
-			if (e.TryGetProperty("layer", out var layer)) go.layer = layer.GetInt32();
 			if (e.TryGetProperty("active", out var a)) go.m_activeSelf = a.GetBoolean();
-			var t = go.transform;
-			if (parent != null) t.SetParent(parent, false);
+			if (parent != null) go.transform.SetParent(parent, false);
 			if (e.TryGetProperty("components", out var comps))
 				foreach (var c in comps.EnumerateArray())
 				{
 					var type = FindType(c.GetProperty("type").GetString());
 					var comp = type == typeof(Transform) ? go.transform : go.AddComponent(type);
-					if (comp is Behaviour b && c.TryGetProperty("enabled", out var en)) b.m_enabled = en.GetBoolean();
 					if (c.TryGetProperty("fields", out var f)) pending.Add((comp, f));
 				}
-			t = go.transform;
-			if (e.TryGetProperty("position", out var p)) t.localPosition = (Vector3)Convert(p, typeof(Vector3), null);
-			if (e.TryGetProperty("rotation", out var r)) t.localEulerAngles = (Vector3)Convert(r, typeof(Vector3), null);
-			if (e.TryGetProperty("scale", out var s)) t.localScale = (Vector3)Convert(s, typeof(Vector3), null);
 			if (e.TryGetProperty("children", out var ch))
-				foreach (var c in ch.EnumerateArray()) Build(c, t, pending);
+				foreach (var c in ch.EnumerateArray()) Build(c, go.transform, pending);
 			return go;
 		}
 		internal static Type FindType(string name)
@@ -105,11 +93,8 @@ namespace UnityEngine
 		{
 			foreach (var p in fields.EnumerateObject())
 			{
-				var f = Engine.Fields(target.GetType()).FirstOrDefault(x => x.Name == p.Name);
-				if (f != null) { f.SetValue(target, Convert(p.Value, f.FieldType, root)); continue; }
-				var prop = target.GetType().GetProperty(p.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-				if (prop == null) throw new MissingFieldException(target.GetType().Name, p.Name);
-				prop.SetValue(target, Convert(p.Value, prop.PropertyType, root));
+				var f = Engine.Fields(target.GetType()).FirstOrDefault(x => x.Name == p.Name) ?? throw new MissingFieldException(target.GetType().Name, p.Name);
+				f.SetValue(target, Convert(p.Value, f.FieldType, root));
 			}
 		}
 		static float F(JsonElement e, int i) => e.GetArrayLength() > i ? e[i].GetSingle() : 0f;

@@ -6,10 +6,10 @@ using BigGustave;
 namespace UnityEngine
 {
 	public enum TextureFormat { Alpha8 = 1, ARGB4444, RGB24, RGBA32, ARGB32, RGB565 = 7, DXT1 = 10, DXT5 = 12, RGBA4444, BGRA32, PVRTC_RGB2 = 30, PVRTC_RGBA2, PVRTC_RGB4, PVRTC_RGBA4, ETC_RGB4, ATC_RGB4, ATC_RGBA8,
-		ASTC_RGB_4x4 = 48, ASTC_RGB_5x5, ASTC_RGB_6x6, ASTC_RGB_8x8, ASTC_RGB_10x10, ASTC_RGB_12x12, ASTC_RGBA_4x4, ASTC_RGBA_5x5, ASTC_RGBA_6x6, ASTC_RGBA_8x8, ASTC_RGBA_10x10, ASTC_RGBA_12x12 }
+		ASTC_RGB_4x4 = 48, ASTC_RGB_5x5, ASTC_RGB_6x6, ASTC_RGB_8x8, ASTC_RGB_10x10, ASTC_RGB_12x12, ASTC_RGBA_4x4, ASTC_RGBA_5x5, ASTC_RGBA_8x8 = 57, ASTC_RGBA_10x10, ASTC_RGBA_12x12 }
 	public enum TextureWrapMode { Repeat, Clamp }
 	public enum RenderTextureFormat { ARGB32, Depth, ARGBHalf, RGB565 = 4, ARGB4444, ARGB1555, Default, DefaultHDR = 9, ARGBFloat = 11, RGFloat, RGHalf, RFloat, RHalf, R8, ARGBInt, RGInt, RInt }
-	public enum RenderTextureReadWrite { Default, Linear, sRGB }
+	public enum RenderTextureReadWrite { Default, Linear }
 	public enum CubemapFace { PositiveX, NegativeX, PositiveY, NegativeY, PositiveZ, NegativeZ }
 
 	public class Texture : Object
@@ -43,10 +43,6 @@ namespace UnityEngine
 		int MipW(int m) => Math.Max(1, width >> m);
 		int MipH(int m) => Math.Max(1, height >> m);
 
-		static Color ToColor(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-		static Color32 ToColor32(Color c) => new Color32(To8(c.r), To8(c.g), To8(c.b), To8(c.a));
-		static byte To8(float v) => (byte)Math.Round(Math.Clamp(v, 0f, 1f) * 255f);
-
 		public Color GetPixel(int x, int y)
 		{
 			x = Wrap(x, width); y = Wrap(y, height);
@@ -57,9 +53,9 @@ namespace UnityEngine
 		{
 			if (x >= 0 && y >= 0 && x < width && y < height) mips[0][y * width + x] = c;
 		}
-		public Color32[] GetPixels32(int miplevel = 0) => Array.ConvertAll(mips[miplevel], ToColor32);
+		public Color32[] GetPixels32(int miplevel = 0) => Array.ConvertAll(mips[miplevel], c => (Color32)c);
 		public void SetPixels(Color[] colors, int miplevel = 0) => Array.Copy(colors, mips[miplevel], mips[miplevel].Length);
-		public void SetPixels32(Color32[] colors, int miplevel = 0) => SetPixels(Array.ConvertAll(colors, ToColor), miplevel);
+		public void SetPixels32(Color32[] colors, int miplevel = 0) => SetPixels(Array.ConvertAll(colors, c => (Color)c), miplevel);
 
 		public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
 		{
@@ -102,7 +98,7 @@ namespace UnityEngine
 			for (int y = 0; y < height; y++)
 				for (int x = 0; x < width; x++)
 				{
-					Color32 c = ToColor32(mips[0][y * width + x]);
+					Color32 c = mips[0][y * width + x];
 					b.SetPixel(new Pixel(c.r, c.g, c.b, c.a, false), x, height - 1 - y);
 				}
 			using (var ms = new MemoryStream()) { b.Save(ms); return ms.ToArray(); }
@@ -114,11 +110,12 @@ namespace UnityEngine
 			try { png = Png.Open(new MemoryStream(data)); }
 			catch (Exception) { return false; }
 			Alloc(png.Width, png.Height, mips.Length > 1);
+			format = TextureFormat.ARGB32;
 			for (int y = 0; y < height; y++)
 				for (int x = 0; x < width; x++)
 				{
 					Pixel p = png.GetPixel(x, height - 1 - y);
-					mips[0][y * width + x] = ToColor(new Color32(p.R, p.G, p.B, p.A));
+					mips[0][y * width + x] = new Color32(p.R, p.G, p.B, p.A);
 				}
 			Apply(true);
 			return true;
@@ -147,15 +144,9 @@ namespace UnityEngine
 
 	public class Cubemap : Texture
 	{
-		readonly Color[][] faces = new Color[6][];
-		public TextureFormat format { get; private set; }
-		public Cubemap(int size, TextureFormat format, bool mipmap)
-		{
-			width = height = size; this.format = format;
-			for (int i = 0; i < 6; i++) faces[i] = new Color[size * size];
-		}
-		public Color[] GetPixels(CubemapFace face, int miplevel = 0) => (Color[])faces[(int)face].Clone();
-		public void SetPixels(Color[] colors, CubemapFace face, int miplevel = 0) => Array.Copy(colors, faces[(int)face], faces[(int)face].Length);
+		public TextureFormat format { get; }
+		public Color[] GetPixels(CubemapFace face, int miplevel = 0) => new Color[width * height];
+		public void SetPixels(Color[] colors, CubemapFace face, int miplevel = 0) { }
 		public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 	}
 }

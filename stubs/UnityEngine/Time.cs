@@ -4,11 +4,12 @@ namespace UnityEngine
 	public static class Time
 	{
 		static float s_time, s_unscaled;
-		internal static float s_levelLoadTime;
+		internal static float s_levelLoadTime, s_fixedTime;
+		internal static bool s_inFixedStep;
 		public static float timeScale { get; set; } = 1f;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float time => s_time;
-		public static float deltaTime => EngineHost.FrameStep * timeScale;
+		public static float deltaTime => s_inFixedStep ? fixedDeltaTime : EngineHost.FrameStep * timeScale;
 		public static float unscaledTime => s_unscaled;
 		public static float unscaledDeltaTime => EngineHost.FrameStep;
 		public static float realtimeSinceStartup => s_unscaled;
@@ -23,7 +24,7 @@ namespace UnityEngine
 		}
 		internal static void Reset()
 		{
-			s_time = s_unscaled = s_levelLoadTime = 0f;
+			s_time = s_unscaled = s_levelLoadTime = s_fixedTime = 0f;
 			frameCount = 0;
 			timeScale = 1f;
 			fixedDeltaTime = 0.02f;

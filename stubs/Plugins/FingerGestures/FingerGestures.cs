@@ -27,7 +27,6 @@ public class FingerGestures : MonoBehaviour
 		public Vector2 Position { get; internal set; }
 		public Vector2 PreviousPosition { get; internal set; }
 		public Vector2 StartPosition { get; internal set; }
-		public float StartTime { get; internal set; }
 	}
 
 	public class FingerList : IFingerList
@@ -162,10 +161,7 @@ public class FingerGestures : MonoBehaviour
 			f.PreviousPosition = f.Position;
 			if (seen[f.Index]) f.Position = pos[f.Index];
 			if (down[f.Index] && !f.IsDown)
-			{
 				f.StartPosition = f.PreviousPosition = f.Position;
-				f.StartTime = Time.time;
-			}
 			f.IsDown = down[f.Index];
 
 			FingerEvent e = null;

@@ -240,7 +240,6 @@ public class SwipeGesture : DiscreteGesture
 {
 	public FingerGestures.SwipeDirection Direction { get; internal set; }
 	public Vector2 Move { get; internal set; }
-	public float Velocity { get; internal set; }
 }
 
 public class SwipeRecognizer : DiscreteGestureRecognizer<SwipeGesture>
@@ -266,7 +265,6 @@ public class SwipeRecognizer : DiscreteGestureRecognizer<SwipeGesture>
 		}
 		gesture.Move = gesture.Position - gesture.StartPosition;
 		if (gesture.Move.magnitude < MinDistance) return GestureRecognitionState.Failed;
-		gesture.Velocity = gesture.Move.magnitude / Mathf.Max(gesture.ElapsedTime, Time.deltaTime);
 		if (Mathf.Abs(gesture.Move.x) >= Mathf.Abs(gesture.Move.y))
 			gesture.Direction = gesture.Move.x > 0f ? FingerGestures.SwipeDirection.Right : FingerGestures.SwipeDirection.Left;
 		else

@@ -10,20 +10,17 @@ public class PimpedMonoBehaviour : MonoBehaviour
 [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
 public class GroupAttribute : Attribute
 {
-	public readonly string name;
-	public GroupAttribute(string name) { this.name = name; }
+	public GroupAttribute(string name) { }
 }
 
 [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
 public class HovertipAttribute : Attribute
 {
-	public readonly string text;
-	public HovertipAttribute(string text) { this.text = text; }
+	public HovertipAttribute(string text) { }
 }
 
 [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
 public class PopupAttribute : Attribute
 {
-	public readonly string[] options;
-	public PopupAttribute(params string[] options) { this.options = options; }
+	public PopupAttribute(params string[] options) { }
 }

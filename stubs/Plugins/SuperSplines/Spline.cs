@@ -5,10 +5,9 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-[AddComponentMenu("SuperSplines/Spline")]
 public class Spline : MonoBehaviour
 {
-	public enum RotationMode { None, Node, Tangent }
+	public enum RotationMode { Node, Tangent }
 
 	public RotationMode rotationMode = RotationMode.Tangent;
 	public List<SplineNode> splineNodesArray = new List<SplineNode>();
@@ -92,7 +91,7 @@ public class Spline : MonoBehaviour
 	public Quaternion GetOrientationOnSpline(float param)
 	{
 		Refresh(false);
-		if (rotationMode == RotationMode.None || points.Length == 0) return Quaternion.identity;
+		if (points.Length == 0) return Quaternion.identity;
 		if (points.Length == 1) return nodes[0].transform.rotation;
 		float u;
 		int seg = Segment(param, out u);

@@ -1,9 +1,8 @@
-// Stand-in for the UnityGems StateMachineBehaviourEx script (the game's variant with OnUpdate/OnLateUpdate):
+// Stand-in for the UnityGems StateMachineBehaviourEx script (the game's variant with OnUpdate/OnLateUpdate and HandleGesture):
 // a state machine whose state methods are named <State>_<Message> and found by reflection.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using UnityEngine;
 
@@ -14,10 +13,7 @@ public abstract class StateMachineBehaviourEx : MonoBehaviour
 	object state;
 	readonly Stack<object> stateStack = new Stack<object>();
 
-	public new Transform transform => base.transform;
-	public new GameObject gameObject => base.gameObject;
 	public Rigidbody rigidbody => GetComponent<Rigidbody>();
-	public Collider collider => GetComponent<Collider>();
 
 	// Setting a different state runs <old>_ExitState, then <new>_EnterState.
 	public object currentState
@@ -49,10 +45,10 @@ public abstract class StateMachineBehaviourEx : MonoBehaviour
 		CallState("StateToForeground");
 	}
 
-	// Runs <currentState>_<message>, the message being the calling method's name unless given.
-	protected void SendStateMessage(object param, [CallerMemberName] string message = "")
+	// Runs <currentState>_HandleGesture.
+	public void HandleGesture(Gesture gesture)
 	{
-		CallState(message, param);
+		CallState("HandleGesture", gesture);
 	}
 
 	protected virtual void OnAwake() { }
