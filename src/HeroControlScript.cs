@@ -3022,6 +3022,11 @@ public class HeroControlScript : StateMachineBehaviourEx, HeroControlInterface
     
     #region HeroControlInterface impl
     
+    public void HandleGesture(Gesture gesture)
+    {
+        SendStateMessage(gesture);
+    }
+
     void HeroControlInterface.HandleGesture(Gesture gesture)
     {
         HandleGesture(gesture);

@@ -1,8 +1,9 @@
-// Stand-in for the UnityGems StateMachineBehaviourEx script (the game's variant with OnUpdate/OnLateUpdate and HandleGesture):
+// Stand-in for the UnityGems StateMachineBehaviourEx script (the game's variant with OnUpdate/OnLateUpdate):
 // a state machine whose state methods are named <State>_<Message> and found by reflection.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using UnityEngine;
 
@@ -45,10 +46,10 @@ public abstract class StateMachineBehaviourEx : MonoBehaviour
 		CallState("StateToForeground");
 	}
 
-	// Runs <currentState>_HandleGesture.
-	public void HandleGesture(Gesture gesture)
+	// Runs <currentState>_<message>, the message being the calling method's name unless given.
+	protected void SendStateMessage(object param, [CallerMemberName] string message = "")
 	{
-		CallState("HandleGesture", gesture);
+		CallState(message, param);
 	}
 
 	protected virtual void OnAwake() { }
