@@ -81,14 +81,12 @@ public static class Program
 		int start = int.Parse(p[0]);
 		Vector2 from = Point(p[1]), to = Point(p[2]);
 		int steps = p.Length > 3 ? Math.Max(1, int.Parse(p[3])) : 10;
-		Vector2 last = from;
 		for (int s = 0; s <= steps; s++)
 		{
 			Vector2 pos = Vector2.Lerp(from, to, (float)s / steps);
 			TouchPhase phase = s == 0 ? TouchPhase.Began : s == steps ? TouchPhase.Ended : TouchPhase.Moved;
 			if (!input.ContainsKey(start + s)) input[start + s] = new List<Touch>();
-			input[start + s].Add(new Touch { fingerId = 0, position = pos, deltaPosition = pos - last, phase = phase, tapCount = 1, deltaTime = EngineHost.FrameStep });
-			last = pos;
+			input[start + s].Add(new Touch { fingerId = 0, position = pos, phase = phase });
 		}
 	}
 
