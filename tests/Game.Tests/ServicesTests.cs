@@ -35,12 +35,17 @@ public class ServicesTests
 	[Fact]
 	public void EventReachesStatsServerWithChecksum()
 	{
+		System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		probe.Start();
+		string address = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
 		StatsServer server = new StatsServer();
-		server.Start(8137);
+		server.Start(address);
 		try
 		{
 			analyticsSend.SendEvent(analytics_events.session_first);
-			for (int i = 0; i < 300 && !server.Events.Exists(x => x.Query == "testapp_Google:session_first"); i++)
+			UnityEngine.Object.FindObjectOfType<analyticsSend>().serverAddress = address;
+			for (int i = 0; i < 300 && server.Events.Count == 0; i++)
 			{
 				EngineHost.RunFrame();
 				System.Threading.Thread.Sleep(10);
@@ -48,10 +53,9 @@ public class ServicesTests
 		}
 		finally { server.Stop(); }
 
-		// Another test's request may still reach the same port; this one's own event is the one checked.
-		StatsServer.Event e = server.Events.Find(x => x.Query == "testapp_Google:session_first");
+		StatsServer.Event e = Assert.Single(server.Events);
 		Assert.Equal("testapp_Google:session_first", e.Query);
-		string url = "http://127.0.0.1:8137/incing?q=testapp_Google:session_first";
+		string url = address + "/incing?q=testapp_Google:session_first";
 		Assert.Equal(Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(url))), e.Checksum);
 	}
 
