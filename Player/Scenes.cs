@@ -100,8 +100,9 @@ public static class Scenes
 		InfoBox info = New<InfoBox>("InfoBox", root);
 		info.m_InfoBox = New<Animator>("Box", info.transform).gameObject;
 		info.m_Text = New<UnityEngine.UI.Text>("Text", info.m_InfoBox.transform);
+		info.m_InfoBoxThreeLine = New<UnityEngine.UI.Text>("ThreeLineBox", info.transform).gameObject;
 		AvatarDefinition avatars = New<AvatarDefinition>("AvatarDefinition", root);
-		avatars.m_avatarSets = new[] { new AvatarDefinition.AvatarSet(), new AvatarDefinition.AvatarSet { m_gender = AvatarDefinition.Gender.Female } };
+		avatars.m_avatarSets = new[] { new AvatarDefinition.AvatarSet { m_headMeshName = "HeadMale" }, new AvatarDefinition.AvatarSet { m_gender = AvatarDefinition.Gender.Female, m_headMeshName = "HeadFemale" } };
 
 		ThoughtBubbleTouchControls bubble = Bubble("thoughtBubble", root);
 
@@ -128,6 +129,8 @@ public static class Scenes
 
 		StartGameCutsceneSection cutscene = Cutscene<StartGameCutsceneSection>(level, "StartGameCutsceneSection", 12f);
 		avatar.nextSection = cutscene;
+		avatar.TreehouseHero = Heads(game.hero.gameObject, avatars);
+		avatar.CutsceneHero = Heads(Child("CutsceneHero", cutscene.m_anim.transform).gameObject, avatars);
 		// The intro's own play cloud stays active: the walk-outside camera reads ThoughtBubbleTouchControls.Instance
 		// while the first run's bubble is hidden.
 		cutscene.m_thoughtBubble = Bubble("PlayCloud", root);
@@ -143,6 +146,20 @@ public static class Scenes
 		New<ObjectPicker>("ObjectPicker", root);
 		CraftMaterialSpawnManager spawner = New<CraftMaterialSpawnManager>("CraftMaterialSpawnManager", root);
 		Child("Default", Child("SpawnPoints", spawner.transform));
+		New<OrbHUD>("OrbHUD", root).gameObject.AddComponent<Animator>();
+		GarbagePile pile = New<GarbagePile>("GarbagePile", root);
+		pile.m_numberGarbageItems = new int[3];
+		pile.m_blueGarbage = new[] { Child("Blue1", pile.transform).gameObject, Child("Blue2", pile.transform).gameObject };
+		pile.m_greenGarbage = new[] { Child("Green1", pile.transform).gameObject, Child("Green2", pile.transform).gameObject };
+		pile.m_redGarbage = new[] { Child("Red1", pile.transform).gameObject, Child("Red2", pile.transform).gameObject };
+	}
+
+	/// <summary>A hero model with each avatar set's head, for AvatarDefinition to dress.</summary>
+	static GameObject Heads(GameObject hero, AvatarDefinition avatars)
+	{
+		foreach (AvatarDefinition.AvatarSet set in avatars.m_avatarSets)
+			New<SkinnedMeshRenderer>(set.m_headMeshName, hero.transform);
+		return hero;
 	}
 
 	static T Level<T>(TheGame game) where T : LevelBase

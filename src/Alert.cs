@@ -59,10 +59,10 @@ public class Alert : Singleton<Alert>
     public void Hide(bool bOK)
     {
         m_AlertBox.gameObject.SetActive(false);
-        // Unpause happens only when a callback was given, so without one the game stays paused.
+        // Unpauses whether or not a callback was given.
+        TimingManager.UnPause();
         if (m_callback != null)
         {
-            TimingManager.UnPause();
             m_callback(bOK);
         }
     }

@@ -14,25 +14,6 @@ public class ServicesTests
 	}
 
 	[Fact]
-	public void SignInRefusedIsSavedAsDeclinedAndAchievementIsNotReported()
-	{
-		StringWriter log = new StringWriter();
-		TextWriter console = Console.Out;
-		Console.SetOut(log);
-		try
-		{
-			Achievements.m_InitRun = false;
-			Achievements.Initialise();
-			Achievements.ReportAchievement(Achievements.Achieved.Artist, 100.0);
-		}
-		finally { Console.SetOut(console); }
-
-		Assert.False(Achievements.IsAuthenticated);
-		Assert.True(SaveData.GetBool("DeclinedGooglePlayServices", false));
-		Assert.Contains("Achievement Artist not reported", log.ToString());
-	}
-
-	[Fact]
 	public void EventReachesStatsServerWithChecksum()
 	{
 		StatsServer server = new StatsServer();

@@ -237,8 +237,10 @@ public class TreehouseJobs2Tests : IDisposable
 	}
 
 	[Fact]
-	public void AchievementsMenuOffTheLocalNetworkClosesAndShowsTheInternetAlert()
+	public void AchievementsMenuOffTheLocalNetworkShowsTheInternetAlertAndOkGivesTapsBackToTheHub()
 	{
+		TreehouseShowTargetObject.ShowObject(Cutaway());
+		EngineHost.RunFrames(40);
 		Alert alert = AlertBox();
 		AchievementsHUD hud = Closed<AchievementsHUD>("AchievementsHUD");
 
@@ -249,6 +251,13 @@ public class TreehouseJobs2Tests : IDisposable
 		Assert.Equal("You need an internet connection for this.", alert.m_AlertBox.m_MainText.text);
 		Assert.False(alert.m_AlertBox.m_Cancel.gameObject.activeSelf);
 		Assert.True(TimingManager.IsPaused);
+
+		// OK, then a double tap skips the cutaway back to the garden
+		alert.Hide(true);
+		Tap(new Vector2(100, 100));
+		Tap(new Vector2(101, 100));
+		EngineHost.RunFrames(40);
+		Assert.Equal("Outside", Singleton<TheGame>.Instance.level.currentSection.name);
 	}
 
 	[Fact]
@@ -479,8 +488,8 @@ public class TreehouseJobs2Tests : IDisposable
 		Assert.Equal(1, SaveData.GetInt("ShownCraftHelp", 0));
 	}
 
-	[Fact]
-	public void CutawayShowsTheTargetAndADoubleTapSkipsBackToTheGarden()
+	// the garden's level with its cutaway section and a totem, with a hidden statue, to show
+	static CameraCutTargetObj Cutaway()
 	{
 		CameraCutTargetObj target = null;
 		Scenes(() =>
@@ -493,6 +502,13 @@ public class TreehouseJobs2Tests : IDisposable
 			Make<CutawayMakeVisible>("Statue", target.transform).gameObject.SetActive(false);
 		});
 		EngineHost.RunFrames(2);
+		return target;
+	}
+
+	[Fact]
+	public void CutawayShowsTheTargetAndADoubleTapSkipsBackToTheGarden()
+	{
+		CameraCutTargetObj target = Cutaway();
 		LevelBase level = Singleton<TheGame>.Instance.level;
 		GameObject statue = target.transform.Find("Statue").gameObject;
 
