@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Sits on an Animator's object and passes its animation events on to another object.
+/// <summary>
+/// Sits on an Animator's object and passes its animation events on to another object.
+/// </summary>
 public class AnimationCallbackRedirector : MonoBehaviour
 {
 	public GameObject m_callbackReceiver;

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Snapshot of an AreaCubeMap taken by BlendAreaEnvMap.CollectCubemapProbes.
+/// <summary>
+/// Snapshot of an AreaCubeMap taken by BlendAreaEnvMap.CollectCubemapProbes.
+/// </summary>
 [System.Serializable]
 public struct AreaCubeMapInfo
 {

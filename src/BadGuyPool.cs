@@ -9,12 +9,14 @@ using UnityEngine;
 public class BadGuyPool : Singleton<BadGuyPool>
 {
 	[Serializable]
-	public class InitData {
+	public class InitData
+	{
 		public BadGuy m_prefab;
 		public int m_numInstancesNeeded;
 	}
 
-	private class PoolEntry {
+	private class PoolEntry
+	{
 		public BadGuy m_instance;
 		public bool m_inUse;
 	}
@@ -38,15 +40,18 @@ public class BadGuyPool : Singleton<BadGuyPool>
 	// Makes the instances every InitData entry asks for.
 	public void PreHeat()
 	{
-		foreach (InitData init in m_initData) {
+		foreach (InitData init in m_initData)
+		{
 			int prefabId = init.m_prefab.GetInstanceID();
-			if (m_pool.ContainsKey(prefabId)) {
+			if (m_pool.ContainsKey(prefabId))
+			{
 				Starship.Assert(false, "BadGuyPool : InitData contains multiple references to the same prefab type");
 				continue;
 			}
 
 			List<PoolEntry> bucket = new List<PoolEntry>(init.m_numInstancesNeeded);
-			for (int a = 0; a < init.m_numInstancesNeeded; a++) {
+			for (int a = 0; a < init.m_numInstancesNeeded; a++)
+			{
 				PoolEntry entry = new PoolEntry();
 				entry.m_instance = MakeInstance(init.m_prefab, a);
 				entry.m_instance.gameObject.SetActive(false);
@@ -73,20 +78,24 @@ public class BadGuyPool : Singleton<BadGuyPool>
 	{
 		int prefabId = prefab.GetInstanceID();
 		List<PoolEntry> bucket;
-		if (!m_pool.TryGetValue(prefabId, out bucket)) {
+		if (!m_pool.TryGetValue(prefabId, out bucket))
+		{
 			bucket = new List<PoolEntry>();
 			m_pool[prefabId] = bucket;
 		}
 
 		PoolEntry chosen = null;
-		foreach (PoolEntry entry in bucket) {
-			if (!entry.m_inUse) {
+		foreach (PoolEntry entry in bucket)
+		{
+			if (!entry.m_inUse)
+			{
 				chosen = entry;
 				break;
 			}
 		}
 
-		if (chosen == null) {
+		if (chosen == null)
+		{
 			Starship.LogError("Trying to allocate a " + prefab.name + " from BadGuyPool - we ran out of instances of this type!");
 			chosen = new PoolEntry();
 			chosen.m_instance = MakeInstance(prefab, bucket.Count);
@@ -98,7 +107,8 @@ public class BadGuyPool : Singleton<BadGuyPool>
 		badGuy.gameObject.SetActive(true);
 		// A reused enemy starts over: every component's Reset, and full health.
 		badGuy.gameObject.SendMessage("Reset", SendMessageOptions.DontRequireReceiver);
-		if (badGuy.GetHealth() != null) {
+		if (badGuy.GetHealth() != null)
+		{
 			badGuy.GetHealth().PhaseReset();
 		}
 		return badGuy;
@@ -108,12 +118,15 @@ public class BadGuyPool : Singleton<BadGuyPool>
 	public void ReturnInstance(BadGuy instance)
 	{
 		int prefabId;
-		if (instance == null || !m_sourcePrefabIds.TryGetValue(instance, out prefabId)) {
+		if (instance == null || !m_sourcePrefabIds.TryGetValue(instance, out prefabId))
+		{
 			return;
 		}
 
-		foreach (PoolEntry entry in m_pool[prefabId]) {
-			if (entry.m_inUse && entry.m_instance == instance) {
+		foreach (PoolEntry entry in m_pool[prefabId])
+		{
+			if (entry.m_inUse && entry.m_instance == instance)
+			{
 				instance.gameObject.SetActive(false);
 				instance.transform.parent = m_root.transform;
 				entry.m_inUse = false;

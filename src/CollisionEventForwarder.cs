@@ -1,6 +1,9 @@
 using UnityEngine;
 
-// Passes a trigger entry on to this object and its parents as CollisionEventForwarderTriggerEnter(this).
+/// <summary>
+/// Passes a trigger entry on to this object and its parents as
+/// CollisionEventForwarderTriggerEnter(this).
+/// </summary>
 public class CollisionEventForwarder : MonoBehaviour
 {
 	[System.NonSerialized]

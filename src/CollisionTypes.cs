@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Tells the gauntlet whether it can grab (and pull its user to) or carry and throw this object.
+/// <summary>
+/// Tells the gauntlet whether it can grab (and pull its user to) or carry and throw this object.
+/// </summary>
 public class CollisionTypes : MonoBehaviour
 {
 	public enum BasicType

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Material parameters for blending two environment cubemaps.
+/// <summary>
+/// Material parameters for blending two environment cubemaps.
+/// </summary>
 public struct EnvCubesettings
 {
 	public Cubemap env0;

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// The body that fires a Gauntlet; while grabbed it is pulled to the gauntlet without gravity.
+/// <summary>
+/// The body that fires a Gauntlet; while grabbed it is pulled to the gauntlet without gravity.
+/// </summary>
 public class GauntletUser : MonoBehaviour
 {
 	public Rigidbody GetRigidBody()

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Names a scene node so code can find it by id.
+/// <summary>
+/// Names a scene node so code can find it by id.
+/// </summary>
 public class NodeIdentifier : MonoBehaviour
 {
 	public string m_id;

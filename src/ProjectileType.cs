@@ -1,4 +1,7 @@
-// All is 0 and no pool uses it, so an ignore list of default values (new ProjectileType[1]) spares none.
+/// <summary>
+/// All is 0 and no pool uses it, so an ignore list of default values (new ProjectileType[1]) spares
+/// none.
+/// </summary>
 public enum ProjectileType
 {
 	All,

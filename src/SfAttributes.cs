@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Per-object tags: gameplay role, object category and surface material.
+/// <summary>
+/// Per-object tags: gameplay role, object category and surface material.
+/// </summary>
 public class SfAttributes : MonoBehaviour
 {
 	public enum GamePlayType

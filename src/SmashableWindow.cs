@@ -1,7 +1,9 @@
 using UnityEngine;
 
-// A breakable window; WindowSmashManager throws one glass fragment from each shatter point and
-// then deactivates the window.
+/// <summary>
+/// A breakable window; WindowSmashManager throws one glass fragment from each shatter point and
+/// then deactivates the window.
+/// </summary>
 public class SmashableWindow : MonoBehaviour
 {
 	// In the window's local space.

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Keeps the homing projectiles that have this object as their target.
+/// <summary>
+/// Keeps the homing projectiles that have this object as their target.
+/// </summary>
 public class TargetingInfo : MonoBehaviour
 {
 	private List<ProjectileBase> m_trackingProjectiles = new List<ProjectileBase>();

@@ -1,4 +1,6 @@
-// The Animator's AboutToDie int; 0 is alive.
+/// <summary>
+/// The Animator's AboutToDie int; 0 is alive.
+/// </summary>
 public enum eAboutToDie
 {
 	Alive = 0,

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: WWW, a real HTTP GET (or POST with data) through System.Net.Http.
+// Stand-in for the Unity engine: WWW, a real HTTP GET through System.Net.Http, by way of the system
+// proxy (HttpClient.DefaultProxy) as it is when the request starts.
 using System;
 using System.Net.Http;
 using System.Text;
@@ -8,7 +9,6 @@ namespace UnityEngine
 {
 	public class WWW
 	{
-		static readonly HttpClient s_client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 		readonly Task m_task;
 		byte[] m_bytes = new byte[0];
 		string m_error;
@@ -22,7 +22,8 @@ namespace UnityEngine
 		{
 			try
 			{
-				using var resp = await s_client.GetAsync(url);
+				using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+				using var resp = await client.GetAsync(url);
 				m_bytes = await resp.Content.ReadAsByteArrayAsync();
 				if (!resp.IsSuccessStatusCode) m_error = (int)resp.StatusCode + " " + resp.ReasonPhrase;
 			}

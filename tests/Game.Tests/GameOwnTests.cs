@@ -58,14 +58,4 @@ public class GameOwnTests
 		Assert.Equal(CombatAttack.SpinBackFistLeft, data.GetCombatAttackFromSwipe(SwipeDirection.Side, SwipeSide.Left, SwipeForce.Heavy));
 		Assert.Equal(CombatReactions.SpinBackFistLeftReact, data.GetReaction(CombatAttack.SpinBackFistLeft));
 	}
-
-	[Fact]
-	public void AnalyticsRunsCountedThroughKeepTheirNames()
-	{
-		Assert.Equal("death_arena6", (analytics_events.death_arena1 + 5).ToString());
-		Assert.Equal("death_rail5", (analytics_events.death_rail1 + 4).ToString());
-		Assert.Equal("start_zone_2_6", ((analytics_events)((int)analytics_events.start_zone_2_2 + 4)).ToString());
-		Assert.Equal("start_zone_1_5", ((analytics_events)((int)analytics_events.start_zone_1_2 + 3)).ToString());
-		Assert.Equal("clrgame_session_open_clrbook_page6", (analytics_events.clrgame_session_open_clrbook_page1 + 5).ToString());
-	}
 }

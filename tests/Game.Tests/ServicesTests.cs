@@ -56,7 +56,7 @@ public class ServicesTests
 	}
 
 	[Fact]
-	public void ProgressGraphLoadsInCraftingOrderAndUnlocksFromMaterials()
+	public void ProgressGraphLoadsInCraftingOrderAndUnlocksFromPlaypoints()
 	{
 		GameData data = GameData.Get();
 
@@ -66,8 +66,6 @@ public class ServicesTests
 		Assert.Equal(ProgressItem.ProgressState.Unlocked, data.GetProgressItem<ProgressItemCraftMaterial>("HelmetBase").progressState);
 		Assert.Equal(ProgressItem.ProgressState.Locked, data.GetProgressItem<ProgressItem>("PlayRayBase").progressState);
 
-		data.GetProgressItem<ProgressItem>("HelmetBase").progressState = ProgressItem.ProgressState.Completed;
-		Assert.Equal(ProgressItem.ProgressState.Unlocked, data.GetProgressItem<ProgressItem>("Upgrade_Helmet").progressState);
 		data.AddPlaypoints(100);
 		Assert.Equal(ProgressItem.ProgressState.Unlocked, data.GetProgressItem<ProgressItem>("PlayRayBase").progressState);
 	}

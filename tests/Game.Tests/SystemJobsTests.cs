@@ -2,6 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using UnityEngine;
 
 public class SystemJobsTests : IDisposable
@@ -230,9 +236,27 @@ public class SystemJobsTests : IDisposable
 		Assert.Equal(SleepTimeout.SystemSetting, Screen.sleepTimeout);
 	}
 
-	[Fact]
-	public void VersionCheckWithoutLocalNetworkLeavesTheNewVersionMessageHidden()
+	[Theory]
+	[InlineData("1.1", true)]
+	[InlineData("1.0", false)]
+	public void VersionCheckShowsTheNewVersionMessageOnlyForAnotherStoreVersion(string storeVersion, bool shown)
 	{
+		// the store lookup is answered by a local listener, set as the system proxy
+		TcpListener store = new TcpListener(IPAddress.Loopback, 0);
+		store.Start();
+		string asked = null;
+		Task.Run(() =>
+		{
+			using TcpClient client = store.AcceptTcpClient();
+			NetworkStream stream = client.GetStream();
+			StreamReader request = new StreamReader(stream);
+			asked = request.ReadLine();
+			while (request.ReadLine() != "") { }
+			byte[] body = Encoding.UTF8.GetBytes("{\"resultCount\":1,\"results\":[{\"version\":\"" + storeVersion + "\",\"description\":\"More suits\"}]}");
+			stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n"));
+			stream.Write(body);
+		});
+		EngineHost.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		VersionCheck check = null;
 		Scene("Treehouse", () =>
 		{
@@ -240,9 +264,27 @@ public class SystemJobsTests : IDisposable
 			check.NewVersionMessage = new GameObject("NewVersion");
 			check.NewVersionMessage.AddComponent<MeshRenderer>().enabled = false;
 		});
-		Start(200);
-		Assert.Equal("", check.StoreVersion);
-		Assert.False(check.NewVersionMessage.GetComponent<Renderer>().enabled);
+		IWebProxy proxy = HttpClient.DefaultProxy;
+		HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)store.LocalEndpoint).Port, true);
+		try
+		{
+			Start(200);
+			for (int i = 0; i < 500 && check.StoreVersion == ""; i++)
+			{
+				EngineHost.RunFrame();
+				Thread.Sleep(10);
+			}
+		}
+		finally
+		{
+			HttpClient.DefaultProxy = proxy;
+			store.Stop();
+		}
+
+		Assert.Equal("GET http://itunes.apple.com/fi/lookup?bundleId=" + Revision.BundleIdentifer + " HTTP/1.1", asked);
+		Assert.Equal(storeVersion, check.StoreVersion);
+		Assert.Equal("More suits", check.ReleaseDescription);
+		Assert.Equal(shown, check.NewVersionMessage.GetComponent<Renderer>().enabled);
 	}
 
 	[Fact]

@@ -69,7 +69,7 @@ public class TreehouseJobs2Tests : IDisposable
 	}
 
 	// the events queued for the stats server, as the game's own flush writes them
-	static analytics_events[] Sent()
+	internal static analytics_events[] Sent()
 	{
 		analyticsSend.FlushStats();
 		byte[] b = SaveData.LoadByteArrayExplicitKey("AnalyticsDump");
@@ -205,8 +205,20 @@ public class TreehouseJobs2Tests : IDisposable
 		return hud;
 	}
 
+	// the teddy's slot button: the treehouse reloads through the interstitial on that slot
+	static void SwitchSlot(int slot)
+	{
+		Singleton<SaveGameHUD>.Instance.SwitchSaveSlot(slot);
+		EngineHost.RunFrames(2);
+		Assert.Equal("InterstitialLoader", Application.loadedLevelName);
+		for (int i = 0; i < 40 && Application.loadedLevelName != "Treehouse"; i++) EngineHost.RunFrame();
+		Assert.Equal("Treehouse", Application.loadedLevelName);
+		Assert.False(SaveData.m_SwitchingSlots);
+		Assert.False(TimingManager.IsPaused);
+	}
+
 	[Fact]
-	public void TeddyShowsSlotsAndSwitchingReloadsTheTreehouseOnTheNewSlot()
+	public void TeddyShowsSlotsAndEachSlotKeepsItsOwnProgress()
 	{
 		Scenes(() => { SaveHUD(); Make<SaveDataInit>("SaveDataInit"); });
 		SaveData.SetInt("hasPlayedGame", 1);
@@ -221,19 +233,22 @@ public class TreehouseJobs2Tests : IDisposable
 		Assert.False(names[2].gameObject.activeSelf);
 		Assert.Equal(8, hud.GetComponentsInChildren<RawImage>(true)[2].texture.width);
 
-		hud.SwitchSaveSlot(3);
-		EngineHost.RunFrames(2);
-		Assert.Equal("InterstitialLoader", Application.loadedLevelName);
+		SwitchSlot(2);
 		Assert.True(data == null);
-		Assert.Equal(3, PlayerPrefs.GetInt("SaveDataSlot", 0));
-		for (int i = 0; i < 40 && Application.loadedLevelName != "Treehouse"; i++) EngineHost.RunFrame();
-
-		Assert.Equal("Treehouse", Application.loadedLevelName);
-		Assert.Equal("SLOT3_", SaveData.m_SaveSlot);
-		Assert.False(SaveData.m_SwitchingSlots);
-		Assert.False(TimingManager.IsPaused);
+		Assert.Equal(2, PlayerPrefs.GetInt("SaveDataSlot", 0));
+		Assert.Equal("SLOT2_", SaveData.m_SaveSlot);
 		Assert.Equal(0, SaveData.GetInt("hasPlayedGame", 0));
 		Assert.False(GameGlobals.Get().m_hasPlayedGame);
+		GameData.Get().GetProgressItem<ProgressItem>("HelmetBase").progressState = ProgressItem.ProgressState.Completed;
+
+		SwitchSlot(0);
+		Assert.Equal("", SaveData.m_SaveSlot);
+		Assert.Equal(1, SaveData.GetInt("hasPlayedGame", 0));
+		Assert.Equal(ProgressItem.ProgressState.Unlocked, GameData.Get().GetProgressItem<ProgressItem>("HelmetBase").progressState);
+
+		SwitchSlot(2);
+		Assert.Equal(0, SaveData.GetInt("hasPlayedGame", 0));
+		Assert.Equal(ProgressItem.ProgressState.Completed, GameData.Get().GetProgressItem<ProgressItem>("HelmetBase").progressState);
 	}
 
 	[Fact]

@@ -145,14 +145,35 @@ public class TreehouseJobsTests
 		outside.teleportStartTransform = new GameObject("Start").transform;
 		outside.sectionCamera = Child(outside.gameObject, "OutsideCam").AddComponent<ElasticFixedCam>();
 		outside.m_colouringBookObject = new GameObject("ColouringBook");
+		Spawner();
+		level.initialSection = outside;
+		return outside;
+	}
+
+	// The craft material spawner with its one spawn point, and the hint box.
+	static void Spawner()
+	{
 		CraftMaterialSpawnManager spawner = Idle<CraftMaterialSpawnManager>("Spawner");
 		GameObject point = Child(Child(spawner.gameObject, "SpawnPoints"), "Default");
 		point.transform.position = new Vector3(0f, 0f, 5f);
 		Child(point, "Cutaway").AddComponent<CutawayCameraBase>();
 		spawner.gameObject.SetActive(true);
 		new GameObject("InfoBox").AddComponent<InfoBox>();
-		level.initialSection = outside;
-		return outside;
+	}
+
+	// The walk inside the treehouse with what its start and its updates read.
+	static TreeHouseWalkInside Inside(LevelBase level)
+	{
+		TreeHouseWalkInside inside = Section<TreeHouseWalkInside>(level, "WalkInside");
+		inside.craftingStuffRoot = new GameObject("CraftTable");
+		inside.craftingStuffRoot.SetActive(false);
+		inside.m_treehouseSelectSuitComponentSection = Section<TreehouseSelectSuitComponent>(level, "PickPiece");
+		inside.camera1 = new GameObject("Cam1").AddComponent<ElasticFixedCam>();
+		inside.camera1.transform.position = new Vector3(0f, 6f, -3f);
+		inside.camera2 = new GameObject("Cam2").AddComponent<ElasticFixedCam>();
+		inside.camera2.transform.position = new Vector3(0f, 6f, 3f);
+		inside.sectionCamera = inside.camera1;
+		return inside;
 	}
 
 	// The cardboard box the first craft material is made from.
@@ -276,7 +297,7 @@ public class TreehouseJobsTests
 	}
 
 	[Fact]
-	public void MirrorReopensTheAvatarScreenOverTheWalkAndReturnsToIt()
+	public void MirrorFirstAsksThenReopensTheAvatarScreenOverTheWalkAndReturnsToIt()
 	{
 		LevelBase level = Level<LevelBase>();
 		SaveData.SetInt("SelectedAvatarIdx", 1);
@@ -285,11 +306,26 @@ public class TreehouseJobsTests
 		level.initialSection = walk;
 		MirrorAvatarSelect mirror = new GameObject("Mirror").AddComponent<MirrorAvatarSelect>();
 		mirror.AvatarSelectSection = select;
+		InfoBoxConfirm confirm = Idle<InfoBoxConfirm>("Confirm");
+		confirm.gameObject.AddComponent<Animator>();
+		confirm.m_Text = Ui<Text>(confirm.gameObject, "Text");
+		InfoBox.Instance.m_InfoBoxConfirm = confirm;
+		GameObject glass = new GameObject("Merged_for_REFLECT_MirrorGlass_MergedCollision_1", typeof(MeshCollider));
 		EngineHost.RunFrames(5);
 
-		// what a tap on the mirror glass leads to; the tap itself needs a physics hit
-		mirror.Invoke("ShowAvatarSelect", 0f);
+		// what its tap handler calls with the tapped object; the pick itself needs a physics hit
+		mirror.SendMessage("CheckForMirror", glass);
+		Assert.Equal(1, SaveData.GetInt("hasUsedMirror", 0));
+		Assert.True(confirm.gameObject.activeSelf);
+		Assert.Contains(analytics_events.mirror_found, TreehouseJobs2Tests.Sent());
+		EngineHost.RunFrames(40);
+		Assert.Same(walk, level.currentSection);
+
+		// its OK button, then the end of its Hide clip
+		confirm.Hide();
+		confirm.OnHideComplete();
 		EngineHost.RunFrames(80);
+		Assert.False(confirm.gameObject.activeSelf);
 		Assert.Same(select, level.currentSection);
 		Assert.True(select.m_AvatarSelectScreen.activeSelf);
 
@@ -337,19 +373,11 @@ public class TreehouseJobsTests
 		LevelBase level = Level<TreehouseLevel>();
 		HeroControlScript hero = Hero();
 		TreeHouseWalkOutside outside = Outside(level);
-		TreeHouseWalkInside inside = Section<TreeHouseWalkInside>(level, "WalkInside");
+		TreeHouseWalkInside inside = Inside(level);
 		outside.walkInsideSection = inside;
 		outside.teleportTreehouseTransform = new GameObject("LadderTop").transform;
 		outside.teleportTreehouseTransform.position = new Vector3(0f, 5f, -2f);
 		outside.m_ladderHighlightCutaway = new GameObject("Ladder").AddComponent<CameraCutTargetObj>();
-		inside.craftingStuffRoot = new GameObject("CraftTable");
-		inside.craftingStuffRoot.SetActive(false);
-		inside.m_treehouseSelectSuitComponentSection = Section<TreehouseSelectSuitComponent>(level, "PickPiece");
-		inside.camera1 = new GameObject("Cam1").AddComponent<ElasticFixedCam>();
-		inside.camera1.transform.position = new Vector3(0f, 6f, -3f);
-		inside.camera2 = new GameObject("Cam2").AddComponent<ElasticFixedCam>();
-		inside.camera2.transform.position = new Vector3(0f, 6f, 3f);
-		inside.sectionCamera = inside.camera1;
 		EngineHost.RunFrames(5);
 
 		outside.ToTreehouse(false);
@@ -532,10 +560,14 @@ public class TreehouseJobsTests
 		chalk.m_chalkBoardHUD = new GameObject("ChalkHUD");
 		chalk.tonemapObject = new GameObject("Tonemap").AddComponent<MyTonemap>();
 		chalk.thoughtBubble = Bubble();
-		SectionBase inside = Section<SectionBase>(level, "Inside");
+		Hero();
+		Spawner();
+		TreeHouseWalkInside inside = Inside(level);
+		inside.drawChalkBoardSection = chalk;
 		level.initialSection = inside;
 		EngineHost.RunFrames(5);
-		inside.FadeAndPushSection(chalk);
+		// what a tap on the board's hotspot invokes; the tap itself needs a physics hit
+		inside.Invoke("ToBlackboard", 0f);
 		EngineHost.RunFrames(40);
 		Assert.Same(chalk, level.currentSection);
 		Assert.False(table.IsIdle());
