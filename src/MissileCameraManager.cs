@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Follows the hero's projectile or thrown mortar with the missile camera, in bullet time as it
-/// nears its target.
+/// Follows the hero's shot that kills the last bad guy of a wave, or his thrown mortar, with the
+/// missile camera, in bullet time as it nears its target.
 /// </summary>
 public class MissileCameraManager : MonoBehaviour
 {
@@ -32,6 +32,20 @@ public class MissileCameraManager : MonoBehaviour
 	public void BeginTrackProjectile(ProjectileBase projectile, BadGuy target, float timeTillImpact, float bulletTimeStart, float bulletTimeScale)
 	{
 		if (m_missileCam == null || IsTracking())
+		{
+			return;
+		}
+
+		// A shot that will kill marks its target to die; only the one that kills the last living
+		// bad guy of his wave is followed.
+		AttackWave wave = target.GetComponentInParent<AttackWave>();
+		CharacterHealth health = target.GetHealth();
+		if (wave == null || projectile.damage == null || projectile.damage.m_impactDamage < health.health)
+		{
+			return;
+		}
+		projectile.damage.SetBadGuyToDie(target);
+		if (!wave.IsLastBadGuy())
 		{
 			return;
 		}

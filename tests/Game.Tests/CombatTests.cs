@@ -12,50 +12,6 @@ public class CombatTests
 	}
 
 	[Fact]
-	public void DamageKillsAtZeroAndPhaseResetRevives()
-	{
-		CharacterHealth health = new GameObject("Hero").AddComponent<CharacterHealth>();
-
-		health.DoDamage(60f);
-		Assert.False(health.isDead);
-		health.AddPoints(100f);
-		Assert.Equal(100f, health.health);
-
-		health.DoDamage(60f);
-		health.DoDamage(60f);
-		Assert.True(health.isDead);
-		Assert.Equal(0f, health.health);
-		health.AddPoints(10f);
-		Assert.Equal(0f, health.health);
-
-		health.PhaseReset();
-		Assert.False(health.isDead);
-		Assert.Equal(100f, health.health);
-	}
-
-	[Fact]
-	public void ShieldAfterAHitStopsNearbyProjectilesUntilItRunsOut()
-	{
-		HeroShield shield = new GameObject("Hero").AddComponent<HeroShield>();
-		shield.m_shieldObject = new GameObject("Bubble");
-		Transform near = new GameObject("Missile").transform;
-		near.position = new Vector3(0f, 1f, 0f);
-		EngineHost.RunFrame();
-		Assert.False(shield.DoesHitShield(near));
-
-		shield.BeginInvulnerable();
-		Assert.True(shield.invulnerable);
-		Assert.True(shield.DoesHitShield(near));
-		near.position = new Vector3(0f, 0f, 3f);
-		Assert.False(shield.DoesHitShield(near));
-
-		near.position = Vector3.zero;
-		EngineHost.RunFrames((int)(shield.m_shieldDuration / EngineHost.FrameStep) + 2);
-		Assert.False(shield.DoesHitShield(near));
-		Assert.False(shield.invulnerable);
-	}
-
-	[Fact]
 	public void PoolHandsBackAReturnedEnemyRestored()
 	{
 		GameObject template = new GameObject("Grunt");

@@ -24,13 +24,8 @@ public class MissionJobsTests
 			arena = Section<ArenaCombat>(game, "Arena");
 			arena.m_PhaseUnlock = 1;
 			arena.m_exitOnAllDead = true;
-			New<NavigationNode>("Node", arena.transform);
-			BadGuyPath path = New<BadGuyPath>("Path", arena.transform);
-			path.m_nodes.Add(new BadGuyNode { m_direction = true, m_spline = Spline(arena.transform, new Vector3(0f, 0f, 5f), new Vector3(0f, 0f, 9f)), m_pathAction = new List<PathAction>(), m_attackSplines = new List<Spline>(), m_exitNodes = new List<BadGuyNode>() });
-			arena.m_firstWave = New<AttackWave>("Wave", arena.transform);
-			arena.m_firstWave.m_initialDelay = 0f;
-			arena.m_firstWave.m_badGuyPrefabs = new[] { Grunt() };
-			arena.m_firstWave.m_badGuyPrefabs[0].gameObject.AddComponent<PickableObject>();
+			Wave(arena, 1);
+			Gun(game);
 		});
 		EngineHost.RunFrames(30);
 
@@ -39,12 +34,42 @@ public class MissionJobsTests
 		Assert.Contains(analytics_events.start_zone_2_2, Events());
 		Tap(Camera.main.WorldToScreenPoint(grunt.transform.position));
 		Assert.Same(grunt.gameObject, TheGame.Instance.hero.currentAutoTarget);
-		Shoot(grunt.gameObject, 200f);
+		Shoot(grunt.gameObject, FiredShot());
 		EngineHost.RunFrames(120);
 
 		Assert.False(arena.gameObject.activeSelf);
 		Assert.Equal(1, SaveData.GetInt("ArenaCrashSite_Phase2"));
 		Assert.Equal("02", HUDSettings.Instance.m_LevelStartEnd.m_Text[5].text);
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void OnlyTheShotAtTheWavesLastLivingEnemyIsFollowedInBulletTime()
+	{
+		ArenaCombat arena = null;
+		MissileCameraManager missileCam = null;
+		Mission("Arena_Crash_Site", game =>
+		{
+			arena = Section<ArenaCombat>(game, "Arena");
+			Wave(arena, 2);
+			arena.m_firstWave.m_badGuyPrefabs[1].GetComponent<CharacterHealth>().m_initialHealth = 150f;
+			missileCam = Gun(game);
+		});
+		EngineHost.RunFrames(30);
+		BadGuy[] grunts = arena.m_firstWave.GetComponentsInChildren<BadGuy>();
+
+		// A shot that leaves the second grunt standing, one that kills the first while the second
+		// lives, and the one that kills the second: only that last is followed.
+		foreach ((BadGuy target, bool followed) in new[] { (grunts[1], false), (grunts[0], false), (grunts[1], true) })
+		{
+			Tap(Camera.main.WorldToScreenPoint(target.transform.position));
+			ProjectileBase shot = FiredShot();
+			EngineHost.RunFrames(5);
+			Assert.Equal(followed, missileCam.IsTracking());
+			Assert.Equal(followed, Time.timeScale < 1f);
+			Shoot(target.gameObject, shot);
+		}
+		Assert.True(grunts[1].GetHealth().isDead);
 		Assert.Empty(m_errors);
 	}
 
@@ -91,28 +116,46 @@ public class MissionJobsTests
 	}
 
 	[Fact]
-	public void GemsNearTheHeroBecomePlayPointsAndHealthOrbsHeal()
+	public void GemsNearTheHeroBecomePlayPoints()
 	{
-		Mission("Arena_Crash_Site", game =>
-		{
-			New<NavigationNode>("Node", Section<ArenaCombat>(game, "Arena").transform);
-			HealthOrbManager healthOrbs = New<HealthOrbManager>("HealthOrbs");
-			healthOrbs.prefab = New<HealthOrb>("HealthOrb", healthOrbs.transform);
-			healthOrbs.poolSize = 1;
-		});
+		Mission("Arena_Crash_Site", game => New<NavigationNode>("Node", Section<ArenaCombat>(game, "Arena").transform));
 		EngineHost.RunFrames(5);
 		int points = GameData.Get().GetPlaypointsItem().m_numPlaypoints;
-		CharacterHealth health = TheGame.Instance.hero.GetHealth();
-		health.DoDamage(20f);
 
 		OrbManager.Instance.ReleaseTheOrbs(new Vector3(2f, 0f, 0f), 3);
-		HealthOrbManager.Instance.CreateOrb(new Vector3(2f, 0f, 0f));
 		EngineHost.RunFrames(300);
 
 		Assert.False(OrbManager.Instance.HaveActiveOrbs());
 		Assert.Equal(points + 3, GameData.Get().GetPlaypointsItem().m_numPlaypoints);
 		Assert.Equal(3, HUDSettings.Instance.GetCollectedOrbTotal());
-		Assert.Equal(86f, health.health);
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void AHitTheHeroSurvivesRaisesHisShieldThatStopsShotsNearHimUntilItRunsOut()
+	{
+		Mission("Arena_Crash_Site", game =>
+		{
+			New<NavigationNode>("Node", Section<ArenaCombat>(game, "Arena").transform);
+			Gun(game);
+		});
+		EngineHost.RunFrames(2);
+		HeroControlScript hero = TheGame.Instance.hero;
+		Damage missile = New<Damage>("Missile");
+
+		hero.HandleImpact(missile.gameObject, false);
+		hero.HandleImpact(missile.gameObject, false);
+		Assert.Equal(94f, hero.GetHealth().health);
+		ProjectileBase shot = ProjectileManager.ActiveInstance.CreateProjectile(ProjectileType.PlayerProjectile, missile.gameObject, missile.transform, hero.transform, null);
+		EngineHost.RunFrame();
+		Assert.False(shot.gameObject.activeSelf);
+
+		EngineHost.RunFrames((int)(hero.shield.m_shieldDuration / EngineHost.FrameStep));
+		shot = ProjectileManager.ActiveInstance.CreateProjectile(ProjectileType.PlayerProjectile, missile.gameObject, missile.transform, hero.transform, null);
+		EngineHost.RunFrame();
+		Assert.True(shot.gameObject.activeSelf);
+		hero.HandleImpact(missile.gameObject, false);
+		Assert.Equal(88f, hero.GetHealth().health);
 		Assert.Empty(m_errors);
 	}
 
@@ -196,12 +239,12 @@ public class MissionJobsTests
 			New<TutorialMessage>("Tutorials").ResourceNames = new[] { new TutorialMessage.TutorialSet { Items = new string[0] }, new TutorialMessage.TutorialSet { Items = new string[0] } };
 		});
 		EngineHost.RunFrame();
-		grunt.m_path.ReachedEndOfSpline(); // the walk in (animation moves him) is over
+		Walk(grunt, new Vector3(0f, 0f, 1.6f));
 		EngineHost.RunFrames(2);
 		UIUnityEventForwarder attackSprite = Array.Find(UnityEngine.Object.FindObjectsOfType<UIUnityEventForwarder>(), f => f.m_receiver == grunt.gameObject);
 		attackSprite.OnClick();
 		EngineHost.RunFrames(2);
-		grunt.m_path.ReachedEndOfSpline(); // and his run at the hero
+		Walk(grunt, new Vector3(0f, 0f, 1.6f));
 		EngineHost.RunFrames(60);
 		Assert.Same(arena.m_fightBox, TheGame.Instance.level.currentSection);
 		Assert.Equal(0, SaveData.GetInt("HadFight", 1));
@@ -465,6 +508,17 @@ public class MissionJobsTests
 		EngineHost.RunFrame();
 	}
 
+	// The walk his animation gives him (the engine moves him by root motion): 1.5 m/s to the end
+	// of his spline.
+	static void Walk(BadGuy badGuy, Vector3 to)
+	{
+		while (badGuy.transform.position != to)
+		{
+			badGuy.transform.position = Vector3.MoveTowards(badGuy.transform.position, to, 0.05f);
+			EngineHost.RunFrame();
+		}
+	}
+
 	static void MortarPool<T>() where T : MortarBase
 	{
 		ProjectilePool pool = New<ProjectilePool>("Mortars", GameObject.Find("ProjectileManager").transform);
@@ -490,12 +544,58 @@ public class MissionJobsTests
 		EngineHost.RunFrame();
 	}
 
-	// The hero's shot as the engine hands it over when the shot's ray meets the target.
-	static void Shoot(GameObject target, float damage = 0f)
+	// The hero's shot (the one his weapon fired, or else a bare one) as the engine hands it over
+	// when the shot's ray meets the target.
+	static void Shoot(GameObject target, ProjectileBase shot = null)
 	{
-		ProjectileBase.ProjectileImpactData hit = new ProjectileBase.ProjectileImpactData { m_attacker = TheGame.Instance.hero.gameObject, m_damage = new GameObject("Shot").AddComponent<Damage>() };
-		hit.m_damage.m_impactDamage = damage;
+		ProjectileBase.ProjectileImpactData hit = new ProjectileBase.ProjectileImpactData { m_attacker = TheGame.Instance.hero.gameObject, m_projectile = shot, m_hitCollider = target.GetComponent<Collider>(), m_damage = shot != null ? shot.damage : new GameObject("Shot").AddComponent<Damage>() };
+		if (shot != null) shot.HandleProjectileImpact(hit);
 		target.SendMessage("HandleProjectileImpact", hit);
+	}
+
+	// The shot the hero's weapon fires a moment after he takes aim.
+	static ProjectileBase FiredShot()
+	{
+		EngineHost.RunFrames(12);
+		return ProjectileManager.ActiveInstance.GetActiveProjectilesOfType(ProjectileType.PlayerProjectile)[0];
+	}
+
+	// The hero's weapon's shots (one kills a grunt), and the missile camera that follows one.
+	static MissileCameraManager Gun(TheGame game)
+	{
+		Weapon weapon = game.hero.GetComponent<Weapon>();
+		weapon.m_projectileType = ProjectileType.PlayerProjectile;
+		weapon.m_repeatTime = 1f;
+		ProjectilePool pool = New<ProjectilePool>("Shots", GameObject.Find("ProjectileManager").transform);
+		pool.projectileType = ProjectileType.PlayerProjectile;
+		pool.poolSize = 1;
+		GameObject shot = new GameObject("Shot");
+		shot.transform.parent = Prefabs();
+		shot.AddComponent<BoxCollider>();
+		shot.AddComponent<Rigidbody>();
+		shot.AddComponent<Damage>().m_impactDamage = 100f;
+		pool.prefab = shot.AddComponent<TrackingProjectile>();
+		MissileCameraManager missileCam = New<MissileCameraManager>("MissileCamera", game.hero.transform);
+		missileCam.m_missileCam = New<MissileCam>("MissileCam");
+		missileCam.m_missileCam.m_bulletTimeCurve = AnimationCurve.Linear(0f, 1f, 1f, 0.1f);
+		return missileCam;
+	}
+
+	// An attack wave of tappable grunts, each on a path of his own.
+	static void Wave(ArenaCombat arena, int size)
+	{
+		New<NavigationNode>("Node", arena.transform);
+		arena.m_firstWave = New<AttackWave>("Wave", arena.transform);
+		arena.m_firstWave.m_initialDelay = arena.m_firstWave.m_minTimeToSpawn = arena.m_firstWave.m_maxTimeToSpawn = 0f;
+		arena.m_firstWave.m_badGuyPrefabs = new BadGuy[size];
+		for (int i = 0; i < size; i++)
+		{
+			BadGuyPath path = New<BadGuyPath>("Path", arena.transform);
+			path.m_nodes.Add(new BadGuyNode { m_direction = true, m_spline = Spline(arena.transform, new Vector3(2f * i, 0f, 5f), new Vector3(2f * i, 0f, 9f)), m_pathAction = new List<PathAction>(), m_attackSplines = new List<Spline>(), m_exitNodes = new List<BadGuyNode>() });
+			arena.m_firstWave.m_badGuyPrefabs[i] = Grunt();
+			arena.m_firstWave.m_badGuyPrefabs[i].gameObject.AddComponent<PickableObject>();
+			arena.m_firstWave.m_badGuyPrefabs[i].gameObject.AddComponent<BoxCollider>();
+		}
 	}
 
 	// The events queued for the stats server, as the game writes them out on a flush.

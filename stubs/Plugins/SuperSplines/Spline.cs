@@ -146,14 +146,14 @@ public class Spline : MonoBehaviour
 		}, iterations, start, end, step, tolerance);
 	}
 
-	// Scans [start, end] by step, then halves the step around the best parameter for each iteration;
-	// the search stops once a point lies within tolerance (world units).
+	// Scans all of [start, end] by step for the closest sample, then halves the step around it for
+	// each iteration; the refining stops once the point lies within tolerance (world units).
 	float ClosestParam(Func<Vector3, float> distanceTo, int iterations, float start, float end, float step, float tolerance)
 	{
 		Refresh(false);
 		if (step <= 0f) step = 0.01f;
 		float best = start, bestDist = distanceTo(Evaluate(start));
-		for (float t = start; bestDist > tolerance; t += step)
+		for (float t = start; ; t += step)
 		{
 			float d = distanceTo(Evaluate(Mathf.Min(t, end)));
 			if (d < bestDist) { best = Mathf.Min(t, end); bestDist = d; }
