@@ -196,6 +196,25 @@ public class MissionJobs2Tests
 	}
 
 	[Fact]
+	public void ArenaTutorialSectionShowsItsTriggeredPage()
+	{
+		TutorialMessage tutorial = null;
+		Mission(g =>
+		{
+			tutorial = Tutorial();
+			tutorial.m_TriggeredTutorials = new[] { "TutorialTapShoot", "TutorialSwipeCollect", "TutorialTapCatch", "TutorialStartFightbox", "TutorialWellDone", "TutorialEndFightBox" };
+			g.hero.gameObject.AddComponent<MeleeCombat.HeroMeleeCombat>().m_combatData = new MeleeCombat.MeleeCombatData();
+			ArenaCombatTutorial done = New<ArenaCombatTutorial>("WellDone", g.level.transform);
+			done.m_tutorialType = ArenaCombatTutorial.TutorialGameType.Completed;
+			g.level.initialSection = done;
+		});
+
+		Assert.True(tutorial.IsActive);
+		Assert.StartsWith("TutorialWellDone", tutorial.GetComponentInChildren<TutorialNextPageButton>().name);
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
 	public void SuitItemTutorialShowsOnceAfterTheFirstRun()
 	{
 		TutorialMessage tutorial = null;
@@ -334,9 +353,10 @@ public class MissionJobs2Tests
 		GameObject credits = new GameObject("Credits");
 		credits.SetActive(false);
 		credits.AddComponent<CreditsLocalisation>().m_CreditsText = New<Text>("Text", credits.transform);
-		credits.GetComponent<CreditsLocalisation>().m_CreditsText.text = "<b>Legal1</b>";
+		credits.GetComponent<CreditsLocalisation>().m_NumberOfTitles = 26;
+		credits.GetComponent<CreditsLocalisation>().m_CreditsText.text = "<b>Legal1</b><b>CreditTitle1</b><b>CreditTitle12</b><b>CreditTitle24</b><b>CreditTitle25</b>";
 		credits.SetActive(true);
-		Assert.Equal("<b>All trademarks are the property of their respective owners.</b>", credits.GetComponent<CreditsLocalisation>().m_CreditsText.text);
+		Assert.Equal("<b>All trademarks are the property of their respective owners.</b><b>Producer</b><b>Writing</b><b>Studio Director</b><b>Original Concept</b>", credits.GetComponent<CreditsLocalisation>().m_CreditsText.text);
 	}
 
 	[Fact]

@@ -272,6 +272,8 @@ public class MissionJobsTests
 		Mission("BossRail1", game =>
 		{
 			phase = Section<BossRailPhase>(game, "Phase1");
+			phase.m_Intro = New<WelvalioIntro>("WelvalioIntro");
+			phase.m_Intro.m_IntroParent = New<RectTransform>("IntroParent").gameObject;
 			phase.nextSection = next = Section<SectionBase>(game, "Phase2");
 			phase.m_splineFollower = Follower(phase.transform, 1f);
 			phase.m_welvalioController = New<WelvalioController>("Welvalio");
@@ -281,7 +283,12 @@ public class MissionJobsTests
 			phase.m_welvalioController.m_phaseData = new[] { new WelvalioController.PhaseData { m_weaponData = new WelvalioController.WeaponData[0],
 				m_weakSpotData = new[] { new WelvalioController.WeakspotData { m_timeInactive = 1f, m_timeActiveUnhit = 3f, m_timeActiveHit = 1f, m_numHitsRequired = 2, m_numGems = 2, m_weakSpot = spot } } } };
 		});
-		EngineHost.RunFrames(15);
+		EngineHost.RunFrames(90);
+		CharacterIntroWelvalio shown = phase.m_Intro.m_IntroParent.GetComponentInChildren<CharacterIntroWelvalio>();
+		Assert.True(TimingManager.IsPaused);
+		shown.OnComplete(); // the intro clip's end event
+		Assert.False(TimingManager.IsPaused);
+		EngineHost.RunFrames(60);
 		int points = GameData.Get().GetPlaypointsItem().m_numPlaypoints;
 		Shoot(spot.gameObject);
 		Assert.Equal(2, spot.numHitsRemaining);

@@ -69,7 +69,7 @@ public class TreehouseJobs2Tests : IDisposable
 	}
 
 	// the events queued for the stats server, as the game's own flush writes them
-	static analytics_events[] Sent()
+	internal static analytics_events[] Sent()
 	{
 		analyticsSend.FlushStats();
 		byte[] b = SaveData.LoadByteArrayExplicitKey("AnalyticsDump");
@@ -272,10 +272,20 @@ public class TreehouseJobs2Tests : IDisposable
 	[Fact]
 	public void LegalPageOpensEachPolicyAddressAndUnpausesOnClose()
 	{
+		Audio();
+		SpawnManager();
+		HeroControlScript hero = Make<TheGame>("TheGame").hero = Make<HeroControlScript>("Hero");
+		hero.Hero = hero.gameObject;
+		ProgressUI menu = Closed<ProgressUI>("ProgressUI");
+		menu.m_PickUpItem = Make<Image>("PickUp", menu.transform);
 		LegalText legal = Closed<LegalText>("Legal");
+		menu.m_LegalPage = legal.gameObject;
+		menu.gameObject.SetActive(true);
 		var logs = Logs();
-		legal.gameObject.SetActive(true);
+		menu.ShowLegal();
+		Assert.True(legal.gameObject.activeSelf);
 		Assert.True(TimingManager.IsPaused);
+		Assert.True(Singleton<CraftMaterialSpawnManager>.Instance.ItemAvailableToCollect());
 
 		legal.OpenTerms();
 		legal.OpenPrivacy();
@@ -427,7 +437,6 @@ public class TreehouseJobs2Tests : IDisposable
 		Assert.True(info.m_InfoBox.activeSelf);
 		Assert.Equal("You have materials to craft with. Go to the craft table!", info.m_Text.text);
 
-		data.GetProgressItem<ProgressItem>("Upgrade_Helmet").m_unlockedReminderMessage = "ReadyToCraft";
 		InfoBox.TriggerReminder();
 		Assert.Equal(I2.Loc.ScriptLocalization.Get("ReadyToCraft"), info.m_Text.text);
 	}

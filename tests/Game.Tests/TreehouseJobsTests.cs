@@ -155,16 +155,6 @@ public class TreehouseJobsTests
 		return outside;
 	}
 
-	// The cardboard box the first craft material is made from.
-	static ProgressItemCraftMaterial Box()
-	{
-		ProgressItemCraftMaterial box = GameData.Get().GetProgressItem<ProgressItemCraftMaterial>("HelmetBase");
-		GameObject prefab = new GameObject("Box");
-		prefab.AddComponent<MeshFilter>();
-		box.m_rawObjectPrefab = prefab.AddComponent<CraftPieceRootMarker>();
-		return box;
-	}
-
 	static ProgressUI Menu()
 	{
 		ProgressUI ui = Idle<ProgressUI>("ProgressUI");
@@ -221,6 +211,17 @@ public class TreehouseJobsTests
 		go.AddComponent<MeshFilter>().sharedMesh = quad;
 		go.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
 		return go;
+	}
+
+	// A finger stroke across a board with a tool, in the steps the craft table hands on once its ray meets the board.
+	static void Stroke(DrawingBoard board, CraftingObj tool, Vector2 from, Vector2 to)
+	{
+		board.SelectDrawingTool(tool);
+		for (int i = 0; i <= 20; i++)
+		{
+			board.DoDraw(Vector2.Lerp(from, to, i / 20f), i > 0);
+		}
+		board.EndDraw();
 	}
 
 	// The drawing assets every board fetches, and the crafting table that hosts a board.
@@ -370,7 +371,7 @@ public class TreehouseJobsTests
 		outside.boxOnHeadCutscene = Section<SectionBase>(level, "BoxOnHead");
 		outside.teleportStartTransform.position = new Vector3(0f, 0f, 4.15f);
 		Camera.main.transform.position = new Vector3(0f, 1f, -5f);
-		ProgressItemCraftMaterial box = Box();
+		ProgressItemCraftMaterial box = GameData.Get().GetProgressItem<ProgressItemCraftMaterial>("HelmetBase");
 		EngineHost.RunFrames(5);
 		Assert.Same(outside, level.currentSection);
 		CraftMaterialSpawnManager.Instance.SpawnUnlockedCraftMaterials();
@@ -422,8 +423,12 @@ public class TreehouseJobsTests
 		helmet.PartName = "Helmet";
 		DrawingBoard board = Drawable(helmet.gameObject, "HelmetCard").AddComponent<DrawingBoard>();
 		board.saveDataID = "SPDP_0";
+		board.meshIsCuttable = true;
+		board.m_secondaryMeshes = new MeshFilter[0];
 		CraftingSectionController table = CraftTable(helmet.gameObject);
 		table.m_kitPrefabFreeform = new GameObject("Pens");
+		Child(table.m_kitPrefabFreeform, "Pen").AddComponent<CraftingObj>().chalkColour = new Color32(200, 0, 0, 255);
+		Child(table.m_kitPrefabFreeform, "Scissors").AddComponent<CraftingObj>().doesCut = true;
 		table.targetSuitCustomizer = SuitCustomizer.Instance;
 		ProgressItemSuitComponent piece = GameData.Get().GetProgressItem<ProgressItemSuitComponent>("Upgrade_Helmet");
 		GameData.Get().GetProgressItem<ProgressItem>("HelmetBase").progressState = ProgressItem.ProgressState.Completed;
@@ -437,6 +442,13 @@ public class TreehouseJobsTests
 		level.initialSection = craft;
 		EngineHost.RunFrames(5);
 		Assert.Same(table.pieceAttachTransform, board.transform.parent);
+		CraftingObj[] penAndScissors = table.GetComponentsInChildren<CraftingObj>();
+		Stroke(board, penAndScissors[0], new Vector2(0.2f, 0.2f), new Vector2(0.8f, 0.3f));
+		Mesh card = board.transform.Find("OutputCraftMesh").GetComponent<MeshFilter>().sharedMesh;
+		Assert.Contains(card.vertices, v => v.y < 0.49f);
+		Stroke(board, penAndScissors[1], new Vector2(-0.1f, 0.5f), new Vector2(1.1f, 0.5f));
+		Vector3[] kept = card.vertices;
+		Assert.DoesNotContain(kept, v => v.y < 0.49f);
 
 		level.UIButtonClicked("Finished");
 		EngineHost.RunFrames(40);
@@ -449,6 +461,10 @@ public class TreehouseJobsTests
 		Assert.True(TreehouseCutBadge.FirstCrafted);
 		Assert.NotNull(SaveData.LoadByteArray("SDCustDB2_SPDP_0tl"));
 		Assert.NotNull(SaveData.LoadByteArray("SDCustDB2_SPDP_0p"));
+		Mesh loaded = board.transform.Find("OutputCraftMesh").GetComponent<MeshFilter>().sharedMesh;
+		Assert.NotSame(card, loaded); // rebuilt from the saved "m"
+		Assert.Equal(kept, loaded.vertices);
+		Assert.Equal(new[] { "helmet_craft_started", "helmet_craft_ended" }, System.Array.ConvertAll(TreehouseJobs2Tests.Sent(), e => e.ToString()));
 	}
 
 	[Fact]
@@ -574,7 +590,6 @@ public class TreehouseJobsTests
 			thrower.m_garbagePrefabs[i].m_refuseColour = (Garbage.RefuseColour)(1 << i);
 		}
 		TreeHouseWalkOutside outside = Outside(level);
-		Box();
 		TreehouseRecycleMiniGame recycle = Section<TreehouseRecycleMiniGame>(level, "Recycle");
 		recycle.m_playerPosition = new GameObject("ThrowSpot").transform;
 		recycle.sectionCamera = Child(recycle.gameObject, "BinCam").AddComponent<CameraBase>();
@@ -652,9 +667,10 @@ public class TreehouseJobsTests
 		data.GetProgressItem<ProgressItem>("Upgrade_Helmet").progressState = ProgressItem.ProgressState.Completed;
 		data.AddPlaypoints(100);
 		ProgressItemCraftMaterial ray = data.GetProgressItem<ProgressItemCraftMaterial>("PlayRayBase");
-		GameObject prefab = new GameObject("RayParts");
-		prefab.AddComponent<MeshFilter>();
-		ray.m_rawObjectPrefab = prefab.AddComponent<CraftPieceRootMarker>();
+		InfoBox info = InfoBox.Instance;
+		info.m_InfoBox = Child(info.gameObject, "Box");
+		info.m_InfoBox.AddComponent<Animator>();
+		info.m_Text = Ui<Text>(info.m_InfoBox, "Text");
 		EngineHost.RunFrames(5);
 		RawCraftMaterial spawned = Object.FindObjectOfType<RawCraftMaterial>();
 		Assert.Same(ray, spawned.m_sourceItem);
@@ -670,6 +686,7 @@ public class TreehouseJobsTests
 		Assert.True(spawned == null);
 		Assert.Same(outside, level.currentSection);
 		Assert.Equal("Completed", PlayerPrefs.GetString("ProgressItem_m_progressState_PlayRayBase"));
+		Assert.Equal("You have materials to craft with. Go to the craft table!", info.m_Text.text);
 	}
 
 	[Fact]

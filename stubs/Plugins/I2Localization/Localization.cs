@@ -34,14 +34,14 @@ namespace I2.Loc
 
 	public static class ScriptLocalization
 	{
-		// An unknown term reads as the term itself.
+		// An unknown term reads as empty.
 		public static string Get(string term)
 		{
 			string language = LocalizationManager.CurrentLanguage;
 			string text;
 			if (term != null && language != null && LocalizationManager.Sources[language].TryGetValue(term, out text))
 				return text;
-			return term;
+			return string.Empty;
 		}
 	}
 }
