@@ -10,7 +10,7 @@ using Object = UnityEngine.Object;
 
 public static class Program
 {
-	const string Usage = "usage: Player [--frames N] [--data DIR] [--tap FRAME:X,Y] [--drag FRAME:X,Y:X,Y[:FRAMES]] [--click FRAME:BUTTONID]";
+	const string Usage = "usage: Player [--debug-build] [--frames N] [--data DIR] [--tap FRAME:X,Y] [--drag FRAME:X,Y:X,Y[:FRAMES]] [--click FRAME:BUTTONID]";
 
 	public static int Main(string[] args)
 	{
@@ -18,9 +18,11 @@ public static class Program
 		string data = Path.Combine(Environment.CurrentDirectory, "PlayerData");
 		var input = new Dictionary<int, List<Touch>>();
 		var clicks = new Dictionary<int, string>();
+		bool debugBuild = false;
 		for (int i = 0; i < args.Length; i++)
 		{
 			string a = args[i];
+			if (a == "--debug-build") { debugBuild = true; continue; }
 			string v = i + 1 < args.Length ? args[++i] : null;
 			if (v == null) { Console.Error.WriteLine(Usage); return 2; }
 			if (a == "--frames") frames = int.Parse(v);
@@ -33,7 +35,7 @@ public static class Program
 
 		EngineHost.Reset();
 		EngineHost.PersistentDataPath = data;
-		Scenes.Register();
+		Scenes.Register(debugBuild);
 		Application.LoadLevel(0);
 		string scene = null, section = null;
 		for (int frame = 0; frame < frames && !EngineHost.QuitRequested; frame++)

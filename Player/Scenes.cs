@@ -4,8 +4,11 @@ using UnityEngine;
 
 public static class Scenes
 {
-	public static void Register()
+	/// <summary>A debug build starts with AndroidDebugStartup's boot menu before Boot.</summary>
+	public static void Register(bool debugBuild = false)
 	{
+		if (debugBuild)
+			EngineHost.RegisterScene("AndroidDebugStartup", () => New<AndroidDebugStartup>("AndroidDebugStartup"));
 		EngineHost.RegisterScene("Boot", Boot);
 		EngineHost.RegisterScene("Intro", () => New<IntroSplashAndVideo>("IntroSplashAndVideo"));
 		EngineHost.RegisterScene("Treehouse", Treehouse);

@@ -23,7 +23,7 @@ namespace UnityEngine
 		public static bool CanStreamedLevelBeLoaded(string levelName) => Index(levelName) >= 0;
 		public static void LoadLevel(int index) => Engine.RequestLoad(index, false, new AsyncOperation());
 		public static void LoadLevel(string name) => LoadLevel(Index(name));
-		public static void LoadLevelAdditive(string name) => Engine.RequestLoad(Index(name), true, new AsyncOperation());
+		public static void LoadLevelAdditive(string name) => Engine.RequestLoad(Index(name), true, new AsyncOperation(), name);
 		public static AsyncOperation LoadLevelAsync(int index) { var op = new AsyncOperation(); Engine.RequestLoad(index, false, op); return op; }
 		public static AsyncOperation LoadLevelAsync(string name) => LoadLevelAsync(Index(name));
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: audio sources, clips, listener and filters (held: nothing is heard or plays).
+// Stand-in for the Unity engine: audio sources, clips, listener and filters (nothing is heard; a source plays from Play until Stop, Pause or its clip's end).
 namespace UnityEngine
 {
     public enum AudioRolloffMode { Logarithmic, Linear }
@@ -6,6 +6,7 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public int frequency = 44100;
+        public float length { get; set; }
     }
 
     public class AudioSource : Behaviour
@@ -15,12 +16,15 @@ namespace UnityEngine
         public int timeSamples;
         public bool loop, mute, ignoreListenerPause, playOnAwake = true;
         public AudioRolloffMode rolloffMode;
-        public bool isPlaying { get { return false; } }
+        [System.NonSerialized] bool playing;
+        [System.NonSerialized] float end;
+        // A looping clip plays until stopped; any other ends once its length has passed after the start (and delay).
+        public bool isPlaying { get { return playing && clip != null && (loop || Time.unscaledTime < end); } }
 
-        public void Play() { }
-        public void PlayDelayed(float delay) { }
-        public void Stop() { }
-        public void Pause() { }
+        public void Play() { PlayDelayed(0f); }
+        public void PlayDelayed(float delay) { playing = true; end = Time.unscaledTime + delay + (clip != null ? clip.length : 0f); }
+        public void Stop() { playing = false; }
+        public void Pause() { playing = false; }
     }
 
     public class AudioListener : Behaviour

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the player loop (lifecycle messages, invokes, coroutines, destroys, scene loads, cloning).
+// Stand-in for the Unity engine: the player loop (lifecycle messages, OnGUI, invokes, coroutines, destroys, scene loads, cloning).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -241,11 +241,11 @@ namespace UnityEngine
 		}
 
 		// ---- scenes
-		internal static void RequestLoad(int index, bool additive, AsyncOperation op)
+		internal static void RequestLoad(int index, bool additive, AsyncOperation op, string name = null)
 		{
 			if (index < 0 || index >= s_scenes.Count)
 			{
-				Debug.LogError("Level '" + index + "' couldn't be loaded because it has not been added to the build settings.");
+				Debug.LogError("Level '" + (name ?? index.ToString()) + "' couldn't be loaded because it has not been added to the build settings.");
 				return;
 			}
 			op.m_level = index; op.m_additive = additive;
@@ -287,7 +287,7 @@ namespace UnityEngine
 			// Fixed steps of fixedDeltaTime catch up with the frame's game time, so none run while timeScale is 0.
 			float frameEnd = Time.time + Time.deltaTime;
 			for (Time.s_inFixedStep = true; Time.fixedDeltaTime > 0f && Time.s_fixedTime + Time.fixedDeltaTime <= frameEnd; Time.s_fixedTime += Time.fixedDeltaTime)
-				foreach (var mb in Behaviours(true)) if (mb.m_started && mb.m_enableCalled) Call(mb, "FixedUpdate");
+				SendStarted("FixedUpdate");
 			Time.s_inFixedStep = false;
 			foreach (var mb in Behaviours(true))
 			{
@@ -296,7 +296,8 @@ namespace UnityEngine
 			}
 			RunInvokes();
 			RunCoroutines(false);
-			foreach (var mb in Behaviours(true)) if (mb.m_started && mb.m_enableCalled) Call(mb, "LateUpdate");
+			SendStarted("LateUpdate");
+			SendStarted("OnGUI");
 			RunCoroutines(true);
 			foreach (var d in s_destroys.ToArray())
 				if (d.time <= Time.time) { s_destroys.Remove(d); if (!d.obj.m_destroyed) DestroyNow(d.obj); }
@@ -308,6 +309,10 @@ namespace UnityEngine
 			s_quit = true;
 			Broadcast("OnApplicationQuit");
 			PlayerPrefs.Save();
+		}
+		static void SendStarted(string name)
+		{
+			foreach (var mb in Behaviours(true)) if (mb.m_started && mb.m_enableCalled) Call(mb, name);
 		}
 		static void StartOne(MonoBehaviour mb)
 		{

@@ -17,7 +17,7 @@ namespace UnityEngine
 		public static void RunFrame() => Engine.RunFrame();
 		public static void RunFrames(int n) { for (int i = 0; i < n; i++) Engine.RunFrame(); }
 		public static void SetTouches(params Touch[] touches) => Input.SetTouches(touches);
-		public static void SetMouse(Vector3 position, bool button0) => Input.SetMouse(position, button0);
+		public static void SetMouse(Vector3 position, params bool[] buttons) => Input.SetMouse(position, buttons);
 		public static void SetKey(KeyCode key, bool down) => Input.SetKey(key, down);
 		public static void ApplicationPause(bool paused) => Engine.Broadcast("OnApplicationPause", paused, true);
 		public static void ApplicationQuit() => Engine.SendQuit();

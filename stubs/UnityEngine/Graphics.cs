@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Graphics, GL, QualitySettings, Gizmos and the immediate-mode GUI (nothing is drawn; values are held).
+// Stand-in for the Unity engine: Graphics, GL, QualitySettings, Gizmos and the immediate-mode GUI (nothing is drawn; values are held; buttons take the host's press).
 namespace UnityEngine
 {
 	public static class Graphics
@@ -39,7 +39,8 @@ namespace UnityEngine
 	{
 		public static Color color { get; set; } = Color.white;
 		public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
-		public static bool Button(Rect position, string text) => false;
+		// Pressed on the frame the host's press (mouse button 0 or the first touch) goes down inside it; GUI rects count from the top left.
+		public static bool Button(Rect position, string text) => Input.GetMouseButtonDown(0) && position.Contains(new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y));
 		public static void Label(Rect position, string text) { }
 		public static string TextField(Rect position, string text) => text;
 		public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: handheld device calls and the Android Java bridge (held: no device, no Android).
+// Stand-in for the Unity engine: handheld device calls and the Android Java bridge (held: no device, no Android; Java objects do nothing).
 namespace UnityEngine
 {
     public enum FullScreenMovieControlMode { CancelOnInput = 2 }
@@ -20,7 +20,8 @@ namespace UnityEngine
     {
         public AndroidJavaObject(string className, params object[] args) { }
         public T Call<T>(string methodName, params object[] args) { return default; }
-        public T GetStatic<T>(string fieldName) { return default; }
+        // A static Java object field gives a Java object that does nothing.
+        public T GetStatic<T>(string fieldName) { return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(fieldName) : default; }
     }
 
     public class AndroidJavaClass : AndroidJavaObject

@@ -31,7 +31,7 @@ namespace UnityEngine
 	public static class LightmapSettings
 	{
 		public static LightmapData[] lightmaps { get; set; } = new LightmapData[0];
-		public static LightProbes lightProbes { get; set; }
+		public static LightProbes lightProbes { get; set; } = new LightProbes();
 	}
 
 	public class Skybox : Behaviour

@@ -22,6 +22,17 @@ namespace UnityEngine
 		Matrix4x4[] bind = new Matrix4x4[0];
 		List<int[]> subs = new List<int[]> { new int[0] };
 
+		// The arrays at the engine's sizes: 12-byte positions and normals, 16-byte tangents, 8-byte uvs, 4-byte colours, 2-byte indices.
+		internal int DataSize
+		{
+			get
+			{
+				int size = (v.Length + n.Length) * 12 + tan.Length * 16 + (uv0.Length + uv20.Length) * 8 + col.Length * 4 + bw.Length * 32 + bind.Length * 64;
+				foreach (int[] s in subs) size += s.Length * 2;
+				return size;
+			}
+		}
+
 		static T[] Copy<T>(T[] a) => a == null ? new T[0] : (T[])a.Clone();
 
 		public Vector3[] vertices { get => Copy(v); set => v = Copy(value); }

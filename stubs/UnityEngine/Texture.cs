@@ -42,6 +42,8 @@ namespace UnityEngine
 		}
 		int MipW(int m) => Math.Max(1, width >> m);
 		int MipH(int m) => Math.Max(1, height >> m);
+		// Every mip level's pixels at 4 bytes each: the stand-in holds every format uncompressed.
+		internal int DataSize { get { int n = 0; foreach (Color[] m in mips) n += m.Length * 4; return n; } }
 
 		public Color GetPixel(int x, int y)
 		{

@@ -245,14 +245,21 @@ public class MissionJobs2Tests
 	[Fact]
 	public void WindowAndSceneryBreakIntoPiecesThatAreClearedLater()
 	{
-		Mission(g => New<WindowSmashManager>("WindowSmash"));
+		Mission(g => { New<WindowSmashManager>("WindowSmash"); New<DecalManager>("Decals").m_materials = new[] { new DecalManager.DecalMaterial() }; });
 		SmashableWindow window = New<SmashableWindow>("Window");
 		New<MeshFilter>("Pane", window.transform);
 		FracturableScenery wall = New<FracturableScenery>("Wall");
 		FracturedSceneryChunk chunk = New<FracturedSceneryChunk>("Chunk", wall.transform);
 		chunk.gameObject.SetActive(false);
 		wall.m_chunks = new[] { chunk };
+		MeshCollider wallCollider = wall.gameObject.AddComponent<MeshCollider>();
+		wallCollider.sharedMesh = new Mesh { vertices = new[] { new Vector3(-1f, -1f, 0f), new Vector3(1f, -1f, 0f), new Vector3(1f, 1f, 0f), new Vector3(-1f, 1f, 0f) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
 
+		// A shot's hole in the wall, as the hit is handed over when the shot's ray meets the collider.
+		DecalManager.Get().AddSingleDecal(DecalManager.DecalTypeId.kDecalTypeDamageSingle, new DecalManager.CollisionInfo(wallCollider, Vector3.back, new Vector3(0.3f, -0.3f, 0f), 0), 0f, 0.25f, -1);
+		EngineHost.RunFrame();
+		Mesh decals = DecalManager.Get().GetComponent<MeshFilter>().sharedMesh;
+		Assert.True(decals.triangles.Distinct().Count() > 2);
 		WindowSmashManager.Get().CreateWindowSmash(window);
 		Assert.True(wall.ReplaceStaticMeshWithFractured());
 		Assert.False(wall.ReplaceStaticMeshWithFractured());
@@ -265,6 +272,30 @@ public class MissionJobs2Tests
 		EngineHost.RunFrames(460);
 		Assert.True(shards == null);
 		Assert.True(chunk == null);
+		Assert.Single(decals.triangles.Distinct());
+	}
+
+	[Fact]
+	public void TappingTheEdgeArrowOfAnEnemyOffTheScreenTargetsIt()
+	{
+		EnemyIndicators indicators = null;
+		Mission(g =>
+		{
+			New<LiveEnemies>("LiveEnemies");
+			indicators = New<EnemyIndicators>("Indicators");
+			Sprite arrow = Sprite.Create(new Texture2D(8, 8), new Rect(0f, 0f, 8f, 8f), Vector2.zero);
+			indicators.m_spriteDirectionTexture = indicators.m_spriteDirectionTextureGreen = indicators.m_spriteTargetIndicator = arrow;
+		});
+		Transform camera = Camera.main.transform;
+		GameObject enemy = new GameObject("Grunt");
+		enemy.transform.position = camera.position + camera.forward * 10f + camera.right * 20f;
+		LiveEnemies.Add(enemy, LiveEnemies.EnemyType.BadGuy); // as its wave lists a spawned bad guy
+		EngineHost.RunFrame();
+		Assert.Null(TheGame.Instance.hero.currentAutoTarget);
+
+		HostInput.Tap(new Vector2(Screen.width - 10f, Screen.height / 2f));
+		Assert.Same(enemy, TheGame.Instance.hero.currentAutoTarget);
+		Assert.Empty(m_errors);
 	}
 
 	[Fact]
@@ -342,26 +373,44 @@ public class MissionJobs2Tests
 	[Fact]
 	public void SoundsPlayByIdAndMusicDucksUnderMenus()
 	{
-		AudioClip press = new AudioClip();
+		AudioClip press = new AudioClip { length = 2f };
 		GameObject sfxObject = new GameObject("SFX");
 		SoundEffectBank bank = sfxObject.AddComponent<SoundEffectBank>();
 		bank.m_audioClips = new[] { new SoundEffectBank.Clip { clipId = "gauntlet_start", clip = press, m_volume = 0.5f } };
 		SoundEffectManager sfx = sfxObject.AddComponent<SoundEffectManager>();
 		MusicManager music = New<MusicManager>("Music");
-		AudioClip arena = new AudioClip();
-		music.m_audioClips = new[] { new MusicManager.Clip { id = MusicManager.MusicID.InGameArena, clip = arena } };
+		AudioClip arena = new AudioClip { length = 60f }, fight = new AudioClip { length = 60f };
+		music.m_audioClips = new[] { new MusicManager.Clip { id = MusicManager.MusicID.InGameArena, clip = arena }, new MusicManager.Clip { id = MusicManager.MusicID.InGameFightBox, clip = fight } };
 		EngineHost.RunFrame();
 
 		Assert.Same(press, sfx.PlayClip("gauntlet_start").source.clip);
-		Assert.Equal(0.5f, sfx.PlayClip("gauntlet_start").source.volume);
+		SoundEffectManager.Emitter voice = sfx.PlayClip("gauntlet_start");
+		Assert.Equal(0.5f, voice.source.volume);
 		Assert.Null(sfx.PlayClip("no_such_clip"));
+		sfx.sfxVolume = 0.5f;
+		Assert.Equal(0.25f, voice.source.volume);
+		sfx.StopClip(voice, 0.5f);
+		EngineHost.RunFrames(6);
+		Assert.InRange(voice.source.volume, 0.1f, 0.2f);
 
-		TutorialMessage.DuckMusic();
+		// Music already playing is ducked under the menu and restored after it.
+		AudioSource source = music.GetComponent<AudioSource>();
 		music.PlayClip(MusicManager.MusicID.InGameArena);
-		Assert.Same(arena, music.GetComponent<AudioSource>().clip);
-		Assert.Equal(0.65f * 0.4f, music.GetComponent<AudioSource>().volume, 4);
+		TutorialMessage.DuckMusic();
+		EngineHost.RunFrame();
+		Assert.Same(arena, source.clip);
+		Assert.Equal(0.65f * 0.4f, source.volume, 4);
 		TutorialMessage.RestoreMusic();
-		Assert.Equal(1f, music.musicVolume);
+		EngineHost.RunFrame();
+		Assert.Equal(0.65f, source.volume, 4);
+
+		// A new track waits for the playing one to fade out over half a second.
+		music.PlayClip(MusicManager.MusicID.InGameFightBox);
+		EngineHost.RunFrames(6);
+		Assert.Same(arena, source.clip);
+		Assert.InRange(source.volume, 0.2f, 0.5f);
+		EngineHost.RunFrames(12);
+		Assert.Same(fight, source.clip);
 
 		music.musicVolume = 0f;
 		TutorialMessage.DuckMusic();
@@ -464,6 +513,7 @@ public class MissionJobs2Tests
 			HeroAutoTargeting arm = hero.gameObject.AddComponent<HeroAutoTargeting>();
 			arm.m_weaponSide = side;
 			arm.m_weaponSelector = weapons;
+			arm.m_shoulderTransform = arm.m_aimingOverlayRelativeTransform = arm.m_weaponMuzzleTransform = arm.transform;
 		}
 		hero.Hero = hero.GetComponent<Animator>().gameObject;
 		return hero;

@@ -1,12 +1,20 @@
+using System;
 using System.IO;
 using UnityEngine;
 
-public class StartTests
+public class StartTests : IDisposable
 {
 	public StartTests()
 	{
 		EngineHost.Reset();
 		EngineHost.PersistentDataPath = Directory.CreateTempSubdirectory("start").FullName;
+	}
+
+	public void Dispose()
+	{
+		AndroidDebugStartup.runningTestMode = false;
+		QualityDetection.androidQualityLevel = QualityDetection.OurQualityLevel.Medium;
+		QualityDetection.overrideAndroidQualityLevel = false;
 	}
 
 	[Fact]
@@ -19,12 +27,25 @@ public class StartTests
 		LevelBase level = Singleton<TheGame>.Instance.level;
 		Assert.IsType<TreeHouseCameraOrbitScene>(level.currentSection);
 
-		EngineHost.SetTouches(new Touch { fingerId = 0, position = new Vector2(400, 300), phase = TouchPhase.Began });
-		EngineHost.RunFrame();
-		EngineHost.SetTouches(new Touch { fingerId = 0, position = new Vector2(400, 300), phase = TouchPhase.Ended });
-		EngineHost.RunFrame();
-		EngineHost.SetTouches();
+		HostInput.Tap(new Vector2(400, 300));
 		EngineHost.RunFrames(60);
 		Assert.IsType<AvatarSelect>(level.currentSection);
+	}
+
+	[Fact]
+	public void DebugBootMenuCyclesTheQualityAndItsTestButtonPlaysTheFirstRunAndCompletesTheSuit()
+	{
+		Scenes.Register(true);
+		Application.LoadLevel(0);
+		EngineHost.RunFrames(2);
+		HostInput.Tap(new Vector2(100, 500)); // the quality button, top left
+		Assert.Equal(QualityDetection.OurQualityLevel.Medium, QualityDetection.androidQualityLevel);
+		HostInput.Tap(new Vector2(640, 360)); // TEST, in the middle
+		Assert.True(AndroidDebugStartup.runningTestMode);
+
+		// Test mode taps the orbit and ticks the avatar itself, then completes every suit upgrade.
+		EngineHost.RunFrames(780);
+		Assert.IsType<TreeHouseWalkOutside>(Singleton<TheGame>.Instance.level.currentSection);
+		Assert.All(GameData.Get().GetAllProgressItems<ProgressItemSuitComponent>(), upgrade => Assert.Equal(ProgressItem.ProgressState.Completed, upgrade.progressState));
 	}
 }

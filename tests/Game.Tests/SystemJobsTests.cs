@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 public class SystemJobsTests : IDisposable
@@ -143,10 +144,10 @@ public class SystemJobsTests : IDisposable
 	[Fact]
 	public void OverlaySceneLoaderAddsTheHudScenesOnTopOfTheLevel()
 	{
-		Scene("Level", () => Make<OverlaySceneLoader>("Overlay").m_sceneNames = new[] { "HUD", "Menus" });
+		Scene("Level", () => Make<OverlaySceneLoader>("Overlay").m_sceneNames = new[] { "HUD", "Missing", "Menus" });
 		Scene("HUD", () => new GameObject("HUDRoot"));
 		Scene("Menus", () => new GameObject("MenusRoot"));
-		Start(2);
+		Assert.Contains("Level 'Missing'", Logged(() => Start(2)));
 		Assert.Equal("Level", Application.loadedLevelName);
 		Assert.Equal(new[] { "Level", "HUD", "Menus" }, m_built);
 		Assert.NotNull(GameObject.Find("Overlay"));
@@ -221,6 +222,10 @@ public class SystemJobsTests : IDisposable
 			buttons.m_UnlockedTotal = new GameObject("Total");
 		});
 		Start(2);
+		// With no pause overlay in the scene the key sends the app to the background.
+		EngineHost.SetKey(KeyCode.Escape, true);
+		Assert.DoesNotContain("Exception", Logged(EngineHost.RunFrame));
+		EngineHost.SetKey(KeyCode.Escape, false);
 		Application.LoadLevel(1);
 		EngineHost.RunFrames(2);
 		Assert.NotNull(GameObject.Find("BackButton"));
@@ -228,6 +233,62 @@ public class SystemJobsTests : IDisposable
 		EngineHost.RunFrame();
 		Assert.True(TimingManager.IsPaused);
 		Assert.Equal(SleepTimeout.SystemSetting, Screen.sleepTimeout);
+	}
+
+	[Fact]
+	public void DevCamerasFlyOnTheKeysAndTurnWithTheMouseUntilEscapeTurnsMouseLookOff()
+	{
+		DesktopFlyCam fly = null;
+		MouseLook look = null;
+		Scene("Level", () =>
+		{
+			fly = Make<DesktopFlyCam>("FlyCam");
+			look = Make<MouseLookToggle>("Look").gameObject.AddComponent<MouseLook>();
+		});
+		Start();
+		EngineHost.SetKey(KeyCode.W, true);
+		EngineHost.SetKey(KeyCode.RightArrow, true);
+		EngineHost.RunFrames(30);
+		Assert.True(fly.transform.position == new Vector3(2f, 0f, 3f));
+		EngineHost.SetKey(KeyCode.W, false);
+		EngineHost.SetKey(KeyCode.RightArrow, false);
+
+		EngineHost.SetMouse(new Vector3(10f, 0f, 0f));
+		EngineHost.RunFrame();
+		Assert.Equal(10f, fly.transform.eulerAngles.y, 3);
+		Assert.Equal(15f, look.transform.localEulerAngles.y, 3);
+
+		EngineHost.SetKey(KeyCode.Escape, true);
+		EngineHost.SetMouse(new Vector3(20f, 0f, 0f));
+		EngineHost.RunFrame();
+		Assert.Equal(20f, fly.transform.eulerAngles.y, 3);
+		Assert.Equal(15f, look.transform.localEulerAngles.y, 3);
+	}
+
+	[Fact]
+	public void DebugOverlaysSnapshotMeshMemoryAndClearTheShownExceptionsOnATap()
+	{
+		SnapshotResidentTextures snapshot = null;
+		GUIText console = null;
+		Scene("Level", () =>
+		{
+			GameObject prop = new GameObject("Prop");
+			prop.AddComponent<MeshRenderer>();
+			prop.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new Vector3[10000] };
+			snapshot = Make<SnapshotResidentTextures>("Snapshot");
+			snapshot.m_reportRoots = new[] { prop };
+			console = Make<PipeConsoleToText>("Console").GetComponent<GUIText>();
+		});
+		Start();
+		HostInput.Tap(new Vector2(100f, Screen.height - 110f)); // Snapshot, at the top left
+		string report = (string)typeof(SnapshotResidentTextures).GetField("m_texString", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(snapshot);
+		Assert.StartsWith("Prop stm=0.11 ", report);
+
+		Debug.LogException(new InvalidOperationException("shown"));
+		Assert.True(console.enabled);
+		HostInput.Tap(new Vector2(400f, Screen.height - 50f)); // Clear log, along the top
+		Assert.False(console.enabled);
+		Assert.Equal("", console.text);
 	}
 
 	[Fact]
