@@ -573,6 +573,8 @@ public class TreehouseJobs2Tests : IDisposable
 		SaveData.SetInt("hasPlayedGame", 1);
 		SaveData.SetInt("BossRail1_Phase1", 1);
 		HUDSettings.m_PrevScene = LevelLoad.KnownScenes.BossRail1;
+		// With the helmet crafted the garden spawns the unlocked materials' boxes before the boss result.
+		GameData.Get().GetProgressItem<ProgressItem>("Upgrade_Helmet").progressState = ProgressItem.ProgressState.Completed;
 		Scenes(() =>
 		{
 			cutscene = Make<ReturnToTreehouseCutscene>("ReturnCutscene");
