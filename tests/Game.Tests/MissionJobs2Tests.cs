@@ -29,7 +29,7 @@ public class MissionJobs2Tests
 		Assert.False(HUDSettings.Instance.m_MainHUD.activeSelf);
 		Assert.True(overlay.CanForceResume());
 		Assert.False(SaveData.GetBool("FoundPauseMenu", true));
-		Assert.Contains(analytics_events.pause_menu_used, Sent());
+		Assert.Contains(analytics_events.pause_menu_used, TreehouseJobs2Tests.Sent());
 
 		overlay.ShowHide();
 		EngineHost.RunFrame();
@@ -151,7 +151,7 @@ public class MissionJobs2Tests
 		Assert.False(message.gameObject.activeSelf);
 		Assert.False(TimingManager.IsPaused);
 		Assert.Equal(155, SaveData.GetInt("LastUnlockNotifiedPlaypoints"));
-		Assert.Contains(analytics_events.choose_resume, Sent());
+		Assert.Contains(analytics_events.choose_resume, TreehouseJobs2Tests.Sent());
 		Assert.Empty(m_errors);
 	}
 
@@ -168,7 +168,7 @@ public class MissionJobs2Tests
 		EngineHost.RunFrames(30);
 
 		Assert.Same(death, game.level.currentSection);
-		Assert.Contains(analytics_events.death_arena2, Sent());
+		Assert.Contains(analytics_events.death_arena2, TreehouseJobs2Tests.Sent());
 		Assert.Empty(m_errors);
 	}
 
@@ -537,13 +537,6 @@ public class MissionJobs2Tests
 		}
 		hero.Hero = hero.GetComponent<Animator>().gameObject;
 		return hero;
-	}
-
-	static analytics_events[] Sent()
-	{
-		analyticsSend.FlushStats();
-		byte[] dump = SaveData.LoadByteArrayExplicitKey("AnalyticsDump");
-		return Enumerable.Range(1, BitConverter.ToInt32(dump, 0)).Select(i => (analytics_events)BitConverter.ToInt32(dump, i * 4)).ToArray();
 	}
 
 	static GameObject Child(Component parent, string name)
