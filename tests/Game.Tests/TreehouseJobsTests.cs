@@ -18,6 +18,8 @@ public class TreehouseJobsTests
 		main.tag = "MainCamera";
 		cameras.theCamera = main.AddComponent<Camera>();
 		new GameObject("Sfx").AddComponent<SoundEffectManager>();
+		// As in every gameplay scene; its Awake sets LevelLoad.CurrentLevel for this scene.
+		new GameObject("LevelLoad").AddComponent<LevelLoad>();
 		return new GameObject("Game").AddComponent<TheGame>();
 	}
 
