@@ -12,9 +12,12 @@ public class HeroProjectileMortarPath : MonoBehaviour
 	private List<Vector3> m_points = new List<Vector3>();
 	private Vector3 m_landingPoint;
 	private float m_flightTime;
+	private BadGuy m_target;
 
 	public Vector3 landingPoint { get { return m_landingPoint; } }
 	public float flightTime { get { return m_flightTime; } }
+	// The bad guy the arc snapped to, or null when it is aimed at no one.
+	public BadGuy target { get { return m_target; } }
 
 	void Awake()
 	{
@@ -46,6 +49,7 @@ public class HeroProjectileMortarPath : MonoBehaviour
 	                           bool aimValid, bool snapToNearbyTargets, float snapRadius, Color colour, GameObject owner)
 	{
 		TraceArc(timeStep, maxTime, start, horizDir, angle, speed, owner);
+		m_target = null;
 
 		if (aimValid && snapToNearbyTargets)
 		{
@@ -77,6 +81,7 @@ public class HeroProjectileMortarPath : MonoBehaviour
 					horizDir = new Vector2(toTarget.x, toTarget.z) / distance;
 					speed = Mathf.Sqrt(-Physics.gravity.y * distance * distance / denominator);
 					TraceArc(timeStep, maxTime, start, horizDir, angle, speed, owner);
+					m_target = target;
 				}
 			}
 		}

@@ -55,6 +55,11 @@ public class MissileCameraManager : MonoBehaviour
 
 	public void BeginTrackMortar(MortarBase mortar, HeroProjectileMortarPath path, float speed)
 	{
+		// The bad guy the throw is aimed at dies when it lands by him.
+		if (path.target != null)
+		{
+			mortar.damage.SetBadGuyToDie(path.target);
+		}
 		if (m_missileCam == null || IsTracking())
 		{
 			return;

@@ -88,11 +88,13 @@ public class MissionJobsTests
 			thrower.m_missileType = ProjectileType.PlayerMortarLvl1;
 			thrower.m_rightProjectileHoldTransform = New<Transform>("Hand", grunt.transform);
 			thrower.m_rightProjectileHoldTransform.position = new Vector3(0f, 1f, 1.2f);
-			MortarPool<MortarProjectile>();
+			MortarPool<MortarProjectile>().gameObject.AddComponent<BoxCollider>();
 			UI<UIUnityEventForwarder>("MortarDetonator");
 			New<CharacterIntroductions>("Intros");
+			New<MissileCameraManager>("MissileCamera", game.hero.transform).m_missileCam = New<MissileCam>("MissileCam");
 		});
 		ProjectileCombat.HeroProjectileCombat hero = TheGame.Instance.hero.GetHeroProjectileCombatController();
+		hero.m_mortarAim.m_snapMortarToNearbyTargets = true;
 		EngineHost.RunFrames(5);
 
 		grunt.ThrowMissile();
@@ -105,11 +107,29 @@ public class MissionJobsTests
 		EngineHost.RunFrame();
 		Assert.Same(mortar, hero.m_mortarAim.heldMortar);
 
-		Drag(new Vector2(500f, 600f), new Vector2(500f, 500f), new Vector2(500f, 300f));
+		// A downward drag aims; while the finger holds, the grunt stands by where the arc lands,
+		// so the aim snaps to him.
+		void Finger(float y, TouchPhase phase)
+		{
+			EngineHost.SetTouches(new Touch { fingerId = 0, position = new Vector2(500f, y), phase = phase });
+			EngineHost.RunFrame();
+		}
+		Finger(600f, TouchPhase.Began);
+		Finger(500f, TouchPhase.Moved);
+		Finger(300f, TouchPhase.Moved);
+		Finger(300f, TouchPhase.Moved);
+		grunt.transform.position = TheGame.Instance.hero.GetComponent<HeroProjectileMortarPath>().landingPoint + new Vector3(0.3f, 0f, 0f);
+		Finger(300f, TouchPhase.Moved);
+		Finger(300f, TouchPhase.Ended);
+		EngineHost.SetTouches();
+		EngineHost.RunFrame();
 		TheGame.Instance.hero.gameObject.SendMessage("OnAnimationEvent", "ReleaseProjectile");
 
 		Assert.Null(hero.m_mortarAim.heldMortar);
 		Assert.False(mortar.IsAttached());
+		// It lands on him, as the engine hands the hit over.
+		Shoot(grunt.gameObject, mortar);
+		Assert.True(grunt.GetHealth().isDead);
 		Assert.False(SaveData.GetBool("FirstMortarUse", true));
 		Assert.Contains(analytics_events.mortar_used, Events());
 		Assert.Empty(m_errors);
@@ -526,7 +546,7 @@ public class MissionJobsTests
 		}
 	}
 
-	static void MortarPool<T>() where T : MortarBase
+	static ProjectileBase MortarPool<T>() where T : MortarBase
 	{
 		ProjectilePool pool = New<ProjectilePool>("Mortars", GameObject.Find("ProjectileManager").transform);
 		pool.projectileType = ProjectileType.PlayerMortarLvl1;
@@ -536,6 +556,7 @@ public class MissionJobsTests
 		mortar.AddComponent<Damage>();
 		pool.prefab = mortar.AddComponent<T>();
 		pool.prefab.m_canTapProjectile = true;
+		return pool.prefab;
 	}
 
 	static void Drag(params Vector2[] path)
@@ -681,6 +702,7 @@ public class MissionJobsTests
 		go.AddComponent<AnimState>();
 		go.AddComponent<CharacterPhysics>();
 		go.AddComponent<CharacterHealth>();
+		go.AddComponent<BoxCollider>();
 		return go.AddComponent<BadGuy>();
 	}
 

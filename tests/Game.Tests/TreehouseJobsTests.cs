@@ -277,6 +277,29 @@ public class TreehouseJobsTests
 		return table;
 	}
 
+	// A suit part (inactive, for the table to place) with its drawing board.
+	static DrawingBoard SuitPart(string name, string saveId)
+	{
+		CardboardPartRoot part = Idle<CardboardPartRoot>(name + "Part");
+		part.PartName = name;
+		DrawingBoard board = Drawable(part.gameObject, name + "Card").AddComponent<DrawingBoard>();
+		board.saveDataID = saveId;
+		board.m_secondaryMeshes = new MeshFilter[0];
+		return board;
+	}
+
+	// The section that crafts a suit piece at the table.
+	static TreehouseCutBadge CraftSection(LevelBase level)
+	{
+		TreehouseCutBadge craft = Section<TreehouseCutBadge>(level, "Craft");
+		craft.m_CraftHUD = new GameObject("CraftHUD");
+		craft.tonemapObject = new GameObject("Tonemap").AddComponent<MyTonemap>();
+		craft.thoughtBubble = Bubble();
+		craft.afterCraftingTeleport = new GameObject("ByTheTable").transform;
+		craft.m_genericCraftingCompletionSection = Section<SectionBase>(level, "ShowPiece");
+		return craft;
+	}
+
 	[Fact]
 	public void SwipeThenTickSavesTheAvatarAndDressesTheHero()
 	{
@@ -449,25 +472,17 @@ public class TreehouseJobsTests
 		LevelBase level = Level<LevelBase>();
 		Hero();
 		new GameObject("InfoBox").AddComponent<InfoBox>();
-		CardboardPartRoot helmet = Idle<CardboardPartRoot>("HelmetPart");
-		helmet.PartName = "Helmet";
-		DrawingBoard board = Drawable(helmet.gameObject, "HelmetCard").AddComponent<DrawingBoard>();
-		board.saveDataID = "SPDP_0";
+		DrawingBoard board = SuitPart("Helmet", "SPDP_0");
+		GameObject helmet = board.transform.parent.gameObject;
 		board.meshIsCuttable = true;
-		board.m_secondaryMeshes = new MeshFilter[0];
-		CraftingSectionController table = CraftTable(helmet.gameObject);
+		CraftingSectionController table = CraftTable(helmet);
 		table.m_kitPrefabFreeform = new GameObject("Pens");
 		Child(table.m_kitPrefabFreeform, "Pen").AddComponent<CraftingObj>().chalkColour = new Color32(200, 0, 0, 255);
 		Child(table.m_kitPrefabFreeform, "Scissors").AddComponent<CraftingObj>().doesCut = true;
 		table.targetSuitCustomizer = SuitCustomizer.Instance;
 		ProgressItemSuitComponent piece = GameData.Get().GetProgressItem<ProgressItemSuitComponent>("Upgrade_Helmet");
 		GameData.Get().GetProgressItem<ProgressItem>("HelmetBase").progressState = ProgressItem.ProgressState.Completed;
-		TreehouseCutBadge craft = Section<TreehouseCutBadge>(level, "Craft");
-		craft.m_CraftHUD = new GameObject("CraftHUD");
-		craft.tonemapObject = new GameObject("Tonemap").AddComponent<MyTonemap>();
-		craft.thoughtBubble = Bubble();
-		craft.afterCraftingTeleport = new GameObject("ByTheTable").transform;
-		craft.m_genericCraftingCompletionSection = Section<SectionBase>(level, "ShowPiece");
+		TreehouseCutBadge craft = CraftSection(level);
 		craft.m_workingCraftableObject = piece;
 		level.initialSection = craft;
 		EngineHost.RunFrames(5);
@@ -495,6 +510,49 @@ public class TreehouseJobsTests
 		Assert.NotSame(card, loaded); // rebuilt from the saved "m"
 		Assert.Equal(kept, loaded.vertices);
 		Assert.Equal(new[] { "helmet_craft_started", "helmet_craft_ended" }, System.Array.ConvertAll(TreehouseJobs2Tests.Sent(), e => e.ToString()));
+	}
+
+	[Fact]
+	public void AStuckBeltTankStaysOnAndTheNextTankKitHoldsOnlyItsOwnBox()
+	{
+		LevelBase level = Level<LevelBase>();
+		Hero();
+		new GameObject("InfoBox").AddComponent<InfoBox>();
+		GameData data = GameData.Get();
+		DrawingBoard board = SuitPart("Belt", "SPDP_3");
+		// The suit model's anchors, named after the shipped boxes, and the scene's list of them.
+		string[] tanks = { "Tank2", "Tank3" };
+		foreach (string tank in tanks) Child(board.gameObject, tank + "(Anchor)").AddComponent<StickOnPieceAnchor>();
+		new GameObject("Pieces").AddComponent<StickOnPieceMapper>().m_stickOnPiecePrefabs = System.Array.ConvertAll(tanks, t => data.GetProgressItem<ProgressItemCraftMaterial>(t).m_rawObjectPrefab);
+		CraftingSectionController table = CraftTable(board.transform.parent.gameObject);
+		table.m_kitPrefabFreeform = new GameObject("Pens");
+		table.m_craftKitSpawnPoint = Child(table.gameObject, "KitSpot").transform;
+		table.targetSuitCustomizer = SuitCustomizer.Instance;
+		TreehouseCutBadge craft = CraftSection(level);
+		CraftingObj[] Kit() => System.Array.FindAll(table.GetComponentsInChildren<CraftingObj>(), p => !p.m_isCurrentlyStuckOn);
+
+		craft.m_workingCraftableObject = data.GetProgressItem<ProgressItemSuitComponent>("Upgrade_Belt_Tank2");
+		level.initialSection = craft;
+		EngineHost.RunFrames(5);
+		CraftingObj tank2 = Assert.Single(Kit());
+		Assert.Equal("Tank2", tank2.name);
+		Assert.Equal("Tank2(Anchor)", Assert.Single(tank2.m_pieceAnchors).name);
+		// Dropped on its anchor, it locks there (the table's collider pick, which the stand-in has not).
+		tank2.transform.parent = board.transform;
+		tank2.m_isCurrentlyStuckOn = true;
+		level.UIButtonClicked("Finished");
+		level.UIButtonClicked("Finished");
+		EngineHost.RunFrames(40);
+		Assert.True(table.IsIdle());
+
+		craft.m_workingCraftableObject = data.GetProgressItem<ProgressItemSuitComponent>("Upgrade_Belt_Tank3");
+		level.TriggerSection(craft);
+		EngineHost.RunFrames(5);
+		Assert.Equal("Tank3", Assert.Single(Kit()).name);
+		CraftPieceRootMarker stuck = board.GetComponentInChildren<CraftPieceRootMarker>();
+		Assert.Equal("Tank2", stuck.name);
+		// Reloaded as an essential piece: the table's pick won't pull it off.
+		Assert.True(stuck.m_type == CraftPieceRootMarker.Type.ReloadedPiece && stuck.cantBeRemovedOnceStuck);
 	}
 
 	[Fact]
