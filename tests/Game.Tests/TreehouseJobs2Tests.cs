@@ -462,7 +462,7 @@ public class TreehouseJobs2Tests : IDisposable
 		Assert.Equal("You have materials to craft with. Go to the craft table!", info.m_Text.text);
 
 		InfoBox.TriggerReminder();
-		Assert.Equal(I2.Loc.ScriptLocalization.Get("ReadyToCraft"), info.m_Text.text);
+		Assert.Equal("Ready to craft!", info.m_Text.text);
 	}
 
 	static MessageBox Message(string name, Transform parent)
