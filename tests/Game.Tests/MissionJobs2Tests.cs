@@ -92,7 +92,11 @@ public class MissionJobs2Tests
 		{
 			OrbManager orbs = New<OrbManager>("Orbs");
 			orbs.prefab = New<Orb>("Orb", orbs.transform);
-			orbs.m_orbPoolSize = 1;
+			orbs.m_orbPoolSize = 5;
+			g.hero.gameObject.AddComponent<MeleeCombat.HeroMeleeCombat>().m_combatData = new MeleeCombat.MeleeCombatData();
+			ArenaCombat arena = New<ArenaCombat>("Field", g.level.transform);
+			New<NavigationNode>("Node", arena.transform).transform.position = new Vector3(10f, 0f, 0f);
+			g.level.initialSection = arena;
 			menu = New<GauntletMenu>("GauntletMenu");
 			menu.GauntletBone = new GameObject("Bone");
 			menu.WristCamera = New<GauntletMenuCamera>("WristCamera");
@@ -111,13 +115,17 @@ public class MissionJobs2Tests
 			buttons.gameObject.SetActive(false);
 			menu.ButtonsHUD = buttons.gameObject;
 		});
-		HUDSettings.Instance.OnOrbCollected(5);
+		// Gems dropped as a downed grunt drops them: two beside the hero, which he picks up at once,
+		// and three far off, which land by his node, out of his reach.
+		OrbManager.Instance.ReleaseTheOrbs(TheGame.Instance.hero.transform.position, 2);
+		OrbManager.Instance.ReleaseTheOrbs(new Vector3(20f, 0f, 0f), 3);
+		EngineHost.RunFrames(90);
 
 		menu.ShowHide();
 		EngineHost.RunFrames(90);
 		Assert.True(TimingManager.IsPaused);
 		Assert.False(menu.m_GameHUDs.activeSelf);
-		Assert.Equal("You collected 5 of 0 gems", menu.SummaryHUD.GetComponent<GauntletSummary>().m_CollectedGemsText.text);
+		Assert.Equal("You collected 2 of 5 gems", menu.SummaryHUD.GetComponent<GauntletSummary>().m_CollectedGemsText.text);
 
 		menu.CloseSummary();
 		EngineHost.RunFrames(30);
