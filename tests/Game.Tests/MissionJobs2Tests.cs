@@ -204,25 +204,6 @@ public class MissionJobs2Tests
 	}
 
 	[Fact]
-	public void ArenaTutorialSectionShowsItsTriggeredPage()
-	{
-		TutorialMessage tutorial = null;
-		Mission(g =>
-		{
-			tutorial = Tutorial();
-			tutorial.m_TriggeredTutorials = new[] { "TutorialTapShoot", "TutorialSwipeCollect", "TutorialTapCatch", "TutorialStartFightbox", "TutorialWellDone", "TutorialEndFightBox" };
-			g.hero.gameObject.AddComponent<MeleeCombat.HeroMeleeCombat>().m_combatData = new MeleeCombat.MeleeCombatData();
-			ArenaCombatTutorial done = New<ArenaCombatTutorial>("WellDone", g.level.transform);
-			done.m_tutorialType = ArenaCombatTutorial.TutorialGameType.Completed;
-			g.level.initialSection = done;
-		});
-
-		Assert.True(tutorial.IsActive);
-		Assert.StartsWith("TutorialWellDone", tutorial.GetComponentInChildren<TutorialNextPageButton>().name);
-		Assert.Empty(m_errors);
-	}
-
-	[Fact]
 	public void SuitItemTutorialShowsOnceAfterTheFirstRun()
 	{
 		TutorialMessage tutorial = null;

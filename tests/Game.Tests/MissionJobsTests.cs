@@ -207,6 +207,45 @@ public class MissionJobsTests
 	}
 
 	[Fact]
+	public void ArenaTutorialStepsRunInTurnEachShowingItsPage()
+	{
+		TutorialMessage tutorial = null;
+		Mission("Arena_Crash_Site", game =>
+		{
+			tutorial = New<TutorialMessage>("Tutorials");
+			tutorial.ResourceNames = new[] { new TutorialMessage.TutorialSet { Items = new string[0] } };
+			tutorial.m_TriggeredTutorials = new[] { "TutorialTapShoot", "TutorialSwipeCollect", "TutorialTapCatch", "TutorialStartFightbox", "TutorialWellDone", "TutorialEndFightBox" };
+			ArenaCombatTutorial last = null;
+			foreach (ArenaCombatTutorial.TutorialGameType type in new[] { ArenaCombatTutorial.TutorialGameType.ShootAll, ArenaCombatTutorial.TutorialGameType.Catch, ArenaCombatTutorial.TutorialGameType.Melee, ArenaCombatTutorial.TutorialGameType.Completed })
+			{
+				ArenaCombatTutorial step = Section<ArenaCombatTutorial>(game, type.ToString());
+				step.m_tutorialType = type;
+				if (last) last.nextSection = step;
+				else step.m_Tutorial = tutorial; // checked as the first step begins (no opening pages here)
+				Wave(step, 1);
+				step.m_firstWave.m_badGuyPrefabs[0].GetComponent<CharacterHealth>().m_initialHealth = 5f; // one hit downs him
+				last = step;
+			}
+		});
+
+		// The player closes each page as it shows, then downs the step's grunt; his gems fly to the hero.
+		List<string> shown = new List<string>();
+		for (int frame = 0; frame < 30 * 90 && shown.Count < 6; frame++)
+		{
+			EngineHost.RunFrame();
+			TutorialNextPageButton page = tutorial.GetComponentInChildren<TutorialNextPageButton>();
+			if (page == null) continue;
+			ArenaCombatTutorial step = (ArenaCombatTutorial)TheGame.Instance.level.currentSection;
+			shown.Add(step.m_tutorialType + " " + page.name.Replace("(Clone)", ""));
+			page.EndTutorial();
+			BadGuy grunt = step.GetComponentInChildren<BadGuy>();
+			if (grunt && !grunt.GetHealth().isDead) Shoot(grunt.gameObject);
+		}
+		Assert.Equal(new[] { "ShootAll TutorialTapShoot", "PickupGems TutorialSwipeCollect", "Catch TutorialTapCatch", "Melee TutorialStartFightbox", "Melee TutorialEndFightBox", "Completed TutorialWellDone" }, shown);
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
 	public void TappedAttackerIsFoughtInTheFightBoxAndTheArenaResumes()
 	{
 		ArenaCombat arena = null;
