@@ -288,15 +288,14 @@ public class TreehouseJobsTests
 		return board;
 	}
 
-	// The section that crafts a suit piece at the table.
-	static TreehouseCutBadge CraftSection(LevelBase level)
+	// The section that crafts or colours at the table.
+	static TreehouseCutBadge CraftSection(LevelBase level, string name)
 	{
-		TreehouseCutBadge craft = Section<TreehouseCutBadge>(level, "Craft");
+		TreehouseCutBadge craft = Section<TreehouseCutBadge>(level, name);
 		craft.m_CraftHUD = new GameObject("CraftHUD");
 		craft.tonemapObject = new GameObject("Tonemap").AddComponent<MyTonemap>();
 		craft.thoughtBubble = Bubble();
 		craft.afterCraftingTeleport = new GameObject("ByTheTable").transform;
-		craft.m_genericCraftingCompletionSection = Section<SectionBase>(level, "ShowPiece");
 		return craft;
 	}
 
@@ -482,7 +481,8 @@ public class TreehouseJobsTests
 		table.targetSuitCustomizer = SuitCustomizer.Instance;
 		ProgressItemSuitComponent piece = GameData.Get().GetProgressItem<ProgressItemSuitComponent>("Upgrade_Helmet");
 		GameData.Get().GetProgressItem<ProgressItem>("HelmetBase").progressState = ProgressItem.ProgressState.Completed;
-		TreehouseCutBadge craft = CraftSection(level);
+		TreehouseCutBadge craft = CraftSection(level, "Craft");
+		craft.m_genericCraftingCompletionSection = Section<SectionBase>(level, "ShowPiece");
 		craft.m_workingCraftableObject = piece;
 		level.initialSection = craft;
 		EngineHost.RunFrames(5);
@@ -528,7 +528,8 @@ public class TreehouseJobsTests
 		table.m_kitPrefabFreeform = new GameObject("Pens");
 		table.m_craftKitSpawnPoint = Child(table.gameObject, "KitSpot").transform;
 		table.targetSuitCustomizer = SuitCustomizer.Instance;
-		TreehouseCutBadge craft = CraftSection(level);
+		TreehouseCutBadge craft = CraftSection(level, "Craft");
+		craft.m_genericCraftingCompletionSection = Section<SectionBase>(level, "ShowPiece");
 		CraftingObj[] Kit() => System.Array.FindAll(table.GetComponentsInChildren<CraftingObj>(), p => !p.m_isCurrentlyStuckOn);
 
 		craft.m_workingCraftableObject = data.GetProgressItem<ProgressItemSuitComponent>("Upgrade_Belt_Tank2");
@@ -590,12 +591,8 @@ public class TreehouseJobsTests
 		}
 		TreehouseSelectColouringBookPage select = Section<TreehouseSelectColouringBookPage>(level, "PickPage");
 		select.m_ColouringBookPageHUD = book;
-		TreehouseCutBadge colour = Section<TreehouseCutBadge>(level, "Colour");
+		TreehouseCutBadge colour = CraftSection(level, "Colour");
 		select.m_sectionOnSelect = colour;
-		colour.m_CraftHUD = new GameObject("CraftHUD");
-		colour.tonemapObject = new GameObject("Tonemap").AddComponent<MyTonemap>();
-		colour.thoughtBubble = Bubble();
-		colour.afterCraftingTeleport = new GameObject("ByTheTable").transform;
 		TreehouseShowOrnament show = Section<TreehouseShowOrnament>(level, "ShowPage");
 		colour.m_genericOrnamentCompletionSection = show;
 		show.m_sectionAfterShowOrnament = Section<SectionBase>(level, "Inside");
