@@ -278,6 +278,10 @@ public class AnimState : MonoBehaviour
                 if (m_layerBlendDelays[layerIndex] <= 0.0f)
                 {
                     m_layerBlendDelays[layerIndex] = 0.0f;
+                    if (m_layerBlendDurations[layerIndex] <= 0.0f)
+                    {
+                        m_anim.SetLayerWeight(layerIndex, m_targetLayerWeights[layerIndex]);
+                    }
                 }
                 else
                 {
@@ -286,7 +290,7 @@ public class AnimState : MonoBehaviour
             }
 
             // A zero-length blend never enters here, so there is no division by zero;
-            // SetLayerWeight applies such weights at once.
+            // such weights are applied at once, or when the delay ends.
             if (m_layerBlendElapsed[layerIndex] < m_layerBlendDurations[layerIndex])
             {
                 m_layerBlendElapsed[layerIndex] += TimingManager.gameDeltaTime;
@@ -437,7 +441,7 @@ public class AnimState : MonoBehaviour
         m_layerBlendDelays[layerIndex] = delayTime;
         m_layerBlendElapsed[layerIndex] = 0.0f;
 
-        if (blendTime <= 0.0f)
+        if (blendTime <= 0.0f && delayTime <= 0.0f)
         {
             m_anim.SetLayerWeight(layerIndex, weight);
         }
