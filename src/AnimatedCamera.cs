@@ -21,6 +21,7 @@ public class AnimatedCamera : CameraBase
     [GroupAttribute("Spline")]
     public WrapMode wrap = WrapMode.Clamp;
     float position = 0;
+    float direction = 1;
     [GroupAttribute("Spline")]
     private int Iterations = 5;
     bool update;
@@ -37,6 +38,7 @@ public class AnimatedCamera : CameraBase
     public override void CameraMakeActive()
     {
         position = 0;
+        direction = 1;
         MoveAlongSpline(CameraBlendMode.Set);
         update = true;
     }
@@ -61,8 +63,15 @@ public class AnimatedCamera : CameraBase
         // The velocity curve is sampled at the spline parameter, not at time; with maxVelocity 0.1
         // and a curve value of 1, the full spline takes 10 seconds.
         float velocitySpeed = velocityCurve.Evaluate(position) * maxVelocity;
-        float positionCheck = position + velocitySpeed * TimingManager.realDeltaTime;
+        float positionCheck = position + direction * velocitySpeed * TimingManager.realDeltaTime;
         position = SplineHelpers.WrapValue(positionCheck, 0, 1, wrap);
+        if (wrap == WrapMode.PingPong)
+        {
+            if (positionCheck >= 1)
+                direction = -1;
+            else if (positionCheck <= 0)
+                direction = 1;
+        }
         // The raw, unwrapped value is tested, so the handover fires even when wrapping has already
         // brought position back below 1.
         if (positionCheck >= 1)
