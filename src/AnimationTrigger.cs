@@ -103,9 +103,11 @@ public class AnimationTrigger : WorldTrigger
 		{		
 			if(clip.m_animator)
 			{
-				// Retriggering adds the same clip again without removing the earlier entry, so it
-				// can be in the list twice.
-				m_activeClips.Add(clip);
+				// Retriggering restarts a clip that is already active instead of adding it again.
+				if(!m_activeClips.Contains(clip))
+				{
+					m_activeClips.Add(clip);
+				}
 				clip.m_timer = 0.0f;
 				clip.m_animator.gameObject.SetActive(true);
 				clip.m_animator.Play(clip.m_clipName, 0, 0.0f);
