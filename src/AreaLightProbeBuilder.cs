@@ -75,12 +75,12 @@ public class AreaLightProbeBuilder : MonoBehaviour {
     }
 
     public static List<GameObject> GetRootObjectsInScene() {
-        // This also returns assets and hidden objects that are not in the loaded scene, not only
-        // scene roots.
+        // Objects that are not in a scene, such as assets, are skipped. Hidden scene objects are
+        // still returned.
         GameObject[] rawObjects = (GameObject[])Resources.FindObjectsOfTypeAll(typeof(GameObject));
         List<GameObject> rootObjects = new List<GameObject>();
         foreach(GameObject g in rawObjects) {
-            if (g.transform.parent != null) {
+            if (g.transform.parent != null || !g.scene.IsValid()) {
                 continue;
             }
             rootObjects.Add(g);

@@ -26,6 +26,7 @@ namespace UnityEngine
 		}
 
 		public Transform transform => m_transform;
+		public SceneManagement.Scene scene => new SceneManagement.Scene(!m_isAsset);
 		public GameObject gameObject => this;
 		public string tag { get; set; } = "Untagged";
 		public int layer { get; set; }
@@ -104,5 +105,16 @@ namespace UnityEngine
 			}
 			return Engine.SceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 		}
+	}
+}
+
+namespace UnityEngine.SceneManagement
+{
+	// The scene an object lies in: valid for scene objects, not for assets such as loaded prefabs.
+	public readonly struct Scene
+	{
+		readonly bool m_valid;
+		internal Scene(bool valid) { m_valid = valid; }
+		public bool IsValid() => m_valid;
 	}
 }
