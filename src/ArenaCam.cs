@@ -46,8 +46,9 @@ public class ArenaCam : CameraBase
         //set direction
 	    float currentPoint = SplineHelpers.WrapValue(spline.GetClosestPointParam(transform.position, 5), 0,1, WrapMode.Clamp);
         Quaternion lookAtrotation = spline.GetOrientationOnSpline(currentPoint);
-	    // A quaternion dot product is never below -1, so this always sets Direction to false.
-	    Direction = (Quaternion.Dot(transform.rotation, lookAtrotation) < -1);
+	    // The camera faces against the spline orientation when its forward points away from the
+	    // spline's forward.
+	    Direction = (Vector3.Dot(transform.forward, lookAtrotation * Vector3.forward) < 0);
     }
 
     public Spline GetCurrentSpline()
@@ -108,7 +109,7 @@ public class ArenaCam : CameraBase
         //FOV
         distanceToTarget = Mathf.Clamp(distanceToTarget, fovMinScale, fovMaxScale);
         // Tan(A) = O/A
-        endFOV = Mathf.Tan(minFOV / distanceToTarget) * 57; // approx 57 degree per radian
+        endFOV = Mathf.Atan(minFOV / distanceToTarget) * 57; // approx 57 degree per radian
 
         base.CameraUpdate();
     }
