@@ -237,6 +237,12 @@ public class BadGuy : StateMachineBehaviourEx, BadGuyInterface
 		{
 			HUDSettings.Instance.OnBadGuySpawn();
 		}
+		// A pooled enemy lost its tap button on removal, so it is made again on reuse.
+		if( m_attackTouchSprite == null &&
+		    LevelLoad.CurrentLevel != LevelLoad.KnownScenes.MainRail1 && LevelLoad.CurrentLevel != LevelLoad.KnownScenes.BossRail1 )
+		{
+			CreateAttackButton();
+		}
 	}
 
 	protected virtual void OnDisable()
