@@ -12,7 +12,7 @@ public class BadGuyJabbering : MonoBehaviour
 	public float m_maxTimeBetweenJabbers = 10.0f;
 
 	private float m_timer;
-	private float m_timeSinceLast;
+	private float m_timeSinceLast = float.MaxValue;
 
 	private BadGuy m_badGuy;
 
