@@ -438,13 +438,13 @@ public class BadGuyPath: MonoBehaviour
 		dir.y = 0f;
 		m_throwDirectionQ = Quaternion.LookRotation(dir);
 		m_currentBadGuy.ThrowMissileAtTarget(target);
+		m_holdTime = 4f;
 		return true;
 	}
 	
 	public virtual bool ActionThrowAtTarget()
 	{
 		m_currentBadGuy.transform.rotation = Quaternion.Slerp(m_currentBadGuy.transform.rotation,m_throwDirectionQ,TimingManager.gameDeltaTime);
-		m_holdTime = 4f;
 		return WaitThrown();
 	}
 	
@@ -850,6 +850,7 @@ public class BadGuyPath: MonoBehaviour
 					break;
 				
 				case PathAction.Action.Throw:
+					actionReady = BeginActionThrow(action);
 					break;
 				
 				case PathAction.Action.ThrowAtRandomTarget:
