@@ -34,7 +34,10 @@ public class BlackHoleScenePhysics : MonoBehaviour
 		{
             if( hit.attachedRigidbody!=null )
 			{
-                m_attractableObjects.Add( hit.attachedRigidbody.gameObject );
+                if( !m_attractableObjects.Contains( hit.attachedRigidbody.gameObject ) )
+                {
+                    m_attractableObjects.Add( hit.attachedRigidbody.gameObject );
+                }
             }
             else
             {
