@@ -41,10 +41,10 @@ public class BlenderCam : CameraBase
     }
 
     /// <summary>
-    /// Declared virtual rather than override, so calls through a CameraBase reference do not reach
-    /// this method; picks the camera that has more than half of the blend.
+    /// Overrides the base, so calls through a CameraBase reference reach this method; picks the
+    /// camera that has more than half of the blend.
     /// </summary>
-    public virtual bool AlignPlayerToMovementDirection()
+    public override bool AlignPlayerToMovementDirection()
     {
         if (m_blendValue > 0.5f)
         {
