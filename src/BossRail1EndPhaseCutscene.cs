@@ -28,7 +28,7 @@ public class BossRail1EndPhaseCutscene : CutsceneSection
 	private GameObject m_TargetHUDObject;
 	private WelvalioTargetHUD m_TargetHUDScript;
 	private Animator[] m_TargetAnimators = new Animator[3];
-	protected HeroFootThruster[] m_thrusterEffects;
+	protected HeroFootThruster[] m_thrusterEffects = new HeroFootThruster[0];
 	protected override void OnAwake()
 	{
 		base.OnAwake();
