@@ -285,7 +285,7 @@ public class CameraBase : PimpedMonoBehaviour
 
     public void SetCameraRotation(Quaternion newTargetRotation)
     {
-        SetCameraRotation(newTargetRotation, positionBlend);
+        SetCameraRotation(newTargetRotation, rotationBlend);
     }
 
     public void SetCameraRotation(Quaternion newTargetRotation, CameraBlendMode blend)
@@ -412,13 +412,13 @@ public class CameraBase : PimpedMonoBehaviour
         }
 
         // A near-zero delta, such as paused game time, freezes the current state. It also keeps
-        // SmoothDamp from being handed a near-zero smooth time.
+        // SmoothDamp from being handed a near-zero delta time.
         if (timeDelta <= 0.0001f)
         {
             return;
         }
 
-        currentPosition = Vector3.SmoothDamp(currentPosition, destPosition, ref m_velocity, smoothTime * timeDelta);
+        currentPosition = Vector3.SmoothDamp(currentPosition, destPosition, ref m_velocity, smoothTime, Mathf.Infinity, timeDelta);
         // smoothAngle is in degrees per second, so this is the step for this frame. For example,
         // 200 at 0.02 s gives 4 degrees.
         float angle = smoothAngle  * timeDelta;
@@ -431,7 +431,7 @@ public class CameraBase : PimpedMonoBehaviour
 
         // FOV rides in the x component so it can share Vector3.SmoothDamp. m_lerpWorkspace carries
         // the FOV velocity between frames.
-        m_lerpSource = Vector3.SmoothDamp(m_lerpSource, m_lerpDest, ref m_lerpWorkspace, smoothTime * timeDelta);
+        m_lerpSource = Vector3.SmoothDamp(m_lerpSource, m_lerpDest, ref m_lerpWorkspace, smoothTime, Mathf.Infinity, timeDelta);
         currentFOV = m_lerpSource.x;
     }
 
