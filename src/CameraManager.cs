@@ -170,6 +170,7 @@ public class CameraManager : Singleton<CameraManager>
         else
         {
             newCamera.SetSourceFromCamera(currentCamera);
+            newCamera.SetDestinationFromCamera(newCamera, posBlend, rotBlend);
         }
 
         SetNewCamera(newCamera);
