@@ -35,6 +35,7 @@ public class ChooseLevelPhase : MonoBehaviour
 			{
 				// Locked phases stay visible but faded to half alpha.
 				Buttons[i].color = Locked;
+				Locks[i-1].gameObject.SetActive(true);
 			}
 		}
 		
