@@ -30,7 +30,9 @@ public class ColourablePiece : MonoBehaviour
 		float grey = (input.r + input.g + input.b)/3f;
 		Color col0 = new Color(grey,grey,grey,1f);
 		Color desat = Color.Lerp(col0,input,m_saturationMul);
-		return desat * m_lightnessMul;
+		Color result = desat * m_lightnessMul;
+		result.a = input.a;
+		return result;
 	}
 
 	public void SetCustomisation(Color colour1, Color colour2, Color colour3, bool isPresent)
