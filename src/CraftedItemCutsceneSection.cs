@@ -206,6 +206,7 @@ public class CraftedItemCutsceneSection : TreehouseSectionAnimationBase
             return;
         }
 
+        m_bigScreenUVAnimatorOverrideController.enabled = false;
         m_bigScreenUVAnimator.m_materialBindings[0].m_animatingMaterial = m_bigScreenUVAnimatorDefaultMaterial;
         Material[] renderMaterials = m_bigScreenUVAnimator.m_renderer.materials;
         renderMaterials[m_bigScreenUVAnimator.m_materialBindings[0].m_materialIndex] = m_bigScreenUVAnimatorDefaultMaterial;
