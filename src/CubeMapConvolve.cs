@@ -32,6 +32,9 @@ public class CubeMapConvolve : MonoBehaviour {
         restart = false;
         // Update does nothing until restart is set.
         allDone = true;
+        myCamera = GetComponent<Camera>();
+        skybox = GetComponent<Skybox>();
+        skyboxMat = skybox.material;
     }
 
     void AddColours(Color[] dst, Color[] src)
