@@ -93,7 +93,7 @@ public class CustomParticleRenderer : MonoBehaviour
             right = right.normalized * halfSize;
             forward = forward.normalized * halfSize;
 
-            float rotation = particles[particleNum].rotation;
+            float rotation = particles[particleNum].rotation * Mathf.Deg2Rad;
             // The names are swapped, but the pair still rotates the basis by the particle's
             // rotation.
             float cRot = Mathf.Sin(rotation);
