@@ -787,8 +787,8 @@ public class DecalManager : MonoBehaviour
         m_processedTriangleIndices.Add(currentTriangleIndex);
 
         int triStartVert = currentTriangleIndex * 3;
-        // Vertices here are in mesh local space while targetPoint is a world hit point, so
-        // distances are only meaningful when the collider's transform is the identity.
+        // Vertices here are in mesh local space, so targetPoint is expected in the same local
+        // space.
         Vector3[] wsTriPos = { vertices[triangles[triStartVert]], vertices[triangles[triStartVert + 1]], vertices[triangles[triStartVert + 2]] };
 
         float thisTriDistanceSq = MinTriDistanceSq(wsTriPos, targetPoint);
@@ -929,7 +929,7 @@ public class DecalManager : MonoBehaviour
                 ++subMeshIndex;
             }
 
-            // Bounds only ever grow by the local bounds of each mesh hit, so they are set
+            // Bounds only ever grow by the world bounds of each collider hit, so they are set
             // explicitly rather than recalculated from the ring, which holds stale vertices.
             m_mesh.bounds = m_decalMaxBounds;
         }
@@ -951,7 +951,7 @@ public class DecalManager : MonoBehaviour
             // so i picks red, green or blue.
             m_shCoeffs[i].x = -kShC1 * m_lightProbeCoefficients[9 + i];
             m_shCoeffs[i].y = -kShC1 * m_lightProbeCoefficients[3 + i];
-            m_shCoeffs[i].z = kShC1 * m_lightProbeCoefficients[3 + i];
+            m_shCoeffs[i].z = kShC1 * m_lightProbeCoefficients[6 + i];
             m_shCoeffs[i].w = kShC0 * m_lightProbeCoefficients[0 + i] - kShC3 * m_lightProbeCoefficients[18 + i];
         }
         m_shAR = m_shCoeffs[0];
@@ -1595,7 +1595,7 @@ public class DecalManager : MonoBehaviour
                 m_processedTriangleIndices.Clear();
 
                 FindNearestNeighbouringTriangleToPoint(startTriangleIndex, ref startTriangleIndex, ref startBestTriangleDistSq, triangles, vertices, triNeighbourInfo,
-                    initialHit.point);
+                    meshCollider.transform.InverseTransformPoint(initialHit.point));
             }
 
             // always start by flagging the initial triangle as being hit
@@ -1608,8 +1608,8 @@ public class DecalManager : MonoBehaviour
             ProcessTriangle(decalTypeId, meshCollider, foundMatchingDecalMat, randomTexTile, startTriangleIndex, triangles, meshCollider.gameObject.transform, vertices, triNeighbourInfo,
                 initialHit.point, initialHit.normal, up, tangent, initialHit.point, initialHit.normal, radius);
 
-            // Encapsulates the mesh's local bounds, not world bounds, into the decal mesh bounds.
-            m_decalMaxBounds.Encapsulate(meshCollider.sharedMesh.bounds);
+            // Encapsulates the collider's world bounds into the decal mesh bounds.
+            m_decalMaxBounds.Encapsulate(meshCollider.bounds);
         }
     }
 
