@@ -100,7 +100,7 @@ public class DecalManagerTestScript : MonoBehaviour {
 								// Each fan ray starts 1.5 units back along the view ray and is
 								// bent by up to half a random unit vector, so the extra splats
 								// land near the main hit.
-								Ray spawnRay = new Ray( rayCastHit.point - mouseRay.direction * m_damageRotationJitter, (mouseRay.direction + randomized*0.5f).normalized);
+								Ray spawnRay = new Ray( m_lastHit - mouseRay.direction * m_damageRotationJitter, (mouseRay.direction + randomized*0.5f).normalized);
 
 								// Range is the 1.5 back-off plus 1.5, so surfaces up to about 1.5
 								// beyond the hit can receive a splat.
