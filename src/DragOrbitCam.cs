@@ -71,7 +71,7 @@ public class DragOrbitCam : CameraBase {
 		// calculate internal orbit variables
 		orbitCentrePos = transform.position + transform.forward * orbitDist;
 		Vector3 euler = transform.rotation.eulerAngles;
-		currentElevation = euler.x;
+		currentElevation = Mathf.DeltaAngle(0f, euler.x);
 		currentAzimuth = euler.y;
 		
 		cameraName = "DragOrbitCam";
