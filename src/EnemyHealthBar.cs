@@ -49,7 +49,7 @@ public class EnemyHealthBar : MonoBehaviour {
 
 			// Segment spacing is a fraction (0.965) of the background's anchor span divided by the
 			// segment count; with 20 segments over a span of 1 each starts 0.048 after the last.
-			float fBarWidth = (m_Background.rectTransform.anchorMax.x + m_Background.rectTransform.anchorMin.x) * 0.965f;
+			float fBarWidth = (m_Background.rectTransform.anchorMax.x - m_Background.rectTransform.anchorMin.x) * 0.965f;
 			float fAdvance = fBarWidth/m_nNumSegments;
 			
 			Vector2 anchorMin = m_Segment.rectTransform.anchorMin;
