@@ -158,6 +158,9 @@ public class EnemyIndicators : MonoBehaviour {
 
 		LiveEnemies.m_FireWarningTime = m_FireWarningTime;
 
+		if (Event.current.type != EventType.Repaint)
+			return;
+
 		m_fTimer += Time.deltaTime;
 
 		//prepare for manual mouse selection
@@ -219,10 +222,10 @@ public class EnemyIndicators : MonoBehaviour {
 			}
 
 			// Within m_FadeInOutBorder of the maximum distance, fading scales with the remaining
-			// distance; at the exact limit opacity is 0.
-			if ((m_FadeInOutBorder > 0) && (m_MaxDistance - distance <= m_FadeInOutBorder))
+			// distance; at the exact limit opacity is 1.
+			if ((m_FadeInOutBorder > 0) && (m_MaxDistance > 0) && (m_MaxDistance - distance <= m_FadeInOutBorder))
 			{
-				opacity = ((m_MaxDistance - distance)/m_FadeInOutBorder) * m_OnScreenFadeAlpha;
+				opacity = Mathf.Lerp(1.0f, opacity, (m_MaxDistance - distance)/m_FadeInOutBorder);
 			}
 			
 			if(rl.m_eType == LiveEnemies.EnemyType.Projectile)

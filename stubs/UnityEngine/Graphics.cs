@@ -46,6 +46,15 @@ namespace UnityEngine
 		public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }
 	}
 
+	public enum EventType { MouseDown, MouseUp, MouseDrag, KeyDown, KeyUp, Repaint, Layout }
+
+	// The loop sends OnGUI once a frame, as the repaint pass; there are no separate layout or input passes.
+	public sealed class Event
+	{
+		public static Event current { get; } = new Event();
+		public EventType type => EventType.Repaint;
+	}
+
 	public static class GUIUtility
 	{
 		public static void RotateAroundPivot(float angle, Vector2 pivotPoint) { }
