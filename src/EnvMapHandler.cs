@@ -53,7 +53,7 @@ public class EnvMapHandler : MonoBehaviour
 
 			// Undersuit materials go to the separate conveyor array and are kept out of the main
 			// one.
-			if( materials[i].name.Contains("Undersuit") || materials[i].mainTexture.name.Contains("Undersuit") )
+			if( materials[i].name.Contains("Undersuit") || ( materials[i].mainTexture != null && materials[i].mainTexture.name.Contains("Undersuit") ) )
             {
                 materialconv.Add(materials[i]);
                 materials.RemoveAt( i );
