@@ -379,7 +379,11 @@ public class EnvironmentShockwaveManager : MonoBehaviour
 				{
 					dynamicObject.SetActive(true);
 
-					Rigidbody rb = dynamicObject.AddComponent<Rigidbody>();
+					Rigidbody rb = dynamicObject.GetComponent<Rigidbody>();
+					if(rb == null)
+					{
+						rb = dynamicObject.AddComponent<Rigidbody>();
+					}
 					// Points outward and tilted upward. An impulse of mass × 5 gives every object
 					// the same 5 units/s speed change, whatever its mass.
 					Vector3 direction = (origin2Object.normalized + Vector3.up).normalized;
