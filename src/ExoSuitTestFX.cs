@@ -55,6 +55,14 @@ public class ExoSuitTestFX : MonoBehaviour {
 		runState.speed=amimSpeed;
 	}
 
+	// Earlier of two times, where zero means unreached and is ignored.
+	static float MinReached(float a, float b)
+	{
+		if(a==0)return b;
+		if(b==0)return a;
+		return Mathf.Min(a,b);
+	}
+
 	/// <summary>
 	/// Replaces EffectMap with a travel-time map: red gives fixed start times, green gives spread
 	/// speed, blue is copied through.
@@ -122,25 +130,25 @@ public class ExoSuitTestFX : MonoBehaviour {
 						
 						// Edge cells clamp to themselves, so out-of-range neighbours fall back to
 						// the cell's own time.
-						tBetter = Mathf.Max(tBetter,calcTex[left,below]);
-						tBetter = Mathf.Max(tBetter,calcTex[left,above]);
-						tBetter = Mathf.Max(tBetter,calcTex[right,below]);
-						tBetter = Mathf.Max(tBetter,calcTex[right,above]);
+						tBetter = MinReached(tBetter,calcTex[left,below]);
+						tBetter = MinReached(tBetter,calcTex[left,above]);
+						tBetter = MinReached(tBetter,calcTex[right,below]);
+						tBetter = MinReached(tBetter,calcTex[right,above]);
 						
 						if(tBetter!=0)
 							tBetter+=tDiag;
 						
 						float tBetter2 = 0f;
 						
-						tBetter2 = Mathf.Max(tBetter2,calcTex[x,below]);
-						tBetter2 = Mathf.Max(tBetter2,calcTex[x,above]);
-						tBetter2 = Mathf.Max(tBetter2,calcTex[left,y]);
-						tBetter2 = Mathf.Max(tBetter2,calcTex[right,y]);
+						tBetter2 = MinReached(tBetter2,calcTex[x,below]);
+						tBetter2 = MinReached(tBetter2,calcTex[x,above]);
+						tBetter2 = MinReached(tBetter2,calcTex[left,y]);
+						tBetter2 = MinReached(tBetter2,calcTex[right,y]);
 						
 						if(tBetter2!=0)
 							tBetter2+=tStraight;
 						
-						float t = Mathf.Max(tBetter,tBetter2);
+						float t = MinReached(tBetter,tBetter2);
 						
 						if(t==0)continue;
 						
