@@ -71,8 +71,9 @@ public class FindStaticReferences
                     {
                         continue;
                     }
-                    // Static classes report IsAbstract too, so their fields are skipped here.
-                    if (type.IsAbstract)
+                    // Abstract types, static classes included, are skipped only when they declare no
+                    // static fields of their own.
+                    if (type.IsAbstract && type.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly).Length == 0)
                     {
                         continue;
                     }
@@ -94,7 +95,7 @@ public class FindStaticReferences
                                 Type fieldType = fieldInfo.FieldType;
                                 // Structs, enums and primitives are skipped; strings, arrays and
                                 // delegates pass.
-                                if (!fieldType.IsClass)
+                                if (!fieldType.IsClass && !fieldType.IsInterface)
                                 {
                                     continue;
                                 }
