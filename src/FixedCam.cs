@@ -56,9 +56,9 @@ public class FixedCam : CameraBase {
 		
 		//Update FOV
 		length = Mathf.Clamp(length, fovMinScale, fovMaxScale);
-		// Tan works in radians, and 57 roughly converts to degrees. For example, minFOV 20 at a
-		// clamped length of 40 gives tan(0.5)*57 ≈ 31.
-		endFOV = Mathf.Tan(minFOV / length) * 57f;
+		// Atan returns radians, and 57 roughly converts to degrees. For example, minFOV 20 at a
+		// clamped length of 40 gives atan(0.5)*57 ≈ 26.
+		endFOV = Mathf.Atan(minFOV / length) * 57f;
 		base.CameraUpdate();
 	}
 	
