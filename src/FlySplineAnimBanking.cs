@@ -70,8 +70,8 @@ public class FlySplineAnimBanking : MonoBehaviour
 		smoothedYawAmount						= Mathf.Lerp(yawAmount, smoothedYawAmount, Mathf.Pow(bankSmoothing, Time.deltaTime) );
 		
 		// Create the rotation
-		Quaternion bankedRotation				= Quaternion.AngleAxis(smoothedYawAmount, Vector3.right);
-		// Right-multiplying applies the bank in degrees about the object's own X axis.
+		Quaternion bankedRotation				= Quaternion.AngleAxis(smoothedYawAmount, Vector3.forward);
+		// Right-multiplying applies the bank in degrees about the object's own Z axis.
 		transform.rotation						= smoothedRotation * bankedRotation;
 	}
 }
