@@ -396,6 +396,7 @@ public class Gauntlet : MonoBehaviour
     public void Lock()
     {
         rigidbodyComponent.velocity = Vector3.zero;
+        rigidbodyComponent.constraints = (RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationY | RigidbodyConstraints.FreezeRotationZ);
 
         SetState(State.Locked);
 
