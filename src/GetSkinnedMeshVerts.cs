@@ -172,8 +172,8 @@ public class GetSkinnedMeshVerts : MonoBehaviour
 			{
 				if (boneInfo.transform == keyBone.transform)
 				{
-					keyBone.localPos = Vector3.Lerp(keyBone.localPos, boneInfo.localPos, keyBone.weight / (keyBone.weight + boneInfo.weight));
-					keyBone.localNormal = Vector3.Lerp(keyBone.localNormal, boneInfo.localNormal, keyBone.weight / (keyBone.weight + boneInfo.weight));
+					keyBone.localPos = Vector3.Lerp(keyBone.localPos, boneInfo.localPos, boneInfo.weight / (keyBone.weight + boneInfo.weight));
+					keyBone.localNormal = Vector3.Lerp(keyBone.localNormal, boneInfo.localNormal, boneInfo.weight / (keyBone.weight + boneInfo.weight));
 					keyBone.weight += boneInfo.weight;
 				}
 			}
