@@ -462,7 +462,7 @@ public class HUDSettings : MonoBehaviour
 			Instance.m_timer = 0f;
 			if (m_CurrentPhase > -1)
 			{
-				if ((bool)CharacterIntroductions.Instance)
+				if ((bool)CharacterIntroductions.Instance && m_CurrentWave != null)
 				{
 					// Called before m_nWave is incremented, so it receives the zero-based index of
 					// this wave.
