@@ -117,6 +117,7 @@ public class HeroAutoTargeting : MonoBehaviour {
 		
 		if (m_allowTargetQueueing)
 		{
+			m_targetQueue.RemoveAll(t => t == null);
 			if (!m_isAutoTargeting)
 			{
 				if (m_targetQueue.Count > 0)
@@ -134,6 +135,7 @@ public class HeroAutoTargeting : MonoBehaviour {
 					m_targetQueue.Remove(m_currentTarget);
 					m_targetQueue.Add(m_currentTarget);
 					DoAutoTargeting(m_targetQueue[0]);
+					DisableAutoFire();
 				}
 			}
 		}
@@ -427,6 +429,7 @@ public class HeroAutoTargeting : MonoBehaviour {
 			// Removes the current target before clearing it, so queue[0] below is the next target
 			// and not the one just ended.
 			m_targetQueue.Remove(m_currentTarget);
+			m_targetQueue.RemoveAll(t => t == null);
 		}
 		
 		if (m_currentTargetBadGuy)
