@@ -2,6 +2,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using Holoville.HOTween;
 using MeleeCombat;
 using ProjectileCombat;
@@ -635,7 +636,7 @@ public class HeroControlScript : StateMachineBehaviourEx, HeroControlInterface
         animId_BeginKnockDown			= Animator.StringToHash( "BeginKnockDown" );
         animId_BeginRoll				= Animator.StringToHash( "BeginRoll" );
         animId_BeginDash				= Animator.StringToHash( "BeginDash" );
-        animId_BeginJump				= Animator.StringToHash( "BeginJump " );
+        animId_BeginJump				= Animator.StringToHash( "BeginJump" );
         animId_BeginFlight				= Animator.StringToHash( "BeginFlight" );
         animId_Flying					= Animator.StringToHash( "Flying" );
         animId_EndFlight				= Animator.StringToHash( "EndFlight" );
@@ -1716,7 +1717,7 @@ public class HeroControlScript : StateMachineBehaviourEx, HeroControlInterface
                 if (parts[0] == "vol")
                 {
                     // On a failed parse, float.TryParse writes 0 into vol.
-                    float.TryParse(parts[1], out vol);
+                    float.TryParse(parts[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out vol);
                 }
             }
             
