@@ -206,9 +206,9 @@ public class InfoBox : MonoBehaviour {
 		{
 			Starship.LogError("Error displaying messagebox?");
 			// Immediately call 
-			if(m_OnClose != null)
+			if(OnClose != null)
 			{
-				m_OnClose();
+				OnClose();
 			}
 		}
 	}
