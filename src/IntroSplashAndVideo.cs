@@ -12,7 +12,7 @@ public class IntroSplashAndVideo : MonoBehaviour
 		if (hasPlayed == 1)
 			bPlayed = true;
 
-		if (bPlayed && QualityDetection.enableIntroVideo)
+		if (!bPlayed && QualityDetection.enableIntroVideo)
 		{
 			Handheld.PlayFullScreenMovie ("intro.mp4", Color.black, FullScreenMovieControlMode.CancelOnInput);
 		}

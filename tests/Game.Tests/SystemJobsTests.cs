@@ -102,12 +102,12 @@ public class SystemJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void ReturningPlayerSeesTheIntroMovieThenTheTreehouseLoads()
+	public void ReturningPlayerSkipsTheIntroMovieThenTheTreehouseLoads()
 	{
 		PlayerPrefs.SetInt("hasPlayedGame", 1);
 		IntroScenes();
 		string log = Logged(() => Start(2));
-		Assert.Contains("intro.mp4", log);
+		Assert.DoesNotContain("intro.mp4", log);
 		Assert.Equal("Treehouse", Application.loadedLevelName);
 	}
 
@@ -118,7 +118,7 @@ public class SystemJobsTests : IDisposable
 		PlayerPrefs.SetInt("hasPlayedGame", 1);
 		IntroScenes();
 		string log = Logged(() => Start(2));
-		Assert.DoesNotContain("intro.mp4", log);
+		Assert.Contains("intro.mp4", log);
 		Assert.Equal("SLOT3_hasPlayedGame", SaveData.GetKey("hasPlayedGame"));
 		Assert.Equal("Treehouse", Application.loadedLevelName);
 	}
