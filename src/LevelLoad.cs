@@ -168,8 +168,11 @@ public class LevelLoad : Singleton<LevelLoad>
 		{
 			if ( !m_asyncOperation.isDone )
 			{
-				// wait for it to finish loading if it's not done
-				yield return m_asyncOperation;
+				// wait for it to finish loading if it's not done (progress stops at 0.9 while activation is off)
+				while ( !m_asyncOperation.isDone && m_asyncOperation.progress < 0.9f )
+				{
+					yield return null;
+				}
 			}
 
 			// check if we pre-loaded the correct level, and if so, switch straight away...
