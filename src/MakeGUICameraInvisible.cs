@@ -29,9 +29,20 @@ public class MakeGUICameraInvisible : MonoBehaviour {
 	/// </summary>
 	void LateUpdate() {
 		if (!hideRT.IsCreated() || hideRT.width != Screen.width || hideRT.height != Screen.height) {
+			cameraComponent.targetTexture = null;
+			Destroy(hideRT);
 			hideRT = new RenderTexture(Screen.width, Screen.height, 24);
 			hideRT.Create();
 			cameraComponent.targetTexture = hideRT;			
+		}
+	}
+	
+	void OnDestroy() {
+		if (hideRT != null) {
+			if (cameraComponent != null && cameraComponent.targetTexture == hideRT) {
+				cameraComponent.targetTexture = null;
+			}
+			Destroy(hideRT);
 		}
 	}
 	
