@@ -212,6 +212,8 @@ using System.Collections.Generic;
 			t.e3 = edges[t.e3.persistIndex];
 		}
 
+		RebuildCoincidentEdges();
+
 		Starship.Log( "Validating deep copy" );
 		this.Validate();
 
@@ -422,6 +424,14 @@ using System.Collections.Generic;
 		Vector3[] ons = srcMesh.normals;
 		Vector4[] ots = srcMesh.tangents;
 		Vector2[] uvs = srcMesh.uv;
+		if (ons.Length != ovs.Length)
+		{
+			ons = new Vector3[numVerts];
+		}
+		if (ots.Length != ovs.Length)
+		{
+			ots = new Vector4[numVerts];
+		}
 		for (int i = 0; i < numVerts; i++)
 		{
 			ovs[i] = relativeTransform.MultiplyPoint(ovs[i]);
@@ -707,19 +717,26 @@ using System.Collections.Generic;
 					// Store leading
 					leadingEdge = e;
 				}
-				
-				// Check max dist usefulness
-				totalDistance += Vector2.Distance( leadingEdge.v1.pos, leadingEdge.v2.pos );
-				if( totalDistance > testLength )
-				{
-					Starship.Log( "VJOIN : Clearly distanced!" );
-					return false;
-				}
-				
-				// Move along path
-				curVert = leadingEdge.GetOpposite( curVert );
-				lastEdge = leadingEdge;
 			}
+			
+			// Path ends before reaching v2
+			if( leadingEdge == null )
+			{
+				Starship.Log( "VJOIN : Path ends!" );
+				return false;
+			}
+				
+			// Check max dist usefulness
+			totalDistance += Vector2.Distance( leadingEdge.v1.pos, leadingEdge.v2.pos );
+			if( totalDistance > testLength )
+			{
+				Starship.Log( "VJOIN : Clearly distanced!" );
+				return false;
+			}
+			
+			// Move along path
+			curVert = leadingEdge.GetOpposite( curVert );
+			lastEdge = leadingEdge;
 		}
 		
 		Starship.Log( "VJOIN : Clearly closely connected!" );
@@ -773,7 +790,7 @@ using System.Collections.Generic;
 		Validate();
 		
 		// Would be pointless to merge to existing verts
-		Assert( InsertVert(pos) == null );
+		Assert( Vector2.Distance( FindVert(pos).pos, pos ) > weldTolerance );
 		
 		// Snap to closest edge regardless
 		Edge closestEdge = FindEdge(pos);
