@@ -102,8 +102,9 @@ public class MeshTriangleNeighbours : MonoBehaviour
                     else if (seekTriangleIndex < triangleIndex)           // if we've already determined the neighbours for the other triangle, look up the results used for those calls.. 
                     {
                         // Earlier triangles already have final lists, so adjacency is read from
-                        // those. This test ignores the current vertex, so a match is added again
-                        // on each of the three vertex passes.
+                        // those. This test ignores the current vertex, so it is only made on the
+                        // first vertex pass.
+                        if (argVertexCounter != argLoopCounter) { continue; }
                         int numNeighbours = m_neighbours[seekTriangleIndex].neighbours != null ? m_neighbours[seekTriangleIndex].neighbours.Length : 0;
                         for (int neighbourCounter = 0; neighbourCounter < numNeighbours; neighbourCounter++)
                         {
