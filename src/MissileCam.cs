@@ -101,9 +101,9 @@ public class MissileCam : CameraBase
             // This reads m_target without a null check, so the target must outlive the camera's
             // life.
             Vector3 forward = (m_target.position - m_collisionPosition).normalized; //normalised vector between the target and the projectile
-            // The offset points toward the target, so the camera sits ahead of the projectile
-            // looking back at the target past it.
-            Vector3 offSet = (forward * m_zOffset) + (Vector3.up * m_yOffset);
+            // The offset points away from the target, so the camera sits behind the projectile
+            // looking past it at the target.
+            Vector3 offSet = (-forward * m_zOffset) + (Vector3.up * m_yOffset);
             Vector3 usePos = m_collisionPosition + offSet;
             Quaternion useRot = Quaternion.LookRotation(m_target.position - usePos); //look at where we're going.
             SetCameraPositionAndRotation(usePos, useRot);
