@@ -167,7 +167,7 @@ public class MortarBase : ProjectileBase
 
 			// Ignore the colliders that are
 			// important to us
-			foreach (Collider collider in m_ignoreColliders)
+			foreach (Collider collider in ignoreColliders ?? new Collider[0])
 			{
 				if (collider.enabled)
 				{
