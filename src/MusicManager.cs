@@ -205,6 +205,8 @@ public class MusicManager : Singleton<MusicManager>
 			}
 			else
 			{
+				m_fadingOut = false;
+				m_clipQueued = false;
 				m_audioSource.Stop();
 			}
 		}
@@ -253,6 +255,8 @@ public class MusicManager : Singleton<MusicManager>
 			else
 			{
 				// Stop!!
+				m_fadingOut = false;
+				m_clipQueued = false;
 				m_audioSource.Stop();
 			}
 		}
