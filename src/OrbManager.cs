@@ -137,7 +137,7 @@ public class OrbManager : Singleton<OrbManager> {
 	void Awake()
 	{
 		m_orbPool = new Orb[ m_orbPoolSize ];
-		m_bonusPool = new Orb[ m_bonusPoolSize ];
+		m_bonusPool = new Orb[ bonusPrefab ? m_bonusPoolSize : 0 ];
 		GameObject go = GameObject.Find( "OrbsAwarded" );
 		if( go )
 			m_orbsAwarded = go.GetComponentInChildren<OrbsAwarded>();
