@@ -120,7 +120,7 @@ public class PVSManager : MonoBehaviour
 		// last is dropped.
 		if (list2.Count == 33)
 		{
-			Starship.Assert(list2[32].name == string.Empty, "Had 33 PVS nodes, but the last wasn't called 'Default PVS Node'");
+			Starship.Assert(list2[32].name == "Default PVS Node", "Had 33 PVS nodes, but the last wasn't called 'Default PVS Node'");
 			list2.RemoveAt(32);
 		}
 		else
