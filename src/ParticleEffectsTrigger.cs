@@ -76,7 +76,7 @@ public class ParticleEffectsTrigger : WorldTrigger
 					effect.m_instance = Instantiate(effect.m_effectPrefab, effect.m_triggerLocation.position, effect.m_triggerLocation.rotation) as GameObject;
 					effect.m_instance.transform.parent = effect.m_triggerLocation.transform;
 					effect.m_instance.SetActive(true);
-					effect.m_timer = 0f;
+					effect.m_timer = effect.m_initialDelay;
 					effect.m_emitters.Clear();
 
 					// Play the effect's sound effects
@@ -94,8 +94,8 @@ public class ParticleEffectsTrigger : WorldTrigger
 	}
 
 	/// <summary>
-	/// Retriggering while an effect runs adds it to the active list again and shares its state, and
-	/// the old instance is not destroyed.
+	/// Retriggering while an effect runs restarts its timer and keeps its instance; the sounds it
+	/// already started are no longer stopped when it ends.
 	/// </summary>
 	protected override void Trigger()
 	{
@@ -107,7 +107,10 @@ public class ParticleEffectsTrigger : WorldTrigger
 			{
 				effect.m_timer = 0f;
 				effect.m_emitters.Clear();
-				m_activeEffects.Add(effect);
+				if (!m_activeEffects.Contains(effect))
+				{
+					m_activeEffects.Add(effect);
+				}
 			}
 		}
 	}
