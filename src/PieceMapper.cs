@@ -171,12 +171,10 @@ public class PieceMapper : MonoBehaviour {
 			int poissonEventCount = Poisson.GetPoisson(area*samplesPerUVUnit);
 
 			meshArea += area;
-			scoresMade += poissonEventCount;
 
 			for(int event_index=0;event_index<poissonEventCount;event_index++) {
 
-				// scoresMade already holds the full Poisson count, so once past 20000 every later
-				// triangle breaks at once and only its count is added.
+				// scoresMade counts the samples actually drawn, so sampling stops once past 20000.
 				if (scoresMade > 20000) {
 					Starship.Log("Bailing after too many samples - target : " + poissonEventCount);
 					break;
@@ -190,6 +188,7 @@ public class PieceMapper : MonoBehaviour {
 				if (pieceIndex != -1) {
 					matchScores[pieceIndex]++;
 				}
+				scoresMade++;
 			}
 		}
 
@@ -215,8 +214,7 @@ public class PieceMapper : MonoBehaviour {
 			card.piece = pieces[winningPieceIndex];
 			card.runtimePiece = piecesRuntime[winningPieceIndex];
 
-			// Divides by the requested sample count, not the samples actually drawn, so after the
-			// cap this percent comes out low.
+			// Divides by the samples actually drawn, so the cap does not lower this percent.
 			card.percentPieceCoveringSource = 100.0f * matchScores[winningPieceIndex] / scoresMade;
 
 			// what percent of the target piece did we cut?
