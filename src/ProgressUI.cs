@@ -498,6 +498,10 @@ public class ProgressUI : MonoBehaviour
 			{
 				m_CurrentItem = GetBodyPartPage( m_SuitComponent.m_BodyLocation );
 			}
+			if( m_CurrentItem > max )
+			{
+				m_CurrentItem = 0;
+			}
 			break;
 		}
 
