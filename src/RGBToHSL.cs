@@ -28,10 +28,10 @@ public class RGBToHSL
                 sat = delta / (2f - fMax - fMin);
             }
 
-            // Dividing by fMax is only reached when fMax is positive, because delta > 0.001.
-            float deltaR = ((delta - c.r) / 6f + fMax * 0.5f) / fMax;
-            float deltaG = ((delta - c.g) / 6f + fMax * 0.5f) / fMax;
-            float deltaB = ((delta - c.b) / 6f + fMax * 0.5f) / fMax;
+            // Dividing by delta is only reached when delta is positive, because delta > 0.001.
+            float deltaR = ((fMax - c.r) / 6f + delta * 0.5f) / delta;
+            float deltaG = ((fMax - c.g) / 6f + delta * 0.5f) / delta;
+            float deltaB = ((fMax - c.b) / 6f + delta * 0.5f) / delta;
 
             if (c.r == fMax)
             {
