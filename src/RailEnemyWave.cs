@@ -533,7 +533,7 @@ public class RailEnemyWave : MonoBehaviour
         {
             // Weapon timers start only when the enemy appears, so initial delays count from spawn,
             // not wave start.
-            wfd.m_initialDelayTimer = wfd.m_initialDelay;
+            wfd.m_initialDelayTimer = Mathf.Max(wfd.m_initialDelay, Mathf.Epsilon);
         }
 
         // Setup tracker entry for this enemy
