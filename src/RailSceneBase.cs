@@ -311,7 +311,7 @@ public class RailSceneBase : SectionBase
     float m_heroSpeedMultTimer;
     float m_heroSpeedMultOnTriggerActivation = 1f;
     /// <summary>
-    /// Stays at 1; it is only used as the starting value a new speed trigger blends from.
+    /// Current speed multiplier; used as the starting value a new speed trigger blends from.
     /// </summary>
     float m_heroSpeedMult = 1f;           
 
@@ -372,6 +372,7 @@ public class RailSceneBase : SectionBase
             float speedMult = Mathf.Lerp(m_heroSpeedMultOnTriggerActivation, Mathf.Max(0f, activeTrigger.m_speedCurve.Evaluate(trimedTimer)), blendMult);
 
             m_splineFollower.speedMultiplier = speedMult;
+            m_heroSpeedMult = speedMult;
 
             if (m_heroSpeedMultTimer >= duration)
             {
