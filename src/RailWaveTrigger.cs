@@ -104,7 +104,7 @@ public class RailWaveTrigger : WorldTrigger
             // children.
             newWave.transform.parent = gameObject.transform;
             // Prefer the hero's target transform if set.
-            UnityEngine.Transform target = Singleton<TheGame>.Instance.hero.targetTransform ?? Singleton<TheGame>.Instance.hero.transform;
+            UnityEngine.Transform target = Singleton<TheGame>.Instance.hero.targetTransform != null ? Singleton<TheGame>.Instance.hero.targetTransform : Singleton<TheGame>.Instance.hero.transform;
             newWave.GetComponent<RailEnemyWave>().Activate(target.gameObject);
         }
     }
