@@ -643,7 +643,7 @@ public class SaveData : MonoBehaviour {
 		{
 				string strKey = GetKey(Key);
 				
-				if (PlayerPrefs.HasKey (strKey)) {
+				if (PlayerPrefs.HasKey (strKey) || PlayerPrefs.HasKey (strKey + "_y")) {
 						
 						return true;
 						
@@ -1204,6 +1204,10 @@ public class SaveData : MonoBehaviour {
 		public static void DeleteKey(string Key)
 		{
 			string strKey = GetKey(Key);
+			PlayerPrefs.DeleteKey(strKey + "_x");
+			PlayerPrefs.DeleteKey(strKey + "_y");
+			PlayerPrefs.DeleteKey(strKey + "_z");
+			PlayerPrefs.DeleteKey(strKey + "_w");
 			if (PlayerPrefs.HasKey(strKey))
 				{
 				
@@ -1607,7 +1611,7 @@ public class SaveData : MonoBehaviour {
 		public  Vector4[] LoadVector4Array(string strKey)
 		{
 		
-				Object obj = LoadVect4ArrayFromFile(GetOutputFolder () + "/" + strKey + ".sav");
+				Object obj = LoadVect4ArrayFromFile(GetOutputFolder () + "/" + GetKey(strKey) + ".sav");
 				if (!object.ReferenceEquals(obj,null))
 				{
 							return (obj as SavedVect4Array).array;
@@ -1679,9 +1683,8 @@ public class SaveData : MonoBehaviour {
 
 		if (!object.ReferenceEquals(ret,null) && bStoreOnObjectList) {
 		
-				// The name passed in is already prefixed, and SetObject prefixes it again. With a
-				// non-empty slot the stored key differs from the one later looked up.
-				SetObject(strName,ret,true);
+				// The name passed in is already prefixed, so it is stored as is.
+				m_objects[strName] = new SavedItem(ret, true, true);
 		}
 		
 		
@@ -1748,7 +1751,7 @@ public class SaveData : MonoBehaviour {
 		{
 				if (GetObject(Key) == null)
 				{
-				m_instance.LoadItem(Key,strType,true);
+				m_instance.LoadItem(GetKey(Key),strType,true);
 
 				} else
 				{
@@ -1952,6 +1955,7 @@ public class SaveData : MonoBehaviour {
 
 
 				// scramble the data with the key
+				data = (byte[])data.Clone();
 				ConvertInPlace(data, key, md5);
 				
 				// run hash again on encrypted data and XOR with key
