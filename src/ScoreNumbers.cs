@@ -65,8 +65,8 @@ public class ScoreNumbers : MonoBehaviour
 			if(c == '/')
 			{
 				// '/' uses the last sprite index offset by the set, and the last kerning entry.
-				img.sprite = m_Numbers[(m_Numbers.Length - 1) + ns];
-				sp = m_Kerning[(m_Numbers.Length - 1)];
+				img.sprite = m_Numbers[10 + ns];
+				sp = m_Kerning[10];
 			}
 			else
 			{
@@ -104,6 +104,10 @@ public class ScoreNumbers : MonoBehaviour
 		}
 		
 		this.Disable();
+		if(cNewSize == 0)
+		{
+			return;
+		}
 		Array.Resize(ref m_ImageObjects, cNewSize);
 		Array.Resize(ref m_Images, cNewSize);
 		
