@@ -39,7 +39,7 @@ public class ShowLightProbes : MonoBehaviour
         {
             for( int i=0; i < lpg.probePositions.Length; i++ )
             {
-                Vector3     pos = lpg.probePositions[i];
+                Vector3     pos = transform.TransformPoint( lpg.probePositions[i] );
 
                 // Half-transparent red, so overlapping spheres stay visible.
                 Color       col = Color.red;
