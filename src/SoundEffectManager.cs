@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 [Serializable]
@@ -578,7 +579,7 @@ public class SoundEffectManager : Singleton<SoundEffectManager>
                                 emissionTransform = xform;
                                 // Only successful lookups are cached; a missing child name is
                                 // searched again on every event.
-                                m_childTransformCache.Add(cachekey, emissionTransform);
+                                m_childTransformCache[cachekey] = emissionTransform;
                                 break;
                             }
                         }
@@ -593,7 +594,7 @@ public class SoundEffectManager : Singleton<SoundEffectManager>
                 case "vol":
                     // If parsing fails, TryParse writes 0, so a malformed "vol" value mutes the
                     // sound instead of keeping 1.
-                    float.TryParse (keyValue[1], out volume);
+                    float.TryParse (keyValue[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out volume);
                     break;
             }
         }
