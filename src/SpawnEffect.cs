@@ -33,6 +33,7 @@ public class SpawnEffect : MonoBehaviour {
     };
 
     private GameObject m_activeParticleInstance;
+    private float m_particleReturnTime;
 
     private AnimationCurve m_activeCurve;
     private float m_curveDuration;
@@ -71,14 +72,13 @@ public class SpawnEffect : MonoBehaviour {
     }
 
     /// <summary>
-    /// Returns any tracked particle instance to the pool and clears all animation state, leaving
-    /// the root bone at whatever scale it last had.
+    /// Drops any tracked particle instance (the pool takes it back on its own) and clears all
+    /// animation state, leaving the root bone at whatever scale it last had.
     /// </summary>
     public void Reset()
     {
         if (m_activeParticleInstance != null)
         {
-            Singleton<EffectsPrefabPool>.Instance.ReturnInstance(m_activeParticleInstance);
             m_activeParticleInstance = null;
         }
 
@@ -120,9 +120,10 @@ public class SpawnEffect : MonoBehaviour {
                     m_activeParticleInstance.transform.localRotation = Quaternion.identity;
                     ParticleSystem system = m_activeParticleInstance.GetComponent<ParticleSystem>();
                     system.Play();
-                    // The pool takes the instance back on its own after 5 seconds, while this
-                    // component still holds the reference until Reset.
+                    // The pool takes the instance back on its own after 5 seconds, and this
+                    // component drops the reference at that time.
                     Singleton<EffectsPrefabPool>.Instance.ReturnInstanceDelayed(m_activeParticleInstance, 5.0f);
+                    m_particleReturnTime = Time.time + 5.0f;
                 }
             }
 
@@ -175,6 +176,7 @@ public class SpawnEffect : MonoBehaviour {
                     ParticleSystem system = m_activeParticleInstance.GetComponent<ParticleSystem>();
                     system.Play();
                     Singleton<EffectsPrefabPool>.Instance.ReturnInstanceDelayed(m_activeParticleInstance, 5.0f);
+                    m_particleReturnTime = Time.time + 5.0f;
                 }
             }
 
@@ -207,6 +209,10 @@ public class SpawnEffect : MonoBehaviour {
     {
         // Each frame the particle is recentred on its parent and pushed 0.5 units toward the main
         // camera, so it draws in front of the enemy.
+        if (m_activeParticleInstance != null && Time.time >= m_particleReturnTime)
+        {
+            m_activeParticleInstance = null;
+        }
         if (m_activeParticleInstance != null)
         {
             m_activeParticleInstance.transform.localPosition = Vector3.zero;
