@@ -75,8 +75,9 @@ public class SplineCamera : CameraBase
         float u = spline.GetClosestPointParam(transform.position, 5, 0, 1, 0.01f, 0.01f);
         u = SplineHelpers.WrapValue(u, 0, 1, WrapMode.Clamp);
         Quaternion quats = spline.GetOrientationOnSpline(u);
-        // A quaternion dot product never falls below -1, so this always leaves Direction false.
-        Direction = Quaternion.Dot(transform.rotation, quats) < -1;
+        // The camera faces against the spline orientation when its forward points away from the
+        // spline's forward.
+        Direction = Vector3.Dot(transform.forward, quats * Vector3.forward) < 0;
     }
 
     public override void SetTarget(Transform newTarget)
