@@ -226,8 +226,11 @@ public class SplineFollower : MonoBehaviour
 			m_speed *= m_interpolatedNodeSpeedMultiplier;
 		}
 		
-		// Moves every frame even when m_isFollowing is false, since that flag is not checked here.
-		m_distanceOffset += m_speed * TimingManager.gameDeltaTime;
+		// Moves only while m_isFollowing is true.
+		if(m_isFollowing)
+		{
+			m_distanceOffset += m_speed * TimingManager.gameDeltaTime;
+		}
 	
 		UpdateInternal();
 	}
