@@ -21,12 +21,12 @@ public class SplineHelpers
             break;
         case WrapMode.Default:
         case WrapMode.Loop:
-            // v is not shifted by start before wrapping: start 2, end 5, v 7 gives Repeat(7,3)=1,
-            // plus 2 = 3.
-            v = Mathf.Repeat(v, end - start) + start;
+            // v is shifted by start before wrapping: start 2, end 5, v 7 gives Repeat(5,3)=2,
+            // plus 2 = 4.
+            v = Mathf.Repeat(v - start, end - start) + start;
             break;
         case WrapMode.PingPong:
-            v = Mathf.PingPong(v, end - start) + start;
+            v = Mathf.PingPong(v - start, end - start) + start;
             break;
         }
 
