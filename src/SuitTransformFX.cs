@@ -147,8 +147,8 @@ public class SuitTransformFX : MonoBehaviour {
                 if (bone.transform == keyBone.transform) {
                     // Folds a repeated bone into one entry, blending the positions by weight so
                     // the result stays on the surface.
-                    keyBone.localPos = Vector3.Lerp(keyBone.localPos, bone.localPos, keyBone.weight / (keyBone.weight + bone.weight));
-                    keyBone.localNormal = Vector3.Lerp(keyBone.localNormal, bone.localNormal, keyBone.weight / (keyBone.weight + bone.weight));
+                    keyBone.localPos = Vector3.Lerp(keyBone.localPos, bone.localPos, bone.weight / (keyBone.weight + bone.weight));
+                    keyBone.localNormal = Vector3.Lerp(keyBone.localNormal, bone.localNormal, bone.weight / (keyBone.weight + bone.weight));
                     keyBone.weight += bone.weight;
                 }
             }
