@@ -134,7 +134,7 @@ public class TestMovePortal : MonoBehaviour
 
         float minDistanceToScale = -9.15f;
         float maxDistanceToScale = -7.9f;
-        float distanceScaleT = Mathf.Clamp01((transform.position.x-minDistanceToScale)/(maxDistanceToScale/minDistanceToScale));
+        float distanceScaleT = Mathf.Clamp01((transform.position.x-minDistanceToScale)/(maxDistanceToScale-minDistanceToScale));
 
         // Smoothstep of the distance factor: t 0.5 gives 0.5, t 0 removes the portal's scale.
         scaleMul *= 3*distanceScaleT*distanceScaleT-2*distanceScaleT*distanceScaleT*distanceScaleT;
