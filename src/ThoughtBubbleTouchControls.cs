@@ -299,12 +299,12 @@ public class ThoughtBubbleTouchControls : Singleton<ThoughtBubbleTouchControls>
 					// its lock.
 					dockLerp = 0.0f;
 					SetMode( Mode.Docked );
-					if( m_soundEmitter != null ) 
-					{
-						Singleton<SoundEffectManager>.instance.StopClip(m_soundEmitter, fadeTime:0.5f);
-						m_soundEmitter = null;
-					}
 					TestMovePortalscript.FadeOut();
+				}
+				if( m_soundEmitter != null ) 
+				{
+					Singleton<SoundEffectManager>.instance.StopClip(m_soundEmitter, fadeTime:0.5f);
+					m_soundEmitter = null;
 				}
 			break;
 			default:
@@ -622,9 +622,8 @@ public class ThoughtBubbleTouchControls : Singleton<ThoughtBubbleTouchControls>
 	        case Mode.Cinematic:
 	        break;
 	        case Mode.Fullscreen:
-				// blendSmoothingMul is used directly as the smoothing base here, unlike the
-				// Cinematic case.
-				float fullscreenBlend = Mathf.Pow( blendSmoothingMul, Time.deltaTime );
+				// blendSmoothingMul scales cinematicBlendSmoothing here, as in the Cinematic case.
+				float fullscreenBlend = Mathf.Pow( cinematicBlendSmoothing*blendSmoothingMul, Time.deltaTime );
 				// The offset just past the near clip plane keeps the quad from being clipped while
 				// it covers the view.
 				portalTransform.position = Vector3.Lerp( cameraPos + cameraForward * (viewCamera.nearClipPlane + 1e-05f), portalTransform.position, fullscreenBlend );
