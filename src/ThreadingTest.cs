@@ -7,7 +7,7 @@ public class ThreadingTest : MonoBehaviour {
 	/// <summary>
 	/// Static and shared by every spinning thread, and OnDisable sets it to stop them.
 	/// </summary>
-	static		bool		abortThreads = false;
+	static volatile	bool		abortThreads = false;
 	static		int			numIncs = 0;
 	float     	nextThread = 3.0f;
 
