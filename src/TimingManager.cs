@@ -50,8 +50,8 @@ public class TimingManager : MonoBehaviour
 	private float			m_scalingDuration			= 0.0f;
 	private float			m_scalingElapsed			= 0.0f;
 	/// <summary>
-	/// Taken once when a blend starts; each Update adds this same value to the elapsed time, not
-	/// the current frame's delta.
+	/// Taken once when a blend starts; each Update adds the current frame's unscaled delta to the
+	/// elapsed time instead.
 	/// </summary>
 	private float			m_lastDeltaTime				= 0.0f;
 	private bool			m_bPaused					= false;
@@ -152,7 +152,7 @@ public class TimingManager : MonoBehaviour
 		if (m_scalingTime)
 		{
 			// Track time
-			m_scalingElapsed += instance.m_lastDeltaTime;
+			m_scalingElapsed += realDeltaTime;
 			// Start 1, target 0.25, half elapsed gives a scale of 0.625.
 			float percentage = m_scalingElapsed / m_scalingDuration;
 			if (percentage >= 1.0f)
