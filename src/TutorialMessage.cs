@@ -255,12 +255,14 @@ public class TutorialMessage : MonoBehaviour, ISaveData {
 						SaveData.SetInt("Tutorial"+unlocked.ResourceName, 1);
 						SaveData.Save();
 						
+						m_bGauntlet = false;
 						m_Objects[0] = LoadTutorial(unlocked.ResourceName);
 						
 						if(m_Objects[0] != null)
 						{
 							HUDSettings.Instance.m_LevelStartEnd.gameObject.SetActive(false);
 							m_State = State.UnlockedTutorial;
+							m_bWasPaused = TimingManager.IsPaused;
 							TimingManager.Pause();
 							Singleton<CameraManager>.Instance.m_fadeWhilstPaused = true;
 							SetSaturation();
