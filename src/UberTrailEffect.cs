@@ -148,6 +148,15 @@ public class UberTrailEffect : MonoBehaviour {
 			rendererObject.SetActive(false);
 	}
 
+	void OnDestroy()
+	{
+		if (rendererObject)
+			Destroy(rendererObject);
+
+		if (mesh)
+			Destroy(mesh);
+	}
+
 	public void Reset()
 	{
 		// Guards against OnEnable running before Start has allocated the buffers.
