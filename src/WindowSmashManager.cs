@@ -79,7 +79,7 @@ public class WindowSmashManager : MonoBehaviour
                 }
 
                 // Set the positions
-                for (int i = 0; i < particles.Length; ++i)
+                for (int i = 0; i < particles.Length && i < shatterPoints.Count; ++i)
                 {
                     particles[i].position = shatterPoints[i];
 
