@@ -83,12 +83,20 @@ public class analyticsSend : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Empties the queue while writing it, so events queued after a flush start a fresh list.
+	/// Empties the queue while writing it, except an event still being sent, so events queued after a flush start a fresh list.
 	/// Example: 3 events give a 16-byte array.
 	/// </summary>
 	void flushQueueTobytes()
 	{
 		int numItems = dataToSend.Count;
+		// The head is still being sent, so it stays queued and is not written out.
+		bool keepHead = comsStatus == WWWState.Sending && numItems > 0;
+		analytics_events head = default(analytics_events);
+		if(keepHead)
+		{
+			head = dataToSend.Dequeue();
+			numItems--;
+		}
 		saveArray = new byte[(numItems + 1) * 4];
 		int intSize = 4;
 		byte[] countBytes = System.BitConverter.GetBytes(dataToSend.Count);
@@ -105,6 +113,10 @@ public class analyticsSend : MonoBehaviour
 			saveArray[offSet+2] = enumBytes[2];
 			saveArray[offSet+3] = enumBytes[3];
 			offSet += intSize;
+		}
+		if(keepHead)
+		{
+			dataToSend.Enqueue(head);
 		}
 		SaveData.SaveByteArrayExplicitKey(saveArray,"AnalyticsDump");
 	}
@@ -129,9 +141,10 @@ public class analyticsSend : MonoBehaviour
 			lastSent = dataToSend.Dequeue().ToString();
 			comsStatus = WWWState.Ready;
 		} else {
-			// Failed is never reset here, so Update stops sending until comsStatus is set to Ready
-			// again.
+			// The failed event stays at the head and Update retries it after a wait.
 			comsStatus = WWWState.Failed;
+			yield return new WaitForSeconds(10.0f);
+			comsStatus = WWWState.Ready;
 		}
 	}
 	

@@ -668,6 +668,7 @@ public class MissionJobsTests
 	// The events queued for the stats server, as the game writes them out on a flush.
 	static List<analytics_events> Events()
 	{
+		TreehouseJobs2Tests.LetTheSendInFlightFinish();
 		analyticsSend.FlushStats();
 		byte[] dump = SaveData.LoadByteArrayExplicitKey("AnalyticsDump");
 		List<analytics_events> events = new List<analytics_events>();

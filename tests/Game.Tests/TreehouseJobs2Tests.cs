@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -71,9 +73,22 @@ public class TreehouseJobs2Tests : IDisposable
 	// the events queued for the stats server, as the game's own flush writes them
 	internal static analytics_events[] Sent()
 	{
+		LetTheSendInFlightFinish();
 		analyticsSend.FlushStats();
 		byte[] b = SaveData.LoadByteArrayExplicitKey("AnalyticsDump");
 		return Enumerable.Range(1, BitConverter.ToInt32(b, 0)).Select(i => (analytics_events)BitConverter.ToInt32(b, i * 4)).ToArray();
+	}
+
+	// the flush leaves out the event whose send is still in flight, so that send is let finish first
+	internal static void LetTheSendInFlightFinish()
+	{
+		analyticsSend sender = UnityEngine.Object.FindObjectOfType<analyticsSend>();
+		FieldInfo status = typeof(analyticsSend).GetField("comsStatus", BindingFlags.NonPublic | BindingFlags.Instance);
+		for (int i = 0; i < 1000 && sender != null && status.GetValue(sender).ToString() == "Sending"; i++)
+		{
+			Thread.Sleep(5);
+			EngineHost.RunFrame();
+		}
 	}
 
 	[Fact]
