@@ -60,8 +60,8 @@ public class ModelTransition : MonoBehaviour
 
     public ParticleSystem particleSystemTemplate;
 
-    Transform[] sourceSkeletonTransforms;
-    Transform[] targetSkeletonTransforms;
+    Transform[] sourceSkeletonTransforms = new Transform[0];
+    Transform[] targetSkeletonTransforms = new Transform[0];
 
     Vector3[] sourceSkeletonBonePositions;
     Vector3[] targetSkeletonBonePositions;
@@ -115,7 +115,7 @@ public class ModelTransition : MonoBehaviour
                     // When no target bone is assigned, the first transform under the target root
                     // with the same name, found depth-first, is used instead. If none exists, the
                     // entry stays null and is skipped when scaling.
-                    if (boneInfo.targetBone == null)
+                    if (boneInfo.targetBone == null && targetSkeletonRootTransform != null)
                     {
                         Transform t = FindRecursive(targetSkeletonRootTransform, boneInfo.sourceBone.name);
                         boneInfo.targetBone = t;
