@@ -74,6 +74,30 @@ public class MissionJobsTests
 	}
 
 	[Fact]
+	public void TheShotFollowedInBulletTimeIsInFrontOfTheMissileCamera()
+	{
+		ArenaCombat arena = null;
+		MissileCameraManager missileCam = null;
+		Mission("Arena_Crash_Site", game =>
+		{
+			arena = Section<ArenaCombat>(game, "Arena");
+			Wave(arena, 1);
+			missileCam = Gun(game);
+		});
+		EngineHost.RunFrames(30);
+		BadGuy grunt = arena.m_firstWave.GetComponentInChildren<BadGuy>();
+
+		Tap(Camera.main.WorldToScreenPoint(grunt.transform.position));
+		ProjectileBase shot = FiredShot();
+		EngineHost.RunFrames(5);
+		Assert.True(missileCam.IsTracking());
+		Transform view = Camera.main.transform;
+		Assert.True(Vector3.Dot(view.forward, shot.transform.position - view.position) > 0f);
+		Shoot(grunt.gameObject, shot);
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
 	public void CaughtEnemyMortarIsAimedByADownwardDragAndThrownBack()
 	{
 		GameData.Get().GetProgressItem<ProgressItem>("Upgrade_SecondaryFire_Lvl1").progressState = ProgressItem.ProgressState.Completed;
