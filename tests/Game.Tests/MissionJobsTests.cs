@@ -536,12 +536,19 @@ public class MissionJobsTests
 			rail.sectionCamera = New<SimpleFixedCam>("RailCam");
 			rail.m_splineFollower = Follower(rail.transform, 1f);
 			rail.m_firstPersonCam = New<SimpleFixedCam>("FirstPerson");
+			rail.m_firstPersonCam.transform.position = new Vector3(0f, 0f, 10f);
+			rail.m_firstPersonCam.positionBlend = CameraBase.CameraBlendMode.Blend;
 			rail.m_flyByCam = New<SimpleFixedCam>("FlyBy");
 		});
 		EngineHost.RunFrame();
+		Transform view = Camera.main.transform;
+		Assert.Equal(Vector3.zero, view.position);
 
 		Tap(new Vector2(400f, 300f));
 		Assert.Same(rail.m_firstPersonCam, CameraManager.Instance.GetCurrentCamera());
+		Assert.True(view.position.z < 5f); // the first-person view blends in over its smooth time
+		EngineHost.RunFrames(30);
+		Assert.Equal(10f, view.position.z, 0.5f);
 		Tap(new Vector2(400f, 300f));
 		Assert.Same(rail.m_flyByCam, CameraManager.Instance.GetCurrentCamera());
 		Tap(new Vector2(400f, 300f));
