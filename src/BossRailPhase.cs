@@ -33,7 +33,7 @@ public class BossRailPhase : RailSceneBase
 		
 		// Activate runs before base.BeginSection, and targets m_heroTargetTransform when it is
 		// set.
-		m_welvalioController.Activate( m_phase, (m_heroTargetTransform ?? TheGame.Instance.hero.transform ) );
+		m_welvalioController.Activate( m_phase, (m_heroTargetTransform != null ? m_heroTargetTransform : TheGame.Instance.hero.transform ) );
 		base.BeginSection();
 	}
 
