@@ -14,6 +14,9 @@ public class CombatTests
 	[Fact]
 	public void PoolHandsBackAReturnedEnemyRestored()
 	{
+		GameObject button = new GameObject("BadGuyAttack");
+		button.AddComponent<RectTransform>();
+		button.AddComponent<UIUnityEventForwarder>();
 		GameObject template = new GameObject("Grunt");
 		template.SetActive(false);
 		template.AddComponent<Animator>();
@@ -21,6 +24,7 @@ public class CombatTests
 		template.AddComponent<CharacterPhysics>();
 		template.AddComponent<CharacterHealth>();
 		BadGuy prefab = template.AddComponent<BadGuy>();
+		prefab.m_canTapAttack = true;
 
 		BadGuyPool pool = new GameObject("Pool").AddComponent<BadGuyPool>();
 		pool.m_initData = new[] { new BadGuyPool.InitData { m_prefab = prefab, m_numInstancesNeeded = 1 } };
@@ -29,6 +33,7 @@ public class CombatTests
 
 		BadGuy first = pool.GetInstance(prefab);
 		Assert.True(first.gameObject.activeSelf);
+		Assert.True(first.SetAttackTarget());
 		first.GetHealth().KillMeQuick();
 		pool.ReturnInstance(first);
 		Assert.False(first.gameObject.activeSelf);
@@ -37,6 +42,10 @@ public class CombatTests
 		Assert.Same(first, again);
 		Assert.True(again.gameObject.activeSelf);
 		Assert.False(again.GetHealth().isDead);
+		again.Despawn();
+		EngineHost.RunFrame();
+		Assert.Same(again, pool.GetInstance(prefab));
+		Assert.True(again.SetAttackTarget()); // its tap button, gone with the despawn, is made again
 	}
 
 	[Fact]
