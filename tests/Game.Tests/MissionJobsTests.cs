@@ -290,6 +290,35 @@ public class MissionJobsTests
 	}
 
 	[Fact]
+	public void EnemyAtANodeWithAThrowActionPicksUpAMortar()
+	{
+		BadGuy grunt = null;
+		Mission("Arena_Crash_Site", game =>
+		{
+			ArenaCombat arena = Section<ArenaCombat>(game, "Arena");
+			New<NavigationNode>("Node", arena.transform);
+			BadGuyPath path = New<BadGuyPath>("Path", arena.transform);
+			path.m_nodes.Add(new BadGuyNode { m_direction = true, m_spline = Spline(arena.transform, new Vector3(0f, 0f, 5f), new Vector3(0f, 0f, 4f)), m_exitNodes = new List<BadGuyNode>(),
+				m_pathAction = new List<PathAction> { new PathAction { m_action = PathAction.Action.Throw, m_timeMin = 1f, m_timeMax = 1f } } });
+			grunt = Grunt();
+			grunt.transform.parent = arena.transform;
+			ProjectileCombat.BadGuyProjectileCombat thrower = grunt.gameObject.AddComponent<ProjectileCombat.BadGuyProjectileCombat>();
+			thrower.m_missileType = ProjectileType.PlayerMortarLvl1;
+			thrower.m_rightProjectileHoldTransform = New<Transform>("Hand", grunt.transform);
+			path.m_badGuys.Add(grunt);
+			MortarPool<MortarProjectile>();
+			UI<UIUnityEventForwarder>("MortarDetonator");
+			New<CharacterIntroductions>("Intros");
+		});
+		EngineHost.RunFrame();
+		Walk(grunt, new Vector3(0f, 0f, 4f));
+		EngineHost.RunFrames(30);
+
+		Assert.Single(ProjectileManager.ActiveInstance.GetActiveProjectilesOfType(ProjectileType.PlayerMortarLvl1));
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
 	public void TappedAttackerIsFoughtInTheFightBoxAndTheArenaResumes()
 	{
 		ArenaCombat arena = null;
