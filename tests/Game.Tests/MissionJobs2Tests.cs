@@ -211,15 +211,34 @@ public class MissionJobs2Tests
 		tutorial.m_UnlockedItems = new[] { new TutorialMessage.UnlockTutorial { SuitItem = "Upgrade_Helmet", ResourceName = "TutorialTapShoot" } };
 		tutorial.CheckStartTutorial();
 		tutorial.HideHelp();
+		// help opened and closed from the pause menu before the item is done
+		GauntletOverlay overlay = Overlay();
+		overlay.m_Tutorials = tutorial;
+		tutorial.ResourceNames = new[] { tutorial.ResourceNames[0], tutorial.ResourceNames[0], tutorial.ResourceNames[0] };
+		tutorial.m_GauntletMask = New<RectTransform>("Mask").gameObject;
+		EngineHost.RunFrames(2);
+		overlay.ShowHide();
+		EngineHost.RunFrames(40);
+		overlay.ShowHelp();
+		EngineHost.RunFrames(20);
+		overlay.HideHelp();
+		EngineHost.RunFrames(20);
+		overlay.ShowHide();
+		EngineHost.RunFrames(2);
+		Assert.False(TimingManager.IsPaused);
 
 		tutorial.CheckStartTutorial();
 		Assert.False(tutorial.IsActive);
 		GameData.Get().GetProgressItem<ProgressItem>("Upgrade_Helmet").progressState = ProgressItem.ProgressState.Completed;
 		tutorial.CheckStartTutorial();
 		Assert.True(tutorial.IsActive);
+		Assert.True(TimingManager.IsPaused);
 		Assert.Equal(1, SaveData.GetInt("TutorialTutorialTapShoot"));
 
-		tutorial.GetComponentInChildren<TutorialNextPageButton>().EndTutorial();
+		TutorialNextPageButton page = tutorial.GetComponentInChildren<TutorialNextPageButton>(); // shown, not under the hidden wrist mask
+		Assert.NotNull(page);
+		page.EndTutorial();
+		EngineHost.RunFrame();
 		tutorial.CheckStartTutorial();
 		Assert.False(tutorial.IsActive);
 		Assert.False(TimingManager.IsPaused);
