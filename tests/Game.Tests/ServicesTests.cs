@@ -40,6 +40,60 @@ public class ServicesTests
 		Assert.Equal(Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(url))), e.Checksum);
 	}
 
+	static string FreeAddress()
+	{
+		System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		probe.Start();
+		string address = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		return address;
+	}
+
+	static void RunFramesUntil(Func<bool> done, int frames)
+	{
+		for (int i = 0; i < frames && !done(); i++)
+		{
+			EngineHost.RunFrame();
+			System.Threading.Thread.Sleep(5);
+		}
+	}
+
+	[Fact]
+	public void EventThatFailedWhileTheServerWasDownIsSentOnceItIsBack()
+	{
+		string address = FreeAddress();
+		analyticsSend.SendEvent(analytics_events.session_first);
+		UnityEngine.Object.FindObjectOfType<analyticsSend>().serverAddress = address;
+		RunFramesUntil(() => false, 30); // nothing listens yet: the send fails
+		StatsServer server = new StatsServer();
+		server.Start(address);
+		try { RunFramesUntil(() => server.Events.Count > 0, 900); }
+		finally { server.Stop(); }
+
+		Assert.Equal("testapp_Google:session_first", Assert.Single(server.Events).Query);
+	}
+
+	[Fact]
+	public void PauseWhileAnEventIsBeingSentKeepsItOutOfTheDumpAndSendsTheNextOne()
+	{
+		string address = FreeAddress();
+		StatsServer server = new StatsServer();
+		server.Start(address);
+		try
+		{
+			SaveData.GetInstance();
+			analyticsSend.SendEvent(analytics_events.session_first);
+			UnityEngine.Object.FindObjectOfType<analyticsSend>().serverAddress = address;
+			EngineHost.RunFrame(); // the send starts
+			EngineHost.ApplicationPause(true);
+			RunFramesUntil(() => server.Events.Count > 1, 300);
+		}
+		finally { server.Stop(); }
+
+		Assert.Equal(new[] { "testapp_Google:session_first", "testapp_Google:appilcation_quit" }, server.Events.Select(e => e.Query));
+		Assert.Equal(new byte[4], SaveData.LoadByteArrayExplicitKey("AnalyticsDump"));
+	}
+
 	[Fact]
 	public void ProgressGraphLoadsInCraftingOrderAndUnlocksFromPlaypoints()
 	{
