@@ -142,6 +142,12 @@ public class MissionJobsTests
 		Finger(500f, TouchPhase.Moved);
 		Finger(300f, TouchPhase.Moved);
 		Finger(300f, TouchPhase.Moved);
+		// Held past the 2 second aim limit, the slow motion blends back to normal time in half a
+		// real second.
+		Assert.True(Time.timeScale < 1f);
+		for (int frame = 0; frame < 80; frame++)
+			Finger(300f, TouchPhase.Moved);
+		Assert.Equal(1f, Time.timeScale);
 		grunt.transform.position = TheGame.Instance.hero.GetComponent<HeroProjectileMortarPath>().landingPoint + new Vector3(0.3f, 0f, 0f);
 		Finger(300f, TouchPhase.Moved);
 		Finger(300f, TouchPhase.Ended);
