@@ -303,6 +303,24 @@ public class MissionJobs2Tests
 	}
 
 	[Fact]
+	public void ShotHoleOnAWallAwayFromTheOriginLiesInsideTheDecalMeshBounds()
+	{
+		Mission(g => New<DecalManager>("Decals").m_materials = new[] { new DecalManager.DecalMaterial() });
+		MeshCollider wallCollider = New<MeshCollider>("Wall");
+		wallCollider.transform.position = new Vector3(4f, 1f, 10f);
+		wallCollider.sharedMesh = new Mesh { vertices = new[] { new Vector3(-1f, -1f, 0f), new Vector3(1f, -1f, 0f), new Vector3(1f, 1f, 0f), new Vector3(-1f, 1f, 0f) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
+
+		DecalManager.Get().AddSingleDecal(DecalManager.DecalTypeId.kDecalTypeDamageSingle, new DecalManager.CollisionInfo(wallCollider, Vector3.back, new Vector3(4.3f, 0.7f, 10f), 0), 0f, 0.25f, -1);
+		EngineHost.RunFrame();
+		Mesh decals = DecalManager.Get().GetComponent<MeshFilter>().sharedMesh;
+		Vector3[] used = decals.triangles.Distinct().Select(i => decals.vertices[i]).ToArray();
+		Assert.True(used.Length > 2);
+		Vector3 min = decals.bounds.min - Vector3.one * 0.001f, max = decals.bounds.max + Vector3.one * 0.001f;
+		Assert.All(used, v => Assert.True(v.x >= min.x && v.y >= min.y && v.z >= min.z && v.x <= max.x && v.y <= max.y && v.z <= max.z, v + " outside " + decals.bounds));
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
 	public void TappingTheEdgeArrowOfAnEnemyOffTheScreenTargetsIt()
 	{
 		EnemyIndicators indicators = null;
