@@ -513,6 +513,35 @@ public class TreehouseJobsTests
 	}
 
 	[Fact]
+	public void CuttingOutTheMarkedHalfOfAFineTemplateMakesACraftablePiece()
+	{
+		LevelBase level = Level<LevelBase>();
+		Hero();
+		new GameObject("InfoBox").AddComponent<InfoBox>();
+		DrawingBoard board = SuitPart("Helmet", "SPDP_0");
+		board.meshIsCuttable = true;
+		board.type = DrawingBoard.DrawingBoardType.CutoutPieceTemplate;
+		// A 512x512 piece map whose lower half is the red piece.
+		Texture2D map = new Texture2D(512, 512);
+		Color32[] texels = new Color32[512 * 512];
+		for (int i = 0; i < texels.Length; i++) texels[i] = i < texels.Length / 2 ? new Color32(255, 0, 0, 255) : new Color32(255, 255, 255, 255);
+		map.SetPixels32(texels);
+		board.gameObject.AddComponent<PieceMapper>().pieceMapTexture = map;
+		CraftingSectionController table = CraftTable(board.transform.parent.gameObject);
+		table.m_kitPrefabFreeform = new GameObject("Pens");
+		Child(table.m_kitPrefabFreeform, "Scissors").AddComponent<CraftingObj>().doesCut = true;
+		table.targetSuitCustomizer = SuitCustomizer.Instance;
+		TreehouseCutBadge craft = CraftSection(level, "Craft");
+		craft.m_workingCraftableObject = GameData.Get().GetProgressItem<ProgressItemSuitComponent>("Upgrade_Helmet");
+		level.initialSection = craft;
+		EngineHost.RunFrames(5);
+
+		Stroke(board, table.GetComponentInChildren<CraftingObj>(), new Vector2(-0.1f, 0.5f), new Vector2(1.1f, 0.5f));
+		Assert.True(board.HasActiveCraftablePiece());
+		Assert.InRange(board.GetActivateCraftablePiece().percentPieceCoveringSource, 90f, 100f);
+	}
+
+	[Fact]
 	public void AStuckBeltTankStaysOnAndTheNextTankKitHoldsOnlyItsOwnBox()
 	{
 		LevelBase level = Level<LevelBase>();
