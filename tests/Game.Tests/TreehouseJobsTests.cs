@@ -542,6 +542,31 @@ public class TreehouseJobsTests
 	}
 
 	[Fact]
+	public void AHelmetCardWithASecondMeshWithoutNormalsIsBuiltForCutting()
+	{
+		LevelBase level = Level<LevelBase>();
+		Hero();
+		new GameObject("InfoBox").AddComponent<InfoBox>();
+		DrawingBoard board = SuitPart("Helmet", "SPDP_0");
+		board.meshIsCuttable = true;
+		// The visor, a second card beside the first that carries no normals or tangents.
+		GameObject visor = Drawable(board.transform.parent.gameObject, "Visor");
+		visor.transform.localPosition = new Vector3(2f, 0f, 0f);
+		board.m_secondaryMeshes = new[] { visor.GetComponent<MeshFilter>() };
+		CraftingSectionController table = CraftTable(board.transform.parent.gameObject);
+		table.m_kitPrefabFreeform = new GameObject("Pens");
+		table.targetSuitCustomizer = SuitCustomizer.Instance;
+		TreehouseCutBadge craft = CraftSection(level, "Craft");
+		craft.m_workingCraftableObject = GameData.Get().GetProgressItem<ProgressItemSuitComponent>("Upgrade_Helmet");
+		level.initialSection = craft;
+		EngineHost.RunFrames(5);
+
+		Transform card = board.transform.Find("OutputCraftMesh");
+		Assert.NotNull(card);
+		Assert.False(visor.GetComponent<MeshRenderer>().enabled);
+	}
+
+	[Fact]
 	public void AStuckBeltTankStaysOnAndTheNextTankKitHoldsOnlyItsOwnBox()
 	{
 		LevelBase level = Level<LevelBase>();
