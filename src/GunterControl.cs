@@ -1,11 +1,11 @@
 using UnityEngine;
 
 public class GunterControl : BadGuy {
-    public GameObject m_chargeWeaponEffectsPrefab = (GameObject)null;
+    public GameObject m_chargeWeaponEffectsPrefab = null;
     public float m_chargeWeaponEffectDestroyDelay;
-    public string[] m_chargeWeaponSoundIds = (string[])null;
-    private GameObject m_chargeWeaponEffectsInstance = (GameObject)null;
-    private SoundEffectManager.Emitter m_emitter = (SoundEffectManager.Emitter)null;
+    public string[] m_chargeWeaponSoundIds = null;
+    private GameObject m_chargeWeaponEffectsInstance = null;
+    private SoundEffectManager.Emitter m_emitter = null;
 
     protected override void OnAwake() {
         base.OnAwake();
@@ -14,8 +14,8 @@ public class GunterControl : BadGuy {
     protected override void OnDisable() {
         // Stops only the sound; the effect instance is left to its scheduled return.
         if (this.m_emitter != null) {
-            Singleton<SoundEffectManager>.Instance.StopClip((SoundEffectManager.Emitter)this.m_emitter, 0.0f);
-            this.m_emitter = (SoundEffectManager.Emitter)null;
+            Singleton<SoundEffectManager>.Instance.StopClip(this.m_emitter, 0.0f);
+            this.m_emitter = null;
         }
         base.OnDisable();
     }
@@ -25,14 +25,14 @@ public class GunterControl : BadGuy {
         // the fields, so whichever runs later skips them.
         if (this.m_animState.GetLayerState(AnimState.Layer.Main) == AnimState.State.Shot) {
             if (this.m_emitter != null) {
-                Singleton<SoundEffectManager>.Instance.StopClip((SoundEffectManager.Emitter)this.m_emitter, 0.0f);
-                this.m_emitter = (SoundEffectManager.Emitter)null;
+                Singleton<SoundEffectManager>.Instance.StopClip(this.m_emitter, 0.0f);
+                this.m_emitter = null;
             }
-            if ((Object)this.m_chargeWeaponEffectsInstance != (Object)null) {
+            if (this.m_chargeWeaponEffectsInstance != null) {
                 // Lets the effect linger for the configured delay, unlike the immediate return on
                 // the "shoot" event.
                 Singleton<EffectsPrefabPool>.Instance.ReturnInstanceDelayed(this.m_chargeWeaponEffectsInstance, this.m_chargeWeaponEffectDestroyDelay);
-                this.m_chargeWeaponEffectsInstance = (GameObject)null;
+                this.m_chargeWeaponEffectsInstance = null;
             }
         }
         base.OnUpdate();
@@ -42,7 +42,7 @@ public class GunterControl : BadGuy {
         base.FireAtTarget(target);
         // Sound plays only when the effect does; without a prefab, medium particles or a pool,
         // neither starts.
-        if ((Object)this.m_chargeWeaponEffectsPrefab != (Object)null && QualityDetection.enableMediumParticles && Singleton<EffectsPrefabPool>.Exists()) {
+        if (this.m_chargeWeaponEffectsPrefab != null && QualityDetection.enableMediumParticles && Singleton<EffectsPrefabPool>.Exists()) {
             this.m_chargeWeaponEffectsInstance = Singleton<EffectsPrefabPool>.Instance.GetInstance(this.m_chargeWeaponEffectsPrefab.gameObject);
             this.m_chargeWeaponEffectsInstance.transform.parent = this.m_weaponMuzzleTransform;
             this.m_chargeWeaponEffectsInstance.transform.localPosition = Vector3.zero;
@@ -62,14 +62,14 @@ public class GunterControl : BadGuy {
         if (ev != null) {
             if (!(ev == "shoot"))
                 return;
-            if ((Object)this.m_chargeWeaponEffectsInstance != (Object)null) {
+            if (this.m_chargeWeaponEffectsInstance != null) {
                 Singleton<EffectsPrefabPool>.Instance.ReturnInstance(this.m_chargeWeaponEffectsInstance);
-                this.m_chargeWeaponEffectsInstance = (GameObject)null;
+                this.m_chargeWeaponEffectsInstance = null;
             }
             if (this.m_emitter == null)
                 return;
-            Singleton<SoundEffectManager>.Instance.StopClip((SoundEffectManager.Emitter)this.m_emitter, 0.0f);
-            this.m_emitter = (SoundEffectManager.Emitter)null;
+            Singleton<SoundEffectManager>.Instance.StopClip(this.m_emitter, 0.0f);
+            this.m_emitter = null;
         }
     }
 
