@@ -75,7 +75,7 @@ public class FireGruntParticleController : MonoBehaviour {
 
 	public void OnFreeze(IceMortar mortar)
 	{
-		BadGuy badGuy = GetComponent<BadGuy>() as BadGuy;
+		BadGuy badGuy = GetComponent<BadGuy>();
 		// Without a BadGuy component the fire always goes out; otherwise only if that enemy can be
 		// frozen.
 		if (badGuy == null || badGuy.CanBeFrozen())

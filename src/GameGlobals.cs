@@ -103,7 +103,7 @@ public class GameGlobals : MonoBehaviour {
 		}
 	
 		// Falls back to creating a new object only when none is found in the loaded scenes.
-		m_instance = GameObject.FindObjectOfType<GameGlobals>() as GameGlobals; 
+		m_instance = GameObject.FindObjectOfType<GameGlobals>(); 
 		if (m_instance == null)
 		{
 			GameObject instanceObject = new GameObject("Game Parameters");

@@ -1365,7 +1365,7 @@ public class SaveData : MonoBehaviour {
 				
 							ReadV3Array(binread,vertexlen,ref verts);
 							 
-							m.vertices = verts as Vector3[];
+							m.vertices = verts;
 				
 				
 							if ((flag & 2) != 0) {

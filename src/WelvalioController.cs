@@ -136,8 +136,8 @@ public class WelvalioController : MonoBehaviour
             }
         }
 
-        m_animator = GetComponent<Animator>() as Animator;
-        m_health = GetComponent<CharacterHealth>() as CharacterHealth;
+        m_animator = GetComponent<Animator>();
+        m_health = GetComponent<CharacterHealth>();
         m_colliders = GetComponentsInChildren<Collider>( true );
 
         m_allWeakspots = GetComponentsInChildren<WelvalioWeakspot> ( true );

@@ -23,9 +23,9 @@ public class BadGuyProjectileCombat: ProjectileCombatBase
 	{
         base.OnAwake();
 
-		m_badGuy = GetComponent<BadGuy>() as BadGuy;
+		m_badGuy = GetComponent<BadGuy>();
 
-	   m_jabbering = GetComponent<BadGuyJabbering>() as BadGuyJabbering;
+	   m_jabbering = GetComponent<BadGuyJabbering>();
 	}
 
 	public bool IsHoldingProjectile()
@@ -48,7 +48,7 @@ public class BadGuyProjectileCombat: ProjectileCombatBase
 	public void ThrowMissile()
 	{
 		Transform target = Singleton<TheGame>.Instance.hero.transform;
-		HeroProjectileCombat hpc = Singleton<TheGame>.Instance.hero.GetHeroProjectileCombatController() as HeroProjectileCombat;
+		HeroProjectileCombat hpc = Singleton<TheGame>.Instance.hero.GetHeroProjectileCombatController();
 		if(hpc  && hpc.m_mortarTarget)
 		{
 			target = hpc.m_mortarTarget;
@@ -144,7 +144,7 @@ public class BadGuyProjectileCombat: ProjectileCombatBase
 	public virtual void BeginCombat()
 	{
 		HeroControlScript hero = Singleton<TheGame>.Instance.hero;
-		base.BeginCombat(hero.GetHeroProjectileCombatController() as ProjectileCombatBase);
+		base.BeginCombat(hero.GetHeroProjectileCombatController());
 	}
 
 	public override void UpdateCombat()
