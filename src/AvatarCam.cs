@@ -72,7 +72,7 @@ public class AvatarCam : CameraBase
             if (m_tweenTimer >= maxTweenDuration)
             {
                 m_tweening = false;
-                m_tweenTimer = (float)maxTweenDuration;
+                m_tweenTimer = maxTweenDuration;
             }
 
             // See where we are on the tween curve

@@ -168,7 +168,7 @@ public class BlendEnvMapProbes : MonoBehaviour {
         // Draw probe positions
         if (ShowEnvMapPositions && m_positions.Length > 0) {
             for (int i = 0; i < m_positions.Length; ++i) {
-                Vector3 position = (Vector3)m_positions[i];
+                Vector3 position = m_positions[i];
                 Color c = Color.red;
                 c.a = 0.5f;
                 Gizmos.color = c;

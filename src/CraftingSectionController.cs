@@ -1403,7 +1403,7 @@ public class CraftingSectionController : MonoBehaviour, ISaveData {
 					RaycastHit hit;
 					if (Physics.Raycast(ray, out hit)) {
 						db2 = hit.collider.gameObject.GetComponentInParent<DrawingBoard>();
-						hitUV = (Vector2) FindHitUV(hit);
+						hitUV = FindHitUV(hit);
 					}
 					if (db2 != null) {
 						if (currentTool==null) {
@@ -1818,7 +1818,7 @@ public class CraftingSectionController : MonoBehaviour, ISaveData {
 			RaycastHit hit;
 			if (Physics.Raycast(ray, out hit)) {
 				db2 = hit.collider.gameObject.GetComponentInParent<DrawingBoard>();
-				hitUV = (Vector2) FindHitUV(hit);
+				hitUV = FindHitUV(hit);
 			}
 
 			if (db2!=m_prevSpanPoint.drawObject) {
@@ -1861,7 +1861,7 @@ public class CraftingSectionController : MonoBehaviour, ISaveData {
 					if (Physics.Raycast(nextRay, out nextHit)) {
 						DrawingBoard nextDB = nextHit.collider.gameObject.GetComponentInParent<DrawingBoard>();
 						if (nextDB==db2) {
-							var nextUV = (Vector2) FindHitUV(nextHit);
+							var nextUV = FindHitUV(nextHit);
 
 							if (Vector2.Distance(nextUV, hitUV)<=0.1f) {
 								Vector2 tip = hitUV - (nextUV-hitUV);

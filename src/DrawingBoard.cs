@@ -271,9 +271,9 @@ public class DrawingBoard : PimpedMonoBehaviour
 		brushMeshRenderer.sharedMaterial = brushMaterial;
 		mitreMeshRenderer.sharedMaterial = brushMaterial;
 
-		brushMaterialNoAlpha = (Material)Instantiate (((MeshRenderer)canvasBrushObjNoAlpha.GetComponent<MeshRenderer> ()).sharedMaterial);
-		((MeshRenderer)canvasBrushObjNoAlpha.GetComponent<MeshRenderer> ()).sharedMaterial = brushMaterialNoAlpha;
-		((MeshRenderer)canvasMitreObjNoAlpha.GetComponent<MeshRenderer> ()).sharedMaterial = brushMaterialNoAlpha;
+		brushMaterialNoAlpha = (Material)Instantiate (canvasBrushObjNoAlpha.GetComponent<MeshRenderer> ().sharedMaterial);
+		canvasBrushObjNoAlpha.GetComponent<MeshRenderer> ().sharedMaterial = brushMaterialNoAlpha;
+		canvasMitreObjNoAlpha.GetComponent<MeshRenderer> ().sharedMaterial = brushMaterialNoAlpha;
 
 		canvasCamera = canvasCameraObj.GetComponent<Camera>();
 
@@ -564,7 +564,7 @@ public class DrawingBoard : PimpedMonoBehaviour
 	{
 		SetDrawMode(DrawMode.StaticMipTexture, false);
 		Starship.Assert(staticTexture != null, string.Empty);
-		return (Texture2D) staticTexture;
+		return staticTexture;
 	}
 	
 	/// <summary>
@@ -808,7 +808,7 @@ public class DrawingBoard : PimpedMonoBehaviour
 		brushMaterialNoAlpha.SetColor("BrushColor", curColour);
 
 		// Tools whose chalk alpha is below 32 count as erasers and skip the no-alpha brush.
-		currentToolIsErasing = ((int) curColour.a) < 32;
+		currentToolIsErasing = curColour.a < 32;
 		currentToolIsCutting = drawingTool.doesCut;
     }
 

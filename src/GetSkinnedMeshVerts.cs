@@ -307,7 +307,7 @@ public class GetSkinnedMeshVerts : MonoBehaviour
 			sweepIndex = 0;
 		}
 
-		var color32 = new Color32((byte)255, (byte)255, (byte)255, (byte)255);
+		var color32 = new Color32(255, 255, 255, 255);
 
 		int numSamples = 0;
 		var selfPos = base.transform.position;

@@ -1568,11 +1568,11 @@ public class HeroControlScript : StateMachineBehaviourEx, HeroControlInterface
         switch ( LevelLoad.CurrentLevel )
         {
             case LevelLoad.KnownScenes.ArenaCrashSite:
-                analyticsSend.SendEvent( (analytics_events) (analytics_events.death_arena1 + nPhase)  );
+                analyticsSend.SendEvent( analytics_events.death_arena1 + nPhase  );
                 break;
 
             case LevelLoad.KnownScenes.MainRail1:
-                analyticsSend.SendEvent( (analytics_events) (analytics_events.death_rail1 + nPhase ) );
+                analyticsSend.SendEvent( analytics_events.death_rail1 + nPhase );
                 break;
 
             case LevelLoad.KnownScenes.BossRail1:
@@ -1799,7 +1799,7 @@ public class HeroControlScript : StateMachineBehaviourEx, HeroControlInterface
                     }
 
                     // Greater chance of playing a cool anim the more suit parts are unlocked
-                    float thing = Mathf.Clamp01(((float)(anims)) / ((float)(6f)));
+                    float thing = Mathf.Clamp01(((float)(anims)) / 6f);
                     // More completed suit parts makes indices 8..11 likelier, because the integer
                     // Random.Range excludes its max. Example: 3 parts gives 0.5, which the roll in
                     // [0.01, 1.1) exceeds about 55% of the time and then picks 0..7. With 6 or

@@ -162,13 +162,13 @@ public class HeroFootThrusterAudio : MonoBehaviour
 			return;
 		}
 
-		if (m_emitters[(int)m_emitterIndex] == null)
+		if (m_emitters[m_emitterIndex] == null)
 		{
 			TriggerFlightSound();
 		}
 		else
 		{
-			AudioSource source = m_emitters[(int)m_emitterIndex].source;
+			AudioSource source = m_emitters[m_emitterIndex].source;
 
 			// Switches emitters halfway through m_soundDuration; e.g. 1.0 s at 44100 Hz gives
 			// 22050 samples.
@@ -195,7 +195,7 @@ public class HeroFootThrusterAudio : MonoBehaviour
 
 		if (m_emitters[m_emitterIndex] != null)
 		{
-			Singleton<SoundEffectManager>.Instance.StopClip(m_emitters[(int)m_emitterIndex], 0.1f);
+			Singleton<SoundEffectManager>.Instance.StopClip(m_emitters[m_emitterIndex], 0.1f);
 		}
 
 		if (m_mode == Mode.Hovering)

@@ -26,7 +26,7 @@ public class Ballistics
 		float gravity = Physics.gravity.magnitude; // Caching gravity.
 		
 		// Calculate the general ballistic formula.
-		float doubleElevation = ((int)2) * elevationAngle;
+		float doubleElevation = 2 * elevationAngle;
 		float sinDoubleElevation = Mathf.Sin(doubleElevation);
 		float cosElevation = Mathf.Cos(elevationAngle);
 		float temp = horizontal * horizontal * gravity;

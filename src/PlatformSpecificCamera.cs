@@ -15,7 +15,7 @@ public class PlatformSpecificCamera : MonoBehaviour
         // The Android setup is always used: the editor root is hidden and MouseLook turned off.
         activeRootForEditor.SetActive(false);
         base.transform.parent = parentForAndroid;
-        ((Behaviour)base.GetComponent<MouseLook>()).enabled = false;
+        base.GetComponent<MouseLook>().enabled = false;
         // Sits cameraHeight above the new parent with the parent's rotation.
         base.transform.localPosition = new Vector3(0f, cameraHeight, 0f);
         base.transform.localRotation = Quaternion.identity;

@@ -715,7 +715,7 @@ public class ProgressUI : MonoBehaviour
 					Touch touch = Input.GetTouch(0);
 					// Touch positions are normalised to the screen, so SwipeDistance is a fraction
 					// of the screen height.
-					Vector2 Pos = new Vector2( (float) touch.position.x / (float) Screen.width, (float) touch.position.y / (float) Screen.height);
+					Vector2 Pos = new Vector2( touch.position.x / (float) Screen.width, touch.position.y / (float) Screen.height);
 					if( m_bTouchDown )
 					{
 						if( touch.phase == TouchPhase.Ended )

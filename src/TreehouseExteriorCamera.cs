@@ -400,7 +400,7 @@ public class TreehouseExteriorCamera : CameraBase
         Vector3 dirToNewCamPos = camPos - targetPos;
         // A sphere of radius 0.15 is swept from the target out to the wanted camera position along
         // the path-raycast layers.
-        RaycastHit[] hits = Physics.SphereCastAll(targetPos, 0.15f, dirToNewCamPos.normalized, dirToNewCamPos.magnitude, (int)LayerStateMasks.GetMask(LayerStateMasks.Mask.PathRayCast));
+        RaycastHit[] hits = Physics.SphereCastAll(targetPos, 0.15f, dirToNewCamPos.normalized, dirToNewCamPos.magnitude, LayerStateMasks.GetMask(LayerStateMasks.Mask.PathRayCast));
         // SphereCastAll returns hits in no set order, so they are sorted to put the nearest first.
         System.Array.Sort(hits, delegate(RaycastHit a, RaycastHit b)
         {
