@@ -17,13 +17,13 @@ public class HealthBar : MonoBehaviour
 
 	public float m_HealthRatio = 6f;
 
-	private int m_nNumSegments = 20;
+	private int m_nNumSegments = MaxSegments;
 
 	private void EvaluateHealth()
 	{
 		// With a ratio of 6, health 50 gives 8 segments; anything at or above 120 fills all 20.
 		m_nNumSegments = (int)(m_HeroHealth.health / m_HealthRatio);
-		for (int i = 0; i < 20; i++)
+		for (int i = 0; i < MaxSegments; i++)
 		{
 			if (i < m_nNumSegments)
 			{
@@ -57,7 +57,7 @@ public class HealthBar : MonoBehaviour
 	{
 		m_HeroHealth = TheGame.Instance.hero.GetComponent<CharacterHealth>();
 		Starship.Assert(m_HeroHealth != null, "Failed to get Hero health script?");
-		Starship.Assert(m_Segments.Length == 20, "Health bar doesn't have 20 segments?");
+		Starship.Assert(m_Segments.Length == MaxSegments, "Health bar doesn't have 20 segments?");
 		// Uses initial health so the background is sized for full health, not the current value.
 		m_nNumSegments = (int)(m_HeroHealth.m_initialHealth / m_HealthRatio);
 		InitHealtBar();

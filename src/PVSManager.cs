@@ -159,7 +159,7 @@ public class PVSManager : MonoBehaviour
 			int num2 = 0;
 			// Starts at float.MaxValue so the first sample always wins; with no samples, index 0
 			// is read and throws.
-			float num3 = 3.40282347E+38f;
+			float num3 = float.MaxValue;
 			for (int j = 0; j < num; j++)
 			{
 				float num4 = Vector3.SqrMagnitude(visibilitySamplePositions[j] - position);

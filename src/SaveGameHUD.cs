@@ -99,7 +99,7 @@ public class SaveGameHUD : Singleton<SaveGameHUD>
 		int thumbWidth = width / ratio;
 		int thumbHeight = height / ratio;
 		string imgKey = "SDCustDB2_Ornament_SuitBadgeTesttl";
-		for(int i=0;i<6;i++)
+		for(int i=0;i<m_NumSlots;i++)
 		{		
 			byte[] imgData;
 			if(i>0)

@@ -211,7 +211,7 @@ public class UberTrailEffect : MonoBehaviour {
 		float f = 1.0f;
 		// The size-curve input falls by 1/32 per point, from 1 at the oldest to 1/32 at the
 		// newest.
-		float fd = 1.0f / 32.0f;        
+		float fd = 1.0f / numTrailPoints;        
 
 		for(int i=currentPositionIndex; i<numTrailPoints; i++)
 		{
