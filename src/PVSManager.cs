@@ -155,28 +155,28 @@ public class PVSManager : MonoBehaviour
 		{
 			Vector3 position = m_viewTransform.position;
 			Vector3[] visibilitySamplePositions = m_bakedPVSData.m_visibilitySamplePositions;
-			int num = visibilitySamplePositions.Length;
-			int num2 = 0;
+			int sampleCount = visibilitySamplePositions.Length;
+			int nearestSample = 0;
 			// Starts at float.MaxValue so the first sample always wins; with no samples, index 0
 			// is read and throws.
-			float num3 = float.MaxValue;
-			for (int j = 0; j < num; j++)
+			float nearestDistanceSq = float.MaxValue;
+			for (int j = 0; j < sampleCount; j++)
 			{
-				float num4 = Vector3.SqrMagnitude(visibilitySamplePositions[j] - position);
-				if (num4 < num3)
+				float distanceSq = Vector3.SqrMagnitude(visibilitySamplePositions[j] - position);
+				if (distanceSq < nearestDistanceSq)
 				{
-					num3 = num4;
-					num2 = j;
+					nearestDistanceSq = distanceSq;
+					nearestSample = j;
 				}
 			}
-			int num5 = m_bakedPVSData.m_visibilityFlags[num2];
-			int num6 = 1;
+			int visibilityFlags = m_bakedPVSData.m_visibilityFlags[nearestSample];
+			int nodeBit = 1;
 			for (int k = 0; k < m_rootPVSNodes.Length; k++)
 			{
-				m_nodeCurrentlyVisible[k] = (num6 & num5) != 0;
+				m_nodeCurrentlyVisible[k] = (nodeBit & visibilityFlags) != 0;
 				// Bit 0 maps to node 0; after 32 shifts the mask wraps to 0, so extra nodes would
 				// read as hidden.
-				num6 <<= 1;
+				nodeBit <<= 1;
 			}
 		}
 		for (int l = 0; l < m_rootPVSNodes.Length; l++)
