@@ -61,10 +61,10 @@ public class AvatarSelect : SectionBase
         }
         for (int i = 0; i < m_avatarIndexMap.Length; i++)
         {
-            int num = UnityEngine.Random.Range(0, m_avatarIndexMap.Length - 1);
-            int num2 = m_avatarIndexMap[i];
-            m_avatarIndexMap[i] = m_avatarIndexMap[num];
-            m_avatarIndexMap[num] = num2;
+            int swapIndex = UnityEngine.Random.Range(0, m_avatarIndexMap.Length - 1);
+            int swappedAvatar = m_avatarIndexMap[i];
+            m_avatarIndexMap[i] = m_avatarIndexMap[swapIndex];
+            m_avatarIndexMap[swapIndex] = swappedAvatar;
         }
         m_avatarLocators = base.GetComponentsInChildren<AvatarLocator>(true);
         if (m_avatarLocators.Length > 0)
@@ -119,9 +119,9 @@ public class AvatarSelect : SectionBase
         // shown.
         if (!Singleton<AvatarDefinition>.Instance.HasSavedData())
         {
-            int num = m_avatarIndexMap[0];
+            int swappedAvatar = m_avatarIndexMap[0];
             m_avatarIndexMap[0] = m_avatarIndexMap[m_avatarIndex];
-            m_avatarIndexMap[m_avatarIndex] = num;
+            m_avatarIndexMap[m_avatarIndex] = swappedAvatar;
             m_avatarIndex = 0;
         }
         if ((bool)MiniHUD.Instance)
@@ -267,32 +267,32 @@ public class AvatarSelect : SectionBase
         // further from the camera's view direction than the missing slot does.
         for (int i = 0; i < 3; i++)
         {
-            bool flag = false;
+            bool slotCovered = false;
             for (int j = 0; j < 3; j++)
             {
                 if (m_instanceLocations[j].m_index == array[i])
                 {
-                    flag = true;
+                    slotCovered = true;
                     break;
                 }
             }
-            if (!flag)
+            if (!slotCovered)
             {
                 AvatarLocator avatarLocator = m_avatarLocators[array[i]];
                 Vector3 rhs = avatarLocator.transform.position - m_avatarCam.transform.position;
                 // The dot of camera forward with the unit direction to the locator is 1 when
                 // straight ahead and falls as the angle grows. A lower value therefore means
                 // further out of view.
-                float num = Vector3.Dot(m_avatarCam.transform.forward, rhs.normalized);
+                float missingSlotFacing = Vector3.Dot(m_avatarCam.transform.forward, rhs.normalized);
                 for (int k = 0; k < 3; k++)
                 {
                     AvatarLocator avatarLocator2 = m_avatarLocators[m_instanceLocations[k].m_index];
                     Vector3 rhs2 = avatarLocator2.transform.position - m_avatarCam.transform.position;
-                    float num2 = Vector3.Dot(m_avatarCam.transform.forward, rhs2.normalized);
+                    float instanceFacing = Vector3.Dot(m_avatarCam.transform.forward, rhs2.normalized);
                     // The swap waits until the camera has turned enough that the missing slot is
                     // more in view than an existing one. This lets the move happen off screen as
                     // the camera rotates.
-                    if (num2 < num)
+                    if (instanceFacing < missingSlotFacing)
                     {
                         m_instanceLocations[k].m_index = array[i];
                         m_instanceLocations[k].m_instance.transform.position = avatarLocator.transform.position;
