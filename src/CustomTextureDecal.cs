@@ -89,8 +89,7 @@ public class CustomTextureDecal : MonoBehaviour
 		}
 		Shader bumpedTransAlphaTest = overideSuitCustomizer.m_customDrawTextureBumpedDiffuseAlphaTest;
 		Shader bumpedTrans = overideSuitCustomizer.m_customDrawTextureBumpedDiffuse;
-		Material[] instanceMaterials = m_instanceMaterials;
-		foreach (Material material in instanceMaterials)
+		foreach (Material material in m_instanceMaterials)
 		{
 			// Skips materials that already use a custom shader. The texture and rotation below are
 			// still reapplied to them.

@@ -33,15 +33,13 @@ public class FindStaticReferences
         List<object> list = new List<object>();
         AppDomain currentDomain = AppDomain.CurrentDomain;
         Assembly[] assemblies = currentDomain.GetAssemblies();
-        Assembly[] array = assemblies;
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < assemblies.Length; i++)
         {
-            Assembly assembly = array[i];
+            Assembly assembly = assemblies[i];
             if (assemblyNames != null)
             {
                 bool flag = false;
-                string[] array2 = assemblyNames;
-                foreach (string text in array2)
+                foreach (string text in assemblyNames)
                 {
                     if (text.CompareTo(assembly.ToString()) == 0)
                     {
@@ -64,8 +62,7 @@ public class FindStaticReferences
             Type[] types = assembly.GetTypes();
             try
             {
-                Type[] array3 = types;
-                foreach (Type type in array3)
+                foreach (Type type in types)
                 {
                     if (type.IsInterface)
                     {
@@ -83,8 +80,7 @@ public class FindStaticReferences
                     FieldInfo[] fields = type.GetFields(bindingAttr);
                     try
                     {
-                        FieldInfo[] array4 = fields;
-                        foreach (FieldInfo fieldInfo in array4)
+                        foreach (FieldInfo fieldInfo in fields)
                         {
                             if (!fieldInfo.IsStatic)
                             {

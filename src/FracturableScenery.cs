@@ -15,8 +15,7 @@ public class FracturableScenery : MonoBehaviour
 	{
 		if (m_doFractureParticles)
 		{
-			FracturedSceneryChunk[] chunks = m_chunks;
-			foreach (FracturedSceneryChunk fracturedSceneryChunk in chunks)
+			foreach (FracturedSceneryChunk fracturedSceneryChunk in m_chunks)
 			{
 				if ((bool)fracturedSceneryChunk)
 				{
@@ -47,8 +46,7 @@ public class FracturableScenery : MonoBehaviour
 			// Chunks are moved under the runtime root so they stay alive when this object is
 			// deactivated.
 			GameObject rootObject = RuntimeObjects.GetRootObject();
-			FracturedSceneryChunk[] chunks = m_chunks;
-			foreach (FracturedSceneryChunk fracturedSceneryChunk in chunks)
+			foreach (FracturedSceneryChunk fracturedSceneryChunk in m_chunks)
 			{
 				if ((bool)fracturedSceneryChunk)
 				{

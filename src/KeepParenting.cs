@@ -20,8 +20,7 @@ public class KeepParenting : MonoBehaviour
 
         foreach (Transform t in transform)
         {
-            Transform tt = t as Transform;
-            allowedChildrenList.Add(tt);
+            allowedChildrenList.Add(t);
         }
     }
 
@@ -38,12 +37,11 @@ public class KeepParenting : MonoBehaviour
             // Destroy children that are not allowed
             foreach (Transform t in transform)
             {
-                Transform tt = t as Transform;
-                if (!allowedChildrenList.Contains(tt))
+                if (!allowedChildrenList.Contains(t))
                 {
                     // Destroy is deferred to the end of the frame, so the children loop is not
                     // changed while it runs.
-                    Destroy(tt.gameObject);
+                    Destroy(t.gameObject);
                 }
             }
         }

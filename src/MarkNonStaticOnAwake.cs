@@ -8,8 +8,7 @@ public class MarkNonStaticOnAwake : MonoBehaviour
 	private void Awake()
 	{
 		Transform[] componentsInChild = GetComponentsInChildren<Transform>(true);
-		Transform[] array = componentsInChild;
-		foreach (Transform transform in array)
+		foreach (Transform transform in componentsInChild)
 		{
 			transform.gameObject.isStatic = false;
 		}

@@ -70,8 +70,7 @@ public class PVSManager : MonoBehaviour
 			Transform transform = base.transform.Find("View Volumes");
 			Starship.Assert(m_ignoreFatalErrors || transform != null, "PVS Manager 'View Volumes' child node is missing");
 			PVSNode[] componentsInChild = m_processedEnvironmentRoot.GetComponentsInChildren<PVSNode>(true);
-			PVSNode[] array = componentsInChild;
-			foreach (PVSNode pVSNode in array)
+			foreach (PVSNode pVSNode in componentsInChild)
 			{
 				// Throws if "View Volumes" is missing, because the assert can pass when fatal
 				// errors are ignored.
@@ -109,8 +108,7 @@ public class PVSManager : MonoBehaviour
 		m_bakedPVSData = m_processedEnvironmentRoot.GetComponent<BakedPVSData>();
 		System.Collections.Generic.List<GameObject> list = new System.Collections.Generic.List<GameObject>();
 		PVSNode[] componentsInChild = m_processedEnvironmentRoot.GetComponentsInChildren<PVSNode>(true);
-		PVSNode[] array = componentsInChild;
-		foreach (PVSNode pVSNode in array)
+		foreach (PVSNode pVSNode in componentsInChild)
 		{
 			list.Add(pVSNode.gameObject);
 		}
@@ -185,8 +183,7 @@ public class PVSManager : MonoBehaviour
 			// every one.
 			if (m_nodeCurrentlyVisible[l] != m_nodePreviouslyVisible[l] || !m_visibilityTested)
 			{
-				MeshRenderer[] array = m_nodeMeshRenderers[l];
-				foreach (MeshRenderer meshRenderer in array)
+				foreach (MeshRenderer meshRenderer in m_nodeMeshRenderers[l])
 				{
 					meshRenderer.enabled = m_nodeCurrentlyVisible[l];
 				}
@@ -221,8 +218,7 @@ public class PVSManager : MonoBehaviour
 		{
 			PVSChunk pVSChunk2 = pvsChunks2[j];
 			bool active = false;
-			Matrix4x4[] viewVolumeMatrices = pVSChunk2.viewVolumeMatrices;
-			foreach (Matrix4x4 matrix4x in viewVolumeMatrices)
+			foreach (Matrix4x4 matrix4x in pVSChunk2.viewVolumeMatrices)
 			{
 				Vector3 vector = matrix4x.MultiplyPoint(position);
 				// Inside means within plus or minus 50 local units on each axis, half of
