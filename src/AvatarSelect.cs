@@ -317,14 +317,13 @@ public class AvatarSelect : SectionBase
         }
         // Any accepted click restarts the throttle, the tick included.
         m_lastMoveTimer = 0f;
-        string text = id;
-        if (text != null)
+        if (id != null)
         {
-            if (!(text == "Left"))
+            if (!(id == "Left"))
             {
-                if (!(text == "Tick"))
+                if (!(id == "Tick"))
                 {
-                    if (text == "Right")
+                    if (id == "Right")
                     {
                         m_avatarIndex = Wrap(m_avatarIndex + 1);
                         Singleton<SoundEffectManager>.Instance.PlayClip("Paper_Menu_Up");
