@@ -42,13 +42,8 @@ public class MissionJobs2Tests
 	public void HelpSpinsTheWristToTheTutorialPagesAndBack()
 	{
 		Mission(null);
-		GauntletOverlay overlay = Overlay();
-		TutorialMessage tutorial = overlay.m_Tutorials = Tutorial();
-		tutorial.ResourceNames = new[] { tutorial.ResourceNames[0], tutorial.ResourceNames[0], tutorial.ResourceNames[0] };
-		tutorial.m_GauntletMask = New<RectTransform>("Mask").gameObject;
-		EngineHost.RunFrames(2);
-		overlay.ShowHide();
-		EngineHost.RunFrames(40);
+		TutorialMessage tutorial = Tutorial();
+		GauntletOverlay overlay = PausedOnTheWrist(tutorial);
 
 		overlay.ShowHelp();
 		EngineHost.RunFrames(20);
@@ -212,13 +207,7 @@ public class MissionJobs2Tests
 		tutorial.CheckStartTutorial();
 		tutorial.HideHelp();
 		// help opened and closed from the pause menu before the item is done
-		GauntletOverlay overlay = Overlay();
-		overlay.m_Tutorials = tutorial;
-		tutorial.ResourceNames = new[] { tutorial.ResourceNames[0], tutorial.ResourceNames[0], tutorial.ResourceNames[0] };
-		tutorial.m_GauntletMask = New<RectTransform>("Mask").gameObject;
-		EngineHost.RunFrames(2);
-		overlay.ShowHide();
-		EngineHost.RunFrames(40);
+		GauntletOverlay overlay = PausedOnTheWrist(tutorial);
 		overlay.ShowHelp();
 		EngineHost.RunFrames(20);
 		overlay.HideHelp();
@@ -511,6 +500,19 @@ public class MissionJobs2Tests
 		hud.m_TreehouseUnlockMessage = New<UnlockMessage>("UnlockMessage", hud.transform);
 		hud.m_TreehouseUnlockMessage.gameObject.AddComponent<Animator>();
 		hud.m_TreehouseUnlockMessage.gameObject.SetActive(false);
+	}
+
+	// the wrist opened by the pause button, with the tutorial's help pages behind its mask
+	static GauntletOverlay PausedOnTheWrist(TutorialMessage tutorial)
+	{
+		GauntletOverlay overlay = Overlay();
+		overlay.m_Tutorials = tutorial;
+		tutorial.ResourceNames = new[] { tutorial.ResourceNames[0], tutorial.ResourceNames[0], tutorial.ResourceNames[0] };
+		tutorial.m_GauntletMask = New<RectTransform>("Mask").gameObject;
+		EngineHost.RunFrames(2);
+		overlay.ShowHide();
+		EngineHost.RunFrames(40);
+		return overlay;
 	}
 
 	static GauntletOverlay Overlay()
