@@ -49,11 +49,6 @@ public class TimingManager : MonoBehaviour
 	private bool			m_scalingTime				= false;
 	private float			m_scalingDuration			= 0.0f;
 	private float			m_scalingElapsed			= 0.0f;
-	/// <summary>
-	/// Taken once when a blend starts; each Update adds the current frame's unscaled delta to the
-	/// elapsed time instead.
-	/// </summary>
-	private float			m_lastDeltaTime				= 0.0f;
 	private bool			m_bPaused					= false;
 	private int				m_numUpdatesSincePaused		= 0;
 
@@ -204,7 +199,6 @@ public class TimingManager : MonoBehaviour
 			m_targetScale = scale;
 			m_scalingDuration = duration;
 			m_scalingElapsed = 0.0f;
-			m_lastDeltaTime = gameDeltaTime;
 		}
 		
 	}
