@@ -13,7 +13,8 @@ public class Ballistics
 		float piOver12 = 0.261799387799149f; // Caching PI divided by 12.
 		// Adding π/12 (15°) raises the launch angle above the straight line to the target so the
 		// shot arcs. If horizontal is zero the division gives ±infinity and Atan returns ±π/2.
-		float elevationAngle = Mathf.Clamp( Mathf.Min( Mathf.Atan(vertical/horizontal) + piOver12, ( Mathf.Atan(vertical/horizontal) + Mathf.PI * 0.5f ) * 0.5f ), 0f, 3.14159265f);                    // Calculate the angle, kept below vertical.
+		float lineAngle = Mathf.Atan(vertical/horizontal);
+		float elevationAngle = Mathf.Clamp( Mathf.Min( lineAngle + piOver12, ( lineAngle + Mathf.PI * 0.5f ) * 0.5f ), 0f, 3.14159265f);                    // Calculate the angle, kept below vertical.
 		
 		// Ensure that the elevation angle lies at least over the desired minimum angle.
 		idealAngle *= Mathf.Deg2Rad;
