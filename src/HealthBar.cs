@@ -46,7 +46,7 @@ public class HealthBar : MonoBehaviour
 			{
 				// Scales the background to the number of segments the starting health fills, e.g.
 				// 10 of 20 halves the anchor span; not applied on the boss rail.
-				float num = m_Background.rectTransform.anchorMin.x + (m_Background.rectTransform.anchorMax.x - m_Background.rectTransform.anchorMin.x) * ((float)m_nNumSegments / 20f);
+				float num = m_Background.rectTransform.anchorMin.x + (m_Background.rectTransform.anchorMax.x - m_Background.rectTransform.anchorMin.x) * ((float)m_nNumSegments / MaxSegments);
 				m_Background.rectTransform.anchorMax = new Vector2(num, m_Background.rectTransform.anchorMax.y);
 			}
 			EvaluateHealth();
