@@ -46,7 +46,7 @@ namespace UnityEngine
 		public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }
 	}
 
-	public enum EventType { MouseDown, MouseUp, MouseDrag, KeyDown, KeyUp, Repaint, Layout }
+	public enum EventType { Repaint }
 
 	// The loop sends OnGUI once a frame, as the repaint pass; there are no separate layout or input passes.
 	public sealed class Event
