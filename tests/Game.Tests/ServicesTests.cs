@@ -16,21 +16,14 @@ public class ServicesTests
 	[Fact]
 	public void EventReachesStatsServerWithChecksum()
 	{
-		System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-		probe.Start();
-		string address = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
+		string address = FreeAddress();
 		StatsServer server = new StatsServer();
 		server.Start(address);
 		try
 		{
 			analyticsSend.SendEvent(analytics_events.session_first);
 			UnityEngine.Object.FindObjectOfType<analyticsSend>().serverAddress = address;
-			for (int i = 0; i < 300 && server.Events.Count == 0; i++)
-			{
-				EngineHost.RunFrame();
-				System.Threading.Thread.Sleep(10);
-			}
+			RunFramesUntil(() => server.Events.Count > 0, 300);
 		}
 		finally { server.Stop(); }
 
@@ -49,12 +42,13 @@ public class ServicesTests
 		return address;
 	}
 
-	static void RunFramesUntil(Func<bool> done, int frames)
+	// runs frames, with a short real-time wait after each for the network, until done or frames have run
+	internal static void RunFramesUntil(Func<bool> done, int frames)
 	{
 		for (int i = 0; i < frames && !done(); i++)
 		{
 			EngineHost.RunFrame();
-			System.Threading.Thread.Sleep(5);
+			System.Threading.Thread.Sleep(10);
 		}
 	}
 

@@ -7,7 +7,6 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
 
@@ -330,11 +329,7 @@ public class SystemJobsTests : IDisposable
 		try
 		{
 			Start(200);
-			for (int i = 0; i < 500 && check.StoreVersion == ""; i++)
-			{
-				EngineHost.RunFrame();
-				Thread.Sleep(10);
-			}
+			ServicesTests.RunFramesUntil(() => check.StoreVersion != "", 500);
 		}
 		finally
 		{

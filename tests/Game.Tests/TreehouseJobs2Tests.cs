@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -84,11 +83,7 @@ public class TreehouseJobs2Tests : IDisposable
 	{
 		analyticsSend sender = UnityEngine.Object.FindObjectOfType<analyticsSend>();
 		FieldInfo status = typeof(analyticsSend).GetField("comsStatus", BindingFlags.NonPublic | BindingFlags.Instance);
-		for (int i = 0; i < 1000 && sender != null && status.GetValue(sender).ToString() == "Sending"; i++)
-		{
-			Thread.Sleep(5);
-			EngineHost.RunFrame();
-		}
+		ServicesTests.RunFramesUntil(() => sender == null || status.GetValue(sender).ToString() != "Sending", 1000);
 	}
 
 	[Fact]
