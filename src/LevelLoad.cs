@@ -115,13 +115,17 @@ public class LevelLoad : Singleton<LevelLoad>
 	IEnumerator PreloadSceneInternal( KnownScenes scene )
 	{
 		// Only one operation is tracked at a time. A new preload waits for the pending one to
-		// finish and then replaces it.
+		// finish loading and then replaces it.
 		if ( m_asyncOperation != null )
 		{
 			if ( !m_asyncOperation.isDone )
 			{
 				Starship.LogWarning("An asynchronous pre-load is already under way" );
-				yield return m_asyncOperation;
+				// progress stops at 0.9 while activation is off
+				while ( !m_asyncOperation.isDone && m_asyncOperation.progress < 0.9f )
+				{
+					yield return null;
+				}
 			}
 			m_asyncOperation = null;
 		}

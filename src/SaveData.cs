@@ -718,9 +718,9 @@ public class SaveData : MonoBehaviour {
 	
 	
 		/// <summary>
-		/// The layout is: flag, vertex count, index count, submesh count, the indices, then
-		/// vertices, then each optional stream in flag-bit order. LoadMeshFromFile reads it in the
-		/// same order, so the two must change together.
+		/// The layout is: flag, vertex count, index count, submesh count, each submesh's index
+		/// count and indices, then vertices, then each optional stream in flag-bit order.
+		/// LoadMeshFromFile reads it in the same order, so the two must change together.
 		/// </summary>
 		private static void SerialiseMesh(Object obj, string strFilename)
 		{
@@ -754,9 +754,13 @@ public class SaveData : MonoBehaviour {
 						binwrite.Write(mesh.triangles.Length);
 						binwrite.Write(mesh.subMeshCount);
 						
-						for (int i = 0; i < mesh.triangles.Length; i++) {
+						for (int s = 0; s < mesh.subMeshCount; s++) {
+								int[] tris = mesh.GetTriangles(s);
+								binwrite.Write(tris.Length);
+								for (int i = 0; i < tris.Length; i++) {
 
-								binwrite.Write(mesh.triangles[i]);
+										binwrite.Write(tris[i]);
+								}
 						}
 						WriteV3Array(mesh.vertices, binwrite);
 						if (mesh.normals.Length > 0)
@@ -1356,9 +1360,12 @@ public class SaveData : MonoBehaviour {
 							Mesh m = new Mesh();
 				
 							m.subMeshCount = binread.ReadInt32();
-							int[] tris = new int[trilen];
-							for (int i = 0; i < trilen; i++) {
-									tris [i] = binread.ReadInt32();
+							int[][] tris = new int[m.subMeshCount][];
+							for (int s = 0; s < m.subMeshCount; s++) {
+									tris [s] = new int[binread.ReadInt32()];
+									for (int i = 0; i < tris[s].Length; i++) {
+											tris [s][i] = binread.ReadInt32();
+									}
 							}
 				
 							Vector3[] verts = new Vector3[vertexlen];
@@ -1411,7 +1418,9 @@ public class SaveData : MonoBehaviour {
 				
 							// Triangles are assigned after the vertices, because Unity checks the
 							// indices against the current vertex count.
-							m.triangles = tris;
+							for (int s = 0; s < m.subMeshCount; s++) {
+									m.SetTriangles(tris[s], s);
+							}
 
 				
 							mesh = m;

@@ -139,9 +139,7 @@ public class SpawnEffect : MonoBehaviour {
             {
                 float scale = m_activeCurve.Evaluate(0.0f);
                 scale = Mathf.Max(m_minScale, scale);
-                // Unlike the parent choice above, this line uses m_rootBone directly, so it must
-                // be assigned whenever spawn effects are on.
-                m_rootBone.transform.localScale = new Vector3(scale, scale, scale);
+                parentTransform.localScale = new Vector3(scale, scale, scale);
             }
         }
     }
@@ -260,7 +258,7 @@ public class SpawnEffect : MonoBehaviour {
             }
 
             scale = Mathf.Max(m_minScale, scale);
-            m_rootBone.transform.localScale = new Vector3(scale, scale, scale);
+            (m_rootBone != null ? m_rootBone.transform : transform).localScale = new Vector3(scale, scale, scale);
             // Game delta time is added after evaluating, so the first frame uses elapsed 0 (for
             // example 0, then 0.016 at 60 fps).
             m_elapsed += TimingManager.gameDeltaTime;

@@ -9,10 +9,10 @@ public class SwitchScreenResolutionOnEnable : MonoBehaviour
     int m_previousHeight = 1080;
 
     /// <summary>
-    /// Disabling switches to the configured resolution, and enabling goes back to the size saved
+    /// Enabling switches to the configured resolution, and disabling goes back to the size saved
     /// here. It always sets fullscreen.
     /// </summary>
-    void OnDisable()
+    void OnEnable()
     {
         m_previousWidth = Screen.width;
         m_previousHeight = Screen.height;
@@ -20,10 +20,8 @@ public class SwitchScreenResolutionOnEnable : MonoBehaviour
         Screen.SetResolution(m_width, m_height, true);
     }
 
-    void OnEnable()
+    void OnDisable()
     {
-        // Before the first disable this restores the default of 1920x1080, not the real starting
-        // size.
         Screen.SetResolution(m_previousWidth, m_previousHeight, true);
     }
 }

@@ -21,15 +21,15 @@ public class VersionCheck : MonoBehaviour
 	/// </summary>
 	string GetKey(string strText, string strKey)
 	{
+		// Escaped quotes become single quotes first so they do not end the value early.
+		strText = strText.Replace("\\\"", "\'");
+
 		int position = strText.IndexOf(strKey);
 
 		string strResult = string.Empty;
 
 		if (position >= 0)
 		{
-			// Escaped quotes become single quotes first so they do not end the value early.
-			strText = strText.Replace("\\\"", "\'");
-
 			position += strKey.Length + 1;
 
 			strResult = strText.Substring(position);

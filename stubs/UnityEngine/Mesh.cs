@@ -64,6 +64,8 @@ namespace UnityEngine
 			set { while (subs.Count < value) subs.Add(new int[0]); if (subs.Count > value) subs.RemoveRange(value, subs.Count - value); }
 		}
 		public void SetIndices(int[] indices, MeshTopology topology, int submesh) => subs[submesh] = Copy(indices);
+		public int[] GetTriangles(int submesh) => Copy(subs[submesh]);
+		public void SetTriangles(int[] triangles, int submesh) { subs[submesh] = Copy(triangles); RecalculateBounds(); }
 
 		public void Clear(bool keepVertexLayout = true)
 		{

@@ -400,6 +400,7 @@ public class MissionJobsTests
 			wave.m_isRelative = false;
 			BadGuy enemy = Grunt();
 			enemy.gameObject.AddComponent<PickableObject>();
+			enemy.gameObject.AddComponent<SpawnEffect>(); // no root bone: the enemy scales itself
 			wave.m_enemyData = new[] { new RailEnemyWave.EnemyData { m_enemyPrefab = enemy, m_spawnTransform = new GameObject("Spawn").transform, m_weaponFireData = new RailEnemyWave.WeaponFireData[0] } };
 			wave.m_enemyData[0].m_spawnTransform.position = new Vector3(0f, 0f, 10f);
 			GameObject triggerObject = new GameObject("WaveTrigger");
@@ -416,11 +417,13 @@ public class MissionJobsTests
 		EngineHost.RunFrames(5);
 		BadGuy enemy = trigger.GetComponentInChildren<BadGuy>();
 		Assert.Equal(new Vector3(0f, 0f, 10f), enemy.transform.position);
+		Assert.InRange(enemy.transform.localScale.x, 0.025f, 0.5f);
 		Tap(Camera.main.WorldToScreenPoint(enemy.transform.position));
 		Assert.Same(enemy.gameObject, hero.currentAutoTarget);
 
 		EngineHost.RunFrames(150);
 		Assert.Same(next, TheGame.Instance.level.currentSection);
+		Assert.Equal(Vector3.one, enemy.transform.localScale);
 		Assert.Empty(m_errors);
 	}
 

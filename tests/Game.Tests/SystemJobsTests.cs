@@ -147,6 +147,25 @@ public class SystemJobsTests : IDisposable
 	}
 
 	[Fact]
+	public void SecondPreloadStartsOnceTheFirstHasLoadedAndIsTheSceneSwitchedTo()
+	{
+		LevelLoad load = null;
+		Scene("Treehouse", () => load = Make<LevelLoad>("LevelLoad"));
+		Scene("Arena_Crash_Site");
+		Scene("MainRail1", () => new GameObject("RailRoot"));
+		Start();
+		load.PreloadSceneAsynchronously(LevelLoad.KnownScenes.ArenaCrashSite);
+		load.PreloadSceneAsynchronously(LevelLoad.KnownScenes.MainRail1);
+		EngineHost.RunFrames(5);
+		Assert.Equal(LevelLoad.KnownScenes.MainRail1, typeof(LevelLoad).GetField("m_sceneToAsyncLoad", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(load));
+		Assert.Equal("Treehouse", Application.loadedLevelName);
+		load.SwitchScene(LevelLoad.KnownScenes.MainRail1, false);
+		EngineHost.RunFrames(3);
+		Assert.Equal("MainRail1", Application.loadedLevelName);
+		Assert.Equal(new[] { "Treehouse", "MainRail1" }, m_built);
+	}
+
+	[Fact]
 	public void OverlaySceneLoaderAddsTheHudScenesOnTopOfTheLevel()
 	{
 		Scene("Level", () => Make<OverlaySceneLoader>("Overlay").m_sceneNames = new[] { "HUD", "Missing", "Menus" });
@@ -200,6 +219,19 @@ public class SystemJobsTests : IDisposable
 		raw[5] ^= 1;
 		File.WriteAllBytes(file, raw);
 		Assert.Null(SaveData.LoadByteArray("Drawing"));
+	}
+
+	[Fact]
+	public void SavedMeshLoadsBackWithEachSubMeshsTriangles()
+	{
+		Mesh mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, Vector3.up, Vector3.one }, subMeshCount = 2 };
+		mesh.SetTriangles(new[] { 0, 1, 2 }, 0);
+		mesh.SetTriangles(new[] { 1, 3, 2 }, 1);
+		SaveData.SaveMesh(mesh, "Helmet");
+		Mesh loaded = SaveData.LoadMesh("Helmet");
+		Assert.Equal(2, loaded.subMeshCount);
+		Assert.Equal(new[] { 0, 1, 2 }, loaded.GetTriangles(0));
+		Assert.Equal(new[] { 1, 3, 2 }, loaded.GetTriangles(1));
 	}
 
 	[Fact]
@@ -312,7 +344,7 @@ public class SystemJobsTests : IDisposable
 			StreamReader request = new StreamReader(stream);
 			asked = request.ReadLine();
 			while (request.ReadLine() != "") { }
-			byte[] body = Encoding.UTF8.GetBytes("{\"resultCount\":1,\"results\":[{\"version\":\"" + storeVersion + "\",\"description\":\"More suits\"}]}");
+			byte[] body = Encoding.UTF8.GetBytes("{\"resultCount\":1,\"results\":[{\"description\":\"More \\\"suits\\\"\",\"version\":\"" + storeVersion + "\"}]}");
 			stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n"));
 			stream.Write(body);
 		});
@@ -339,8 +371,20 @@ public class SystemJobsTests : IDisposable
 
 		Assert.Equal("GET http://itunes.apple.com/fi/lookup?bundleId=" + Revision.BundleIdentifer + " HTTP/1.1", asked);
 		Assert.Equal(storeVersion, check.StoreVersion);
-		Assert.Equal("More suits", check.ReleaseDescription);
+		Assert.Equal("More 'suits'", check.ReleaseDescription);
 		Assert.Equal(shown, check.NewVersionMessage.GetComponent<Renderer>().enabled);
+	}
+
+	[Fact]
+	public void ResolutionSwitcherSetsItsSizeWhileEnabledAndRestoresTheOldOneWhenDisabled()
+	{
+		Screen.width = 1280; Screen.height = 720;
+		SwitchScreenResolutionOnEnable switcher = null;
+		Scene("Level", () => { switcher = Make<SwitchScreenResolutionOnEnable>("Resolution"); switcher.m_width = 1024; switcher.m_height = 576; });
+		Start();
+		Assert.Equal((1024, 576), (Screen.width, Screen.height));
+		switcher.enabled = false;
+		Assert.Equal((1280, 720), (Screen.width, Screen.height));
 	}
 
 	[Fact]
